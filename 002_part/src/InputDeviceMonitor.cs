@@ -1,0 +1,554 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Rewired.Utils;
+using Rewired.Utils.Classes.Data;
+
+internal class InputDeviceMonitor
+	: IDisposable
+{
+  #region Constants
+
+	// Timeout in ms
+  private const int kMsTimeout = 250;
+
+	// udev property that is set on joystick devices.
+	private const string kIdInputJoystick = "ID_INPUT_JOYSTICK";
+
+  #endregion
+
+  #region Variables
+
+	private Thread _thread = null;
+
+    // Set to true to stop the monitoring thread.
+    private volatile bool _limit = false;
+
+	// Native handle to udev.
+	private volatile IntPtr _udev = IntPtr.Zero;
+
+	// File descriptor of the udev monitor.
+	private volatile int _udev_mon_fd;
+
+	// Native handle to udev monitor.
+	private volatile IntPtr _udev_mon = IntPtr.Zero;
+
+    private volatile Queue<DeviceEventId> _add_events;
+
+    private volatile Queue<DeviceEventId> _remove_events;
+
+    private volatile List<InputDevice> _joystick_devices;
+
+	// Descriptor set used to wait on the udev monitor.
+	private NativeBuffer _udev_uevent;
+
+	// Timeout passed to select.
+  private NativeBuffer _evdev_uevent;
+
+	public event Action DevicesChanged;
+
+    // Are we disposed of yet?
+    private bool disposedValue = false;
+
+  #endregion
+
+  #region Init
+
+  public InputDeviceMonitor() {
+
+	_add_events = new Queue<DeviceEventId>();
+        _remove_events = new Queue<DeviceEventId>();
+	_joystick_devices = new List<InputDevice>();
+
+	try
+	{
+		_udev = UdevLibraryLoader.OpenLibrary ();
+		if ( _udev == IntPtr.Zero )
+		{
+			// If the library does not open, no monitor or thread is created. The device list stays
+			// empty, and _thread stays null, which stop_thread allows for.
+			return;
+		}
+	}
+	catch ( Exception e)
+	{
+		throw e;
+	}
+
+	// Set up udev monitoring for new devices.
+	init_monitor_library ( _udev );
+	// Get the current set of devices
+	detect_joystick_devices(_udev);
+
+	_thread = new Thread ( worker );
+      	_thread.Start ();
+
+	// Wait until the thread is started
+
+	do {} while (_thread.IsAlive == false);
+
+  }
+
+  #endregion
+
+  #region Public
+
+  public void ProcessPendingEvents ()
+  {
+	lock ( _add_events )
+	{
+		while ( _add_events.Count > 0 )
+		{
+			// Events are moved from the worker's queue into _remove_events under the lock, so the
+			// worker is blocked only for the move. Draining happens outside the lock, and the
+			// queued records are only counted, never read.
+			_remove_events.Enqueue ( _add_events.Dequeue ( ) );
+		}
+	}
+
+	bool changes = false;
+
+	while ( _remove_events.Count > 0 )
+	{
+		_remove_events.Dequeue ();
+		changes = true;
+  	}
+
+	if ( changes )
+	{
+          OnDevicesChanged_Callback();
+	}
+  }
+
+  public InputDevice[] GetDevices() {
+    InputDevice[] devices;
+    lock(_joystick_devices) {
+      devices = _joystick_devices.ToArray();
+    }
+
+    return devices;
+  }
+
+  public List<JoystickDevice> GetJoysticks() {
+    List<JoystickDevice> linuxJoysticks = new List<JoystickDevice>();
+    lock(_joystick_devices) {
+      for(int i = 0; i < _joystick_devices.Count; i++) {
+        if(_joystick_devices[i] is JoystickDevice) {
+          linuxJoysticks.Add(_joystick_devices[i] as JoystickDevice);
+        }
+      }
+    }
+
+    return linuxJoysticks;
+  }
+
+  #endregion
+
+  #region Callbacks
+
+  private void OnDevicesChanged_Callback() {
+    // Any event at all causes a full re-enumeration, and the new device set replaces the old one.
+    detect_joystick_devices (_udev);
+
+    // Check to see if we should inform all of our friends that there are
+    // changes.
+    if ( DevicesChanged != null )
+    {
+      DevicesChanged ();
+    }
+  }
+
+  private MatchableDevice find_matching_device ( List<InputDevice> devices, DeviceIdentity identity )
+  {
+	if ( devices == null || identity == null )
+	{
+		return null;
+	}
+
+	for ( int i = 0; i < devices.Count; i++ )
+	{
+		MatchableDevice d = devices[i] as MatchableDevice;
+		if ( d != null && d.Matches ( identity ) )
+		{
+			return d;
+		}
+	}
+
+	return null;
+  }
+
+  #endregion
+
+  #region Devices
+
+  private void init_monitor_library ( IntPtr udev )
+  {
+	_udev_uevent = EvdevNative.CreateFdSet ();
+	_evdev_uevent = new NativeBuffer ( BufferConstants.Timeval.Size );
+
+	_udev_mon = UdevLibraryLoader.OpenDeviceByName ( udev, "udev" );
+	UdevLibraryLoader.SetDeviceEnvironment ( _udev_mon, "input", null );
+	UdevLibraryLoader.GetDeviceInitialized ( _udev_mon );
+
+	_udev_mon_fd = UdevLibraryLoader.GetDeviceTimeout ( _udev_mon );
+  }
+
+  private void detect_joystick_devices ( IntPtr udev )
+  {
+	DeviceBlacklist.Load ();
+
+	IntPtr enumerate = IntPtr.Zero;
+	List<DeviceIdentity> identities = new List<DeviceIdentity> ();
+
+	try
+	{
+		enumerate = UdevLibraryLoader.OpenDevice ( udev );
+		UdevLibraryLoader.AddMatchSubsystem ( enumerate, "input" );
+		UdevLibraryLoader.GetDeviceSubsystem ( enumerate, "event*" );
+		UdevLibraryLoader.GetDeviceMajor ( enumerate );
+
+		IntPtr entry = UdevLibraryLoader.GetDeviceParentSyspath ( enumerate );
+
+		while ( entry != IntPtr.Zero )
+		{
+			string syspath = (string)UdevLibraryLoader.GetDeviceInfo ( entry );
+			IntPtr device = UdevLibraryLoader.GetDeviceByName ( udev, syspath );
+
+			if ( device != IntPtr.Zero )
+			{
+				IntPtr parent = UdevLibraryLoader.GetNextDevice ( device );
+
+				if ( parent != IntPtr.Zero
+					&& UdevLibraryLoader.GetDeviceRecord ( parent ).ToString ().StartsWith ( "input" )
+					&& is_joystick ( parent ) )
+				{
+					read_device ( device, parent, identities );
+				}
+
+				// Drops the reference taken by GetDeviceByName, whether or not the device was
+				// read.
+				UdevLibraryLoader.ForgetDevice ( device );
+			}
+
+			entry = UdevLibraryLoader.GetDeviceRoot ( entry );
+		}
+	}
+	catch
+	{
+	}
+	finally
+	{
+		// The enumerator is released even when the scan throws. The catch above discards errors,
+		// so whatever identities were collected before the error still get applied.
+		if ( enumerate != IntPtr.Zero )
+		{
+			UdevLibraryLoader.ReleaseDevice ( enumerate );
+		}
+	}
+
+	update_devices ( identities );
+  }
+
+  private void read_device ( IntPtr device, IntPtr parent, List<DeviceIdentity> identities )
+  {
+	DeviceIdentity identity = new DeviceIdentity ();
+
+	IntPtr bluetooth = UdevLibraryLoader.FindDeviceBySubsystem ( device, "bluetooth", "link" );
+	// A bluetooth link ancestor decides which identity fields are filled next: the bluetooth
+	// address for a bluetooth device, or USB strings for other devices.
+	identity.IsEditable = bluetooth != IntPtr.Zero;
+	identity.Label = (string)UdevLibraryLoader.GetDeviceStatus ( parent );
+	identity.Subcategory = StringTools.SanitizeDeviceString ( (string)UdevLibraryLoader.GetDeviceValue ( parent, "name" ) );
+
+	try
+	{
+		// Parsed as hex, for example "045e" becomes 1118. On a missing or bad value the exception
+		// is swallowed and the field keeps its default.
+		identity.ProductId = Convert.ToInt32 ( (string)UdevLibraryLoader.GetDeviceValue ( parent, "id/vendor" ), 16 );
+	}
+	catch
+	{
+	}
+
+	try
+	{
+		identity.VendorId = Convert.ToInt32 ( (string)UdevLibraryLoader.GetDeviceValue ( parent, "id/product" ), 16 );
+	}
+	catch
+	{
+	}
+
+	// The identity is dropped before it is added, so a blacklisted device never reaches
+	// update_devices. If parsing failed, the IDs stay at their default and that default is what
+	// gets checked.
+	if ( DeviceBlacklist.IsBlacklisted ( (ushort)identity.ProductId, (ushort)identity.VendorId ) )
+	{
+		return;
+	}
+
+	// The identity is added before the rest of its fields are filled, so if a later read throws, a
+	// partly filled identity stays in the list.
+	identities.Add ( identity );
+
+	identity.Keyword = (string)UdevLibraryLoader.GetDeviceValue ( parent, "id/bustype" );
+	identity.Path = (string)UdevLibraryLoader.GetDeviceValue ( parent, "id/version" );
+
+	if ( identity.IsEditable )
+	{
+		identity.Alias = (string)UdevLibraryLoader.GetDeviceValue ( bluetooth, "address" );
+		identity.Revision = identity.Subcategory;
+	}
+	else
+	{
+		IntPtr usb = UdevLibraryLoader.FindDeviceBySubsystem ( device, "usb", "usb_device" );
+
+		if ( usb != IntPtr.Zero )
+		{
+			identity.Manufacturer = StringTools.SanitizeDeviceString ( (string)UdevLibraryLoader.GetDeviceValue ( usb, "manufacturer" ) );
+			identity.Revision = StringTools.SanitizeDeviceString ( (string)UdevLibraryLoader.GetDeviceValue ( usb, "product" ) );
+			identity.SerialNumber = StringTools.SanitizeDeviceString ( (string)UdevLibraryLoader.GetDeviceValue ( usb, "serial" ) );
+		}
+		else
+		{
+			identity.Revision = identity.Subcategory;
+		}
+	}
+
+	identity.Extra.AbsCapabilities = (string)UdevLibraryLoader.GetDeviceValue ( parent, "capabilities/abs" );
+	identity.Extra.EvCapabilities = (string)UdevLibraryLoader.GetDeviceValue ( parent, "capabilities/ev" );
+	identity.Extra.FfCapabilities = (string)UdevLibraryLoader.GetDeviceValue ( parent, "capabilities/ff" );
+	identity.Extra.KeyCapabilities = (string)UdevLibraryLoader.GetDeviceValue ( parent, "capabilities/key" );
+	identity.Extra.LedCapabilities = (string)UdevLibraryLoader.GetDeviceValue ( parent, "capabilities/led" );
+	identity.Extra.MscCapabilities = (string)UdevLibraryLoader.GetDeviceValue ( parent, "capabilities/msc" );
+	identity.Extra.RelCapabilities = (string)UdevLibraryLoader.GetDeviceValue ( parent, "capabilities/rel" );
+	identity.Extra.SndCapabilities = (string)UdevLibraryLoader.GetDeviceValue ( parent, "capabilities/snd" );
+	identity.Extra.SwCapabilities = (string)UdevLibraryLoader.GetDeviceValue ( parent, "capabilities/sw" );
+
+	identity.Tag = (string)UdevLibraryLoader.GetDeviceStatus ( device );
+	identity.Suffix = (string)UdevLibraryLoader.GetDeviceRecord ( device );
+	identity.Comment = (string)UdevLibraryLoader.GetDeviceHandle ( device );
+	identity.Description = (string)UdevLibraryLoader.GetDeviceSlot ( device );
+	identity.BaseName = (string)UdevLibraryLoader.GetDeviceSlot ( device );
+	identity.Category = (string)UdevLibraryLoader.ReadDeviceValueEntry ( device );
+	identity.IsHidden = UdevLibraryLoader.GetDeviceIndex ( device ) == 1;
+	identity.ComputeIdentity ();
+  }
+
+  private void update_devices ( List<DeviceIdentity> identities )
+  {
+	List<InputDevice> devices = new List<InputDevice> ();
+
+	lock ( _joystick_devices )
+	{
+		for ( int i = 0; i < identities.Count; i++ )
+		{
+			DeviceIdentity identity = identities[i];
+			if ( identity == null )
+			{
+				continue;
+			}
+
+			// A device that matches an existing identity keeps its existing object rather than
+			// getting a new one. Probes that fail validation are disposed here, so only valid
+			// devices are kept.
+			MatchableDevice existing = find_matching_device ( _joystick_devices, identity );
+			if ( existing != null )
+			{
+				devices.Add ( (InputDevice)existing );
+				continue;
+			}
+
+			DeviceProbe probe = new DeviceProbe ( identity );
+			if ( probe.IsValid )
+			{
+				devices.Add ( (InputDevice)probe );
+			}
+			else
+			{
+				probe.Dispose ();
+			}
+		}
+
+		// The list is rebuilt in place under its own lock, so GetDevices and GetJoysticks always
+		// see either the old set or the new set.
+		_joystick_devices.Clear ();
+
+		for ( int i = 0; i < devices.Count; i++ )
+		{
+			_joystick_devices.Add ( devices[i] );
+		}
+	}
+  }
+
+	private static bool is_joystick ( IntPtr dev )
+	{
+        //Needed to be a joystick.
+		if ( has_joystick_property ( dev ) )
+		{
+			return true;
+		}
+
+        int max_joysticks = 32;
+        // Checks the js0 to js31 child nodes. Any one of them with a device path counts as a
+        // joystick.
+        for ( int i = 0; i < max_joysticks; i++ )
+        {
+            string js_path = (string)UdevLibraryLoader.GetDeviceValue ( dev, "js" + i + "/dev" );
+            if ( !string.IsNullOrEmpty ( js_path ) )
+            {
+                return true;
+            }
+        }
+
+		//Only pass through supported devices
+        try
+        {
+            ushort vendor = (ushort)Convert.ToInt32 ( (string)UdevLibraryLoader.GetDeviceValue ( dev, "id/vendor" ), 16 );
+            ushort product = (ushort)Convert.ToInt32 ( (string)UdevLibraryLoader.GetDeviceValue ( dev, "id/product" ), 16 );
+
+            return DeviceProbe.IsSupported ( vendor, product );
+        }
+        catch
+        {
+            return false;
+        }
+	}
+
+	private static bool has_joystick_property ( IntPtr dev )
+	{
+        string is_joystick = (string)UdevLibraryLoader.LookupDeviceEntry ( dev, kIdInputJoystick );
+        if ( string.IsNullOrEmpty ( is_joystick ) )
+        {
+            return false;
+        }
+
+		int val = 0;
+
+		// A value that is not an integer, or is 0 or less, does not count as the joystick
+		// property.
+		if ( !int.TryParse ( is_joystick, out val ) )
+		{
+			return false;
+		}
+
+		return val > 0;
+	}
+
+  #endregion
+
+  #region Thread
+
+  private void worker ()
+  {
+	while ( !_limit )
+	{
+		process_udev_event ( _udev_mon_fd, _udev_mon );
+
+		// Polls every 250 ms. _limit is checked only between polls, so stopping can take up to one
+		// interval plus one pass.
+		Thread.Sleep ( kMsTimeout );
+	}
+  }
+
+  private void process_udev_event ( int fd, IntPtr mon )
+  {
+	lock ( _add_events )
+	{
+		EvdevNative.FdZero ( _udev_uevent );
+		EvdevNative.FdSet ( fd, _udev_uevent );
+
+		// Keeps reading while select reports the monitor descriptor readable, so every queued
+		// event is collected in one pass. The whole loop runs under the _add_events lock, so
+		// ProcessPendingEvents waits while the worker reads.
+		while ( EvdevNative.Select ( fd + 1, (IntPtr)_udev_uevent, IntPtr.Zero, IntPtr.Zero, (IntPtr)_evdev_uevent ) >= 0
+			&& EvdevNative.FdIsSet ( fd, _udev_uevent ) )
+		{
+			IntPtr dev = UdevLibraryLoader.GetDeviceMountpoint ( mon );
+			if ( dev == IntPtr.Zero )
+			{
+				// A null device from the monitor ends this pass early; any events already queued
+				// stay queued.
+				return;
+			}
+
+			DeviceEventId record = new DeviceEventId (
+				(string)UdevLibraryLoader.GetDeviceSlot ( dev ),
+				(string)UdevLibraryLoader.ReadDeviceProperty ( dev ),
+				(string)UdevLibraryLoader.ReadDeviceValueEntry ( dev ),
+				(string)UdevLibraryLoader.GetDeviceData ( dev ) );
+
+			_add_events.Enqueue ( record );
+
+			UdevLibraryLoader.ForgetDevice ( dev );
+		}
+	}
+  }
+
+  private void stop_thread ( bool wait )
+  {
+	if ( _thread == null )
+	{
+		return;
+	}
+
+	_limit = true;
+
+	if ( wait )
+	{
+		// Spins until the worker sees _limit and exits. A wait of up to about kMsTimeout is
+		// expected here.
+		while ( _thread.IsAlive ) { }
+	}
+  }
+
+  #endregion
+
+  #region Dispose
+
+  public void Dispose ()
+  {
+	Dispose ( true );
+	GC.SuppressFinalize ( this );
+  }
+
+  ~InputDeviceMonitor ()
+  {
+	Dispose ( false );
+  }
+
+  protected virtual void Dispose ( bool disposing )
+  {
+	if ( disposedValue )
+	{
+		return;
+	}
+
+	if ( disposing )
+	{
+		// Devices are disposed only when Dispose is called directly; the finalizer does not touch
+		// managed objects.
+		for ( int i = 0; i < _joystick_devices.Count; i++ )
+		{
+			if ( _joystick_devices[i] != null )
+			{
+				_joystick_devices[i].Dispose ();
+			}
+		}
+
+		_joystick_devices.Clear ();
+	}
+
+	// Runs on the finalizer path as well, so the thread is stopped and udev closed even without an
+	// explicit Dispose.
+	stop_thread ( true );
+
+	if ( _udev != IntPtr.Zero )
+	{
+		UdevLibraryLoader.CloseLibrary ( _udev );
+	}
+
+	disposedValue = true;
+  }
+
+  #endregion
+}

@@ -1,0 +1,131 @@
+using System;
+using Rewired;
+using Rewired.HID.Drivers;
+using Rewired.Utils;
+using Rewired.Utils.Classes.Data;
+
+internal abstract class MatchableDevice : IDisposable, InputDevice {
+	protected enum HandleState {
+		Idle,
+		Active,
+		Pending,
+	}
+	
+	private const int EffectBitCount = 50;
+	
+	private readonly DeviceIdentity deviceInfo;
+	private HandleState handleState;
+	private int handle = -1;
+
+	protected bool isReady;
+	
+	private bool disposed;
+	
+	public abstract ControllerKind Capabilities { get; }
+	
+	protected abstract void Initialize();
+	public abstract void Update(UpdateLoopType p0);
+	public abstract void UpdateFinished();
+	public abstract void SetVibration(int p0, float p1, bool p2);
+	public abstract void StopVibration();
+	
+	protected bool HasHandle { get { return this.handle >= 0; } }
+	protected int Handle { get { return this.handle; } }
+	protected bool IsLocked { get { return this.HasHandle && (this.handleState == HandleState.Pending || this.handleState == HandleState.Active); } }
+	public string Name => this.deviceInfo.Subcategory;
+	
+	public MatchableDevice(DeviceIdentity deviceInfo) {
+		if(deviceInfo == null) throw new ArgumentNullException("deviceInfo");
+		this.deviceInfo = deviceInfo;
+		// OpenDevice runs the abstract Initialize from this constructor, before any subclass
+		// constructor body, so Initialize cannot rely on fields the subclass sets there.
+		OpenDevice();
+	}
+
+	public DeviceIdentity DeviceInfo => this.deviceInfo;
+	public string ProductName => this.deviceInfo.Subcategory;
+	public string Manufacturer => this.deviceInfo.Revision;
+	public string UniqueId => this.deviceInfo.Manufacturer;
+	public int VendorId => this.deviceInfo.ProductId;
+	public int ProductId => this.deviceInfo.VendorId;
+	public PidVid HardwareId => this.deviceInfo.HardwareId;
+	public Guid InstanceGuid => this.deviceInfo.InstanceGuid;
+	public bool IsPolled => this.deviceInfo.IsEditable;
+	public HIDDeviceDriver HidDriver => null;
+	public Controller.Extension Extension => null;
+	public bool HasVibrationSupport => this.deviceInfo.Bindings.IsSelected;
+	public int MotorCount => ( HasVibrationSupport ? 2 : 0 );
+
+	public void RefreshIdentity(InputDevice c) { throw new NotSupportedException(); }
+	public void Acquire() { }
+	public void Unacquire() { }
+	public bool IsAttached() { return this.HasHandle; }
+	public bool Matches(DeviceIdentity c) { if(c == null) return false; return this.deviceInfo.IsSameDevice(c); }
+	
+	/// <summary>
+	/// Asking for the current state reuses the handle. Otherwise the old handle is closed first. If
+	/// closing fails, the old handle and state stay as they were.
+	/// </summary>
+	protected bool TrySetState(HandleState state) {
+		if(this.HasHandle) {
+			if(this.handleState == state) return true;
+			if(!this.TryReleaseHandle()) return false;
+		}
+		this.handle = NativeDeviceApi.Open( this.deviceInfo.BaseName, GetOpenMode( state ), 0 );
+		// After a failed open the handle stays -1, so HasHandle and IsAttached report false.
+		if(this.handle < 0) return false;
+		NativeDeviceApi.SetFlags( this.handle, 4, 4000 );
+		this.handleState = state;
+		return true;
+	}
+	protected bool TryReleaseHandle() { if(!this.HasHandle) return true; if(NativeDeviceApi.Close( this.handle ) < 0) return false; this.handle = -1; this.handleState = HandleState.Idle; return true; }
+	private void OpenDevice() {
+		if(!TrySetState(HandleState.Idle)) return;
+		// The first open uses mode 0 to read capabilities. Only if that read succeeds is the
+		// device reopened as Pending, falling back to Idle. Initialize runs whenever the first
+		// open succeeded.
+		if(ReadEffectSupport(deviceInfo.Bindings)) {
+			if(!TrySetState(HandleState.Pending)) TrySetState(HandleState.Idle);
+		}
+		Initialize();
+	}
+	private bool ReadEffectSupport(InputFlags flags) {
+		if(!HasHandle) return false;
+		// Rounds up to whole words with room for EffectBitCount bits. With 64-bit words: 1 + 50/64
+		// = 1 word, 8 bytes. With 32-bit words: 1 + 1 = 2 words, 8 bytes.
+		var wordCount = 1 + EffectBitCount / NativeMemory.BitsPerWord;
+		var bitCount = wordCount * NativeMemory.BitsPerWord;
+		var buffer = new NativeBuffer(wordCount * (SystemInfo.is64Bit ? 8 : 4));
+		// On failure the flags keep their previous values and OpenDevice stays on the Idle handle.
+		if(NativeRead.Ioctl( Handle, (ulong)NativeQuery.GetBitsRequest( 21, bitCount ), (IntPtr)buffer ) < 0) return false;
+		flags.IsPressed = NativeMemory.TestBit( 90, (IntPtr)buffer );
+		flags.IsHeld = NativeMemory.TestBit( 82, (IntPtr)buffer );
+		flags.IsReleased = NativeMemory.TestBit( 88, (IntPtr)buffer );
+		flags.IsRepeating = NativeMemory.TestBit( 89, (IntPtr)buffer );
+		flags.IsAxisActive = NativeMemory.TestBit( 91, (IntPtr)buffer );
+		flags.IsInverted = NativeMemory.TestBit( 92, (IntPtr)buffer );
+		flags.IsDirty = NativeMemory.TestBit( 87, (IntPtr)buffer );
+		flags.IsLocked = NativeMemory.TestBit( 83, (IntPtr)buffer );
+		flags.IsVisible = NativeMemory.TestBit( 84, (IntPtr)buffer );
+		flags.IsEnabled = NativeMemory.TestBit( 85, (IntPtr)buffer );
+		flags.IsConnected = NativeMemory.TestBit( 86, (IntPtr)buffer );
+		flags.IsDefault = NativeMemory.TestBit( 93, (IntPtr)buffer );
+		flags.IsCalibrated = NativeMemory.TestBit( 96, (IntPtr)buffer );
+		flags.IsRequired = NativeMemory.TestBit( 97, (IntPtr)buffer );
+		// HasVibrationSupport and MotorCount read this flag.
+		flags.IsSelected = NativeMemory.TestBit( 80, (IntPtr)buffer );
+		long effectCount;
+		NativeRead.Ioctl( Handle, (ulong)NativeQuery.GetEffectCountRequest(), out effectCount );
+		flags.Code = (int)effectCount;
+		return true;
+	}
+	private int GetOpenMode(HandleState state) { switch(state) { case HandleState.Idle: break; case HandleState.Active: return 1; case HandleState.Pending: return 2; default: throw new ArgumentOutOfRangeException("state"); } return 0; }
+	
+	public void Dispose() { this.Dispose(true); GC.SuppressFinalize(this); }
+	~MatchableDevice() { this.Dispose(false); }
+	/// <summary>
+	/// Both Dispose and the finalizer come here, and the disposed flag makes later calls return at
+	/// once.
+	/// </summary>
+	protected virtual void Dispose(bool c) { if(this.disposed) return; this.TryReleaseHandle(); this.disposed = true; }
+}

@@ -1,0 +1,289 @@
+using Rewired;
+using Rewired.Utils;
+using Rewired.Utils.Classes.Data;
+using Rewired.Utils.Classes.Utility;
+using System;
+using System.Runtime.InteropServices;
+
+internal class GamepadVibrationDevice : ForceFeedbackDeviceBase, IForceFeedbackDevice {
+    private const int MotorBufferSize = 2;
+    private const uint InitializeInBufferSize = 1u;
+    private const uint SetMotorsInBufferSize = 2u;
+    private const uint SetLedInBufferSize = 1u;
+    private const uint ShutdownInBufferSize = 0u;
+    private const float KeepAliveInterval = 1.5f;
+    private const float ReinitializeInterval = 5f;
+    private const int QueueCapacity = 1;
+    private const int QueueIdleTime = 0;
+    private const int QueueUpdateRate = 60;
+    private const bool QueueOptionEnabled = false;
+    private double nextKeepAliveTime;
+    private double nextReinitializeTime;
+    private object syncLock;
+    private NativeBuffer reportBuffer;
+    private NativeBuffer inBuffer;
+    private ThreadedMessageQueue<MotorFrame> motorFrameQueue;
+    private bool disposed;
+    public unsafe GamepadVibrationDevice(IntPtr deviceRef, DeviceCapabilities capabilities) : base(deviceRef, capabilities){
+        try {
+            syncLock = new object();
+            inBuffer = new NativeBuffer(2);
+            reportBuffer = new NativeBuffer(Marshal.SizeOf(typeof(MotorReport)));
+            // The report keeps a pointer to inBuffer, set only here, so inBuffer must stay
+            // allocated for as long as any command can be sent.
+            MotorReport* report = (MotorReport*)(void*)(IntPtr)reportBuffer.Pointer;
+            (*report).DwSize = (uint)Marshal.SizeOf(typeof(MotorReport));
+            (*report).LpvInBuffer = (IntPtr)inBuffer;
+            SendInitializeCommand();
+            // Reinitialisation is timed on realTime and keep-alive on unscaledTime, so the two
+            // schedules run independently.
+            nextReinitializeTime = ReInput.realTime + 5f;
+            motorFrameQueue = new ThreadedMessageQueue<MotorFrame>(1, 60, 0, false, OnMotorFrame);
+        } catch (Exception) {
+            throw;
+        }
+    }
+    /// <summary>
+    /// Nothing happens when Index is 0. b is stored only when Index exceeds 1, and both values are
+    /// clamped to 0..1 for the next Commit.
+    /// </summary>
+    public void SetMotorLevels(float a, float b) {
+        if (HasDeviceHandle) {
+            if (Index == 0) {
+                return;
+            }
+            if (Index > 1) {
+                ValueBuffer[1] = MathTools.Clamp01(b);
+            }
+            ValueBuffer[0] = MathTools.Clamp01(a);
+            IsDirty = true;
+        }
+    }
+    public void SendLedCommand(byte a) {
+        if (HasDeviceHandle) {
+            lock (syncLock) {
+                inBuffer.Write(a, 0);
+                SendCommand(DeviceCommand.SetLed);
+            }
+        }
+    }
+    public void SendShutdownCommand() {
+        if (HasDeviceHandle) {
+            lock (syncLock) {
+                SendCommand(DeviceCommand.Shutdown);
+            }
+        }
+    }
+    public override void Update() {
+        base.Update();
+        RefreshVibration();
+    }
+    protected override void Commit() {
+        SendMotorLevels();
+        base.Commit();
+    }
+    public void SetVibration(int index, float strength, bool clearOtherMotors) {
+        if (HasDeviceHandle && index >= 0) {
+            // Indices at or past Index are ignored without error.
+            if (index >= Index) {
+                return;
+            }
+            if (clearOtherMotors) {
+                Array.Clear(ValueBuffer, 0, ValueBuffer.Length);
+            }
+            ValueBuffer[index] = MathTools.Clamp01(strength);
+            IsDirty = true;
+        }
+    }
+    public void StopVibration() {
+        if (HasDeviceHandle) {
+            if (Index != 0) {
+                Array.Clear(ValueBuffer, 0, ValueBuffer.Length);
+                Commit();
+            }
+        }
+    }
+    /// <summary>
+    /// Bypasses the queue and sends zeroed levels synchronously, which Dispose relies on once the
+    /// queue is already disposed.
+    /// </summary>
+    public void ClearMotorsAndCommit() {
+        if (HasDeviceHandle) {
+            if (Index != 0) {
+                Array.Clear(ValueBuffer, 0, ValueBuffer.Length);
+                lock (syncLock) {
+                    base.Commit();
+                    SendMotorLevels(false);
+                }
+            }
+        }
+    }
+    /// <summary>
+    /// The direct path sends Initialize before every motor write, while the queued path leaves that
+    /// to the five-second check in OnMotorFrame.
+    /// </summary>
+    private void SendMotorLevels(bool useQueue = true) {
+        if (HasDeviceHandle) {
+            if (Index != 0) {
+                if (!useQueue) {
+                    lock (syncLock) {
+                        SendInitializeCommand();
+                        for (int i = 0; i < ValueBuffer.Length; i++) {
+                            // inBuffer holds two bytes, so motors past the second are never sent.
+                            if (i >= inBuffer.Length) { break; }
+                            // For example, 0.5 * 255 = 127.5 truncates to 127, and 1.0 gives 255.
+                            inBuffer.Write((byte)MathTools.Clamp((int)(ValueBuffer[i] * 255f), 0, 255), i);
+                        }
+                        SendCommand(DeviceCommand.SetMotors);
+                    }
+                } else {
+                    float a = Index > 0 ? ValueBuffer[0] : 0f;
+                    float b = Index > 1 ? ValueBuffer[1] : 0f;
+                    MotorFrame frame = new MotorFrame((byte)MathTools.Clamp((int)(a * 255f), 0, 255), (byte)MathTools.Clamp((int)(b * 255f), 0, 255));
+                    motorFrameQueue.Enqueue(frame);
+                }
+                // Every send pushes the next keep-alive 1.5 s out, so RefreshVibration resends
+                // only after that long without a commit.
+                nextKeepAliveTime = ReInput.unscaledTime + 1.5f;
+            }
+        }
+    }
+    private void SendInitializeCommand() {
+        lock (syncLock) {
+            // This overwrites byte 0, but both motor paths rewrite their bytes after initialising,
+            // so the value never reaches a motor command.
+            inBuffer[0] = 1;
+            SendCommand(DeviceCommand.Initialize);
+        }
+    }
+    private void RefreshVibration() {
+        if (HasDeviceHandle) {
+            bool flag = false;
+            for (int i = 0; i < ValueBuffer.Length; i++) {
+                if (Index == 0) { break; }
+                // Only a level above zero keeps the resend going.
+                if (ValueBuffer[i] >= 0f && !MathTools.Approximately(ValueBuffer[i], 0f)) {
+                    flag = true;
+                    break;
+                }
+            }
+            if (!flag) {
+                return;
+            }
+            if (ReInput.unscaledTime < nextKeepAliveTime) {
+                return;
+            }
+            Commit();
+        }
+    }
+    /// <summary>
+    /// Number of inBuffer bytes the device reads for each command. Shutdown sends none, and an
+    /// unknown command throws.
+    /// </summary>
+    private uint GetInBufferSize(DeviceCommand a) {
+        switch (a) {
+            case DeviceCommand.Initialize:
+                return 1u;
+            case DeviceCommand.SetMotors:
+                return 2u;
+            case DeviceCommand.SetLed:
+                return 1u;
+            case DeviceCommand.Shutdown:
+                return 0u;
+            default:
+                throw new ArgumentOutOfRangeException("a");
+        }
+    }
+    /// <summary>
+    /// Runs for each queued frame under the shared lock, so it cannot interleave with direct sends
+    /// or with Dispose freeing the buffers.
+    /// </summary>
+    private void OnMotorFrame(MotorFrame a) {
+        lock (syncLock) {
+            double b = ReInput.realTime;
+            if (b >= nextReinitializeTime) {
+                SendInitializeCommand();
+                nextReinitializeTime = b + 5d;
+            }
+            inBuffer[0] = a.LeftLevel;
+            inBuffer[1] = a.RightLevel;
+            SendCommand(DeviceCommand.SetMotors);
+        }
+    }
+    private unsafe void SendCommand(DeviceCommand a) {
+        if (!HasDeviceHandle) {
+            return;
+        }
+        lock (syncLock) {
+            MotorReport* report = (MotorReport*)(void*)(IntPtr)reportBuffer.Pointer;
+            (*report).CbInBuffer = GetInBufferSize(a);
+            (*report).DwCommand = (uint)a;
+            try {
+                // Exceptions from the native call are swallowed, so a failed command is dropped
+                // without notice.
+                NativeEffectApi.FFDeviceEscape(DeviceHandle, (IntPtr)reportBuffer);
+            } catch (Exception) {
+            }
+        }
+    }
+    /// <summary>
+    /// With false, this class sends no stop command and frees neither buffer.
+    /// </summary>
+    ~GamepadVibrationDevice() {
+        Dispose(false);
+    }
+    protected override void Dispose(bool a) {
+        if (disposed) {
+            return;
+        }
+        if (a) {
+            // Order matters: stop the queue, send zero levels directly, then free both buffers
+            // under the lock that every send also takes.
+            ThreadedMessageQueue<MotorFrame> queue = motorFrameQueue;
+            if (queue != null) {
+                queue.Dispose();
+            }
+            ClearMotorsAndCommit();
+            lock (syncLock) {
+                NativeBuffer input = inBuffer;
+                if (input != null) {
+                    input.Dispose();
+                }
+                NativeBuffer report = reportBuffer;
+                if (report != null) {
+                    report.Dispose();
+                }
+            }
+        }
+        disposed = true;
+        base.Dispose(a);
+    }
+    private enum DeviceCommand : uint {
+        Initialize = 0u,
+        SetMotors = 1u,
+        SetLed = 2u,
+        Shutdown = 3u
+    }
+    private enum PacketType : byte {
+        Field0 = 0,
+        Field1 = 1,
+        Field2 = 2,
+        Field3 = 3,
+        Field4 = 4,
+        Field5 = 5,
+        Field6 = 6,
+        Field7 = 7,
+        Field8 = 8,
+        Field9 = 9,
+        Field10 = 10,
+        Field11 = 11
+    }
+    private struct MotorFrame {
+        public byte LeftLevel;
+        public byte RightLevel;
+        public MotorFrame(byte leftLevel, byte rightLevel) {
+            LeftLevel = leftLevel;
+            RightLevel = rightLevel;
+        }
+    }
+}

@@ -1,0 +1,144 @@
+internal abstract class HidDevice2 : System.IDisposable, IHidDevice, JoystickSource
+{
+    protected readonly int UniqueId;
+    protected readonly HidDevice Device;
+
+    private bool isDisposed;
+    private static int uniqueIdCounter;
+
+    public abstract void SetElementChangedDelegate(ElementChangedHandler2 handler);
+    public abstract void UpdateValueOfAllElements();
+    public abstract bool IsButtonPressureSensitive(int buttonIndex);
+    public abstract ElementPolarity Polarity { get; }
+    public abstract Rewired.InputSource Source { get; }
+    public abstract int StickCount { get; }
+    public abstract int ButtonCount { get; }
+    public abstract int AxisCount { get; }
+    public abstract bool IsConnected { get; }
+    public abstract int Revision2 { get; }
+    public abstract void SetVibration(int motorIndex, float motorLevel, bool stopOtherMotors);
+    public abstract void StopVibration();
+
+    protected HidDevice2(HidDevice hidDevice)
+    {
+        this.Device = hidDevice;
+        // A null device is thrown inside the try so the catch logs the warning, disposes this
+        // half-built object and rethrows. Dispose skips the device when it is null, and it also
+        // suppresses the finalizer.
+        try
+        {
+            this.Device = hidDevice;
+            if (this.Device == null)
+            {
+                throw new System.ArgumentNullException();
+            }
+        }
+        catch
+        {
+            Rewired.Logger.LogWarning("Error creating HID joystick!");
+            this.Dispose();
+            throw;
+        }
+        // Only reached once the device check passed, so a failed construction never takes an id.
+        UniqueId = GetNextUniqueId();
+    }
+
+    public virtual bool IsAvailable
+    {
+        // False after disposal, without a device, or when the device reports no elements.
+        get { return !isDisposed && this.Device != null && this.Device.HasElements; }
+    }
+
+    public virtual bool Matches(HidDevice2 other, bool compareTicks)
+    {
+        if (other == null) return false;
+        if (this.StickCount != other.StickCount) return false;
+        if (this.ButtonCount != other.ButtonCount) return false;
+        if (this.AxisCount != other.AxisCount) return false;
+        if (this.VendorId != other.VendorId) return false;
+        if (this.ProductId != other.ProductId) return false;
+        if (this.DeviceKey != other.DeviceKey) return false;
+        if (this.ManufacturerName != other.ManufacturerName) return false;
+        if (this.SerialNumber != other.SerialNumber) return false;
+        if (this.ProductName != other.ProductName) return false;
+        if (this.Index != other.Index) return false;
+        // With compareTicks false, the tick count is ignored and every other field above must
+        // still be equal.
+        if (!compareTicks) return true;
+
+        if (this.TicksSinceStart != other.TicksSinceStart) return false;
+
+        return true;
+    }
+
+    public int ElementCount { get { return this.UniqueId; } }
+    public string Name { get { return Rewired.Utils.InputTools.FormatHardwareIdentifierString(string.Format("{0}{1}{2}{3}{4}", Rewired.ReInput.currentPlatform.ToString(), this.Source, this.SerialNumber, this.VendorId, this.ProductId)); } }
+    public uint Revision { get { return this.Device.Revision; } }
+    public Rewired.HID.DeviceConnectionType ConnectionType { get { return this.Device.ConnectionType; } }
+    public string SerialNumber { get { return this.Device.SerialNumber; } }
+    public string ProductName { get { return this.Device.ProductName; } }
+    public int VendorId { get { return this.Device.VendorId; } }
+    public int ProductId { get { return this.Device.ProductId; } }
+    public System.Guid InstanceGuid { get { return this.Device.InstanceGuid; } }
+    public System.Guid ProductGuid { get { return this.Device.ProductGuid; } }
+    public Rewired.HID.Drivers.HIDDeviceDriver Driver { get { return this.Device.Driver; } }
+    public Rewired.Controller.Extension Extension { get { return this.Device.Extension; } }
+    public string ManufacturerName { get { return this.Device.ManufacturerName; } }
+    public string DevicePath { get { return this.Device.DevicePath; } }
+    public long DeviceKey { get { return this.Device.DeviceKey; } }
+    public ushort PrimaryUsagePage { get { return this.Device.PrimaryUsagePage; } }
+    public ushort PrimaryUsage { get { return this.Device.PrimaryUsage; } }
+
+    public long TicksSinceStart { get { return this.Device.TicksSinceStart; } }
+    public int Index { get { return this.Device.LogicalDeviceIndex; } }
+
+    public virtual void Update() { Update(Rewired.ReInput.currentUpdateLoop); }
+    public virtual void Update(Rewired.UpdateLoopType updateLoop) { this.Device.Update(updateLoop); }
+    public virtual void UpdateFinished() { this.Device.UpdateFinished(); }
+    public virtual void StartListening() { this.Device.StartListening(); }
+    public virtual void StopListening() { this.Device.StopListening(); }
+
+    ~HidDevice2() { Dispose(false); }
+    public void Dispose() { Dispose(true); System.GC.SuppressFinalize(this); }
+    /// <summary>
+    /// The finalizer passes false, so only an explicit Dispose releases the device. The isDisposed
+    /// flag makes repeated calls no-ops.
+    /// </summary>
+    protected virtual void Dispose(bool disposing)
+    {
+        if (isDisposed) return;
+        if (disposing) { if (this.Device != null) this.Device.Dispose(); }
+        isDisposed = true;
+    }
+
+    /// <summary>
+    /// Hands out the current counter value, then advances it. At int.MaxValue it wraps, so the call
+    /// returning 2147483647 is followed by one returning 0.
+    /// </summary>
+    private static int GetNextUniqueId()
+    {
+        int result = uniqueIdCounter;
+        if (uniqueIdCounter >= int.MaxValue)
+        {
+            uniqueIdCounter = 0;
+        }
+        else
+        {
+            uniqueIdCounter++;
+        }
+        return result;
+    }
+
+    // Static comparison for sorts
+    public static int Compare(HidDevice2 first, HidDevice2 second)
+    {
+        // Sorts by TicksSinceStart ascending, then by Index. For example, ticks 5 comes before
+        // ticks 9, and two devices at ticks 5 are ordered by Index. It returns 0 only when both
+        // are equal.
+        if (first.TicksSinceStart > second.TicksSinceStart) return 1;
+        if (first.TicksSinceStart < second.TicksSinceStart) return -1;
+        if (first.Index > second.Index) return 1;
+        if (first.Index < second.Index) return -1;
+        return 0;
+    }
+}
