@@ -1,7 +1,7 @@
 namespace Rewired
 {
     /// <summary>The scene component: Awake initialises the library once, Update ticks it.</summary>
-    public class InputManager
+    public class InputManager : UnityEngine.MonoBehaviour
     {
         void Awake()
         {

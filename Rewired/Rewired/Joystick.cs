@@ -1,27 +1,46 @@
+using System;
+using Rewired.Interfaces;
+
 namespace Rewired
 {
     /// <summary>A joystick the platform layer reported; its values are filled each tick.</summary>
     public sealed class Joystick
     {
-        float[] _axisValues;
-        bool[] _buttonValues;
+        readonly IInputManagerJoystick _source;
+        readonly ControllerDataUpdater _data;
 
         public int id { get; private set; }
         public string name { get; private set; }
         public CalibrationMap calibrationMap { get; private set; }
 
-        internal Joystick(int id, string name, int axisCount, int buttonCount)
+        internal Joystick(BridgedController controller)
         {
-            this.id = id;
-            this.name = name;
-            _axisValues = new float[axisCount];
-            _buttonValues = new bool[buttonCount];
-            calibrationMap = new CalibrationMap(axisCount);
+            _source = controller.sourceJoystick;
+            id = _source.rewiredId;
+            name = _source.name;
+            _data = new ControllerDataUpdater(controller.axisCount, controller.buttonCount);
+            calibrationMap = new CalibrationMap(controller.axisCount);
+        }
+
+        internal void UpdateData(Action<int, ControllerDataUpdater> update)
+        {
+            update(_source.inputManagerId, _data);
         }
 
         internal float GetAxisRaw(int index)
         {
-            return index < _axisValues.Length ? _axisValues[index] : 0f;
+            return index < _data.axisCount ? _data.axisValues[index] : 0f;
+        }
+
+        /// <summary>Sets one motor's vibration level (0..1) on the device.</summary>
+        public void SetVibration(int motorIndex, float level)
+        {
+            _source.SetVibration(level, motorIndex);
+        }
+
+        public void StopVibration()
+        {
+            _source.StopVibration();
         }
     }
 }
