@@ -41,7 +41,7 @@ namespace UnityEngine {
         public static int frameCount { get { return (int)Math.Round(unscaledTime / fixedDeltaTime); } }
     }
 
-    public enum KeyCode { None, Escape, Space, W, S, A, D, F12, Plus, Minus, KeypadPlus, KeypadMinus }
+    public enum KeyCode { None, Escape, Space, W, S, A, D, F12, Plus, Minus, Equals, KeypadPlus, KeypadMinus }
 
     public class Gyroscope {
         public bool enabled { get; set; }
