@@ -74,15 +74,15 @@ internal class DeviceIdentity {
 	}
 
 	public class ExtraInfo {
-		public string Caption;
-		public string Summary;
-		public string Notes;
-		public string Origin;
-		public string Location;
-		public string Owner;
-		public string Region;
-		public string Status;
-		public string Version;
+		public string AbsCapabilities;
+		public string EvCapabilities;
+		public string FfCapabilities;
+		public string KeyCapabilities;
+		public string LedCapabilities;
+		public string MscCapabilities;
+		public string RelCapabilities;
+		public string SndCapabilities;
+		public string SwCapabilities;
 
 		public ExtraInfo() {
 		}

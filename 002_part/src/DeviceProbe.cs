@@ -83,9 +83,9 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 		}
 	}
 
-	public int AxisCount => buttonCount;
+	public int AxisCount => axisCount;
 
-	public int ButtonCount => axisCount;
+	public int ButtonCount => buttonCount;
 
 	public int HatCount => hatCount;
 
@@ -346,7 +346,7 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 		{
 			return 0;
 		}
-		return axes[index].RawValue;
+		return axes[index].CurrentValue;
 	}
 
 	public bool GetButtonValue(int index)
@@ -553,7 +553,7 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 			int min;
 			int max;
 			Rewired.HID.SpecialDevices.GetRelativeAxisRanges((ushort)VendorId, (ushort)ProductId, out zeroPointValue, out min, out max);
-			return CalibratedAxis.CreateRelative(code, new RangeSpec(zeroPointValue, min, max, relativeToAbsoluteAxisEventTimeout));
+			return CalibratedAxis.CreateRelative(code, new RangeSpec(min, max, zeroPointValue, relativeToAbsoluteAxisEventTimeout));
 		}
 		return CalibratedAxis.Create(code);
 	}

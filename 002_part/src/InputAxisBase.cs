@@ -2,7 +2,7 @@
 /// Holds the integer reading for one key code. Subclasses decide how it is scaled.
 /// </summary>
 internal abstract class InputAxisBase {
-	public readonly int KeyCode;
+	public readonly int Code;
 	protected int RawValue;
 	protected bool Started;
 
@@ -12,13 +12,13 @@ internal abstract class InputAxisBase {
 		}
 	}
 
-	public bool IsStarted {
+	public bool WasActive {
 		get {
 			return this.Started;
 		}
 	}
 
 	public InputAxisBase(int keyCode) {
-		this.KeyCode = keyCode;
+		this.Code = keyCode;
 	}
 }

@@ -11,7 +11,7 @@ internal abstract class MatchableDevice : IDisposable, InputDevice {
 		Pending,
 	}
 	
-	private const int EffectBitCount = 50;
+	private const int EffectBitCount = 0x7f;
 	
 	private readonly DeviceIdentity deviceInfo;
 	private HandleState handleState;
@@ -91,13 +91,12 @@ internal abstract class MatchableDevice : IDisposable, InputDevice {
 	}
 	private bool ReadEffectSupport(InputFlags flags) {
 		if(!HasHandle) return false;
-		// Rounds up to whole words with room for EffectBitCount bits. With 64-bit words: 1 + 50/64
-		// = 1 word, 8 bytes. With 32-bit words: 1 + 1 = 2 words, 8 bytes.
+		// Rounds up to whole words with room for bits 0..EffectBitCount (FF_MAX). With 64-bit words:
+		// 1 + 127/64 = 2 words, 16 bytes. With 32-bit words: 1 + 3 = 4 words, 16 bytes.
 		var wordCount = 1 + EffectBitCount / NativeMemory.BitsPerWord;
-		var bitCount = wordCount * NativeMemory.BitsPerWord;
 		var buffer = new NativeBuffer(wordCount * (SystemInfo.is64Bit ? 8 : 4));
 		// On failure the flags keep their previous values and OpenDevice stays on the Idle handle.
-		if(NativeRead.Ioctl( Handle, (ulong)NativeQuery.GetBitsRequest( 21, bitCount ), (IntPtr)buffer ) < 0) return false;
+		if(NativeRead.Ioctl( Handle, (ulong)NativeQuery.GetBitsRequest( 21, buffer.Length ), (IntPtr)buffer ) < 0) return false;
 		flags.IsPressed = NativeMemory.TestBit( 90, (IntPtr)buffer );
 		flags.IsHeld = NativeMemory.TestBit( 82, (IntPtr)buffer );
 		flags.IsReleased = NativeMemory.TestBit( 88, (IntPtr)buffer );

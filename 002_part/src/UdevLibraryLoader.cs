@@ -381,6 +381,19 @@ internal static class UdevLibraryLoader {
         }
     }
 
+    public static int AddMatchSubsystem(IntPtr handle, string name) {
+        switch (activeBackend) {
+            case UdevBackendKind.Primary:
+                return PrimaryUdevBackend.AddMatchSubsystem(handle, name);
+            case UdevBackendKind.Secondary:
+                return SecondaryUdevBackend.AddMatchSubsystem(handle, name);
+            case UdevBackendKind.Fallback:
+                return FallbackUdevBackend.AddMatchSubsystem(handle, name);
+            default:
+                return -1;
+        }
+    }
+
     public static int GetDeviceSubsystem(IntPtr handle, string name) {
         switch (activeBackend) {
             case UdevBackendKind.Primary:
