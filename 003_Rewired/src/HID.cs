@@ -52,6 +52,9 @@ internal sealed class HidUsage {
     public bool Matches(ushort usagePage, ushort usageId) {
         return m_page == usagePage && m_usageId == usageId;
     }
+
+    public ushort Page { get { return m_page; } }
+    public ushort Id { get { return m_usageId; } }
 }
 
 // Class encapsulates a collection of HID elements.

@@ -75,7 +75,7 @@ internal sealed class HidDevice : IDisposable, IHidDevice {
             // that, so Dispose releases the service only if this retain was reached.
             IOKitObject.IOObjectRetain(deviceSvc);
             deviceServiceRetained = true;
-            deviceRef = IOHidNative.IOHIDDeviceCreate(CoreFoundation.DefaultAllocator, deviceSvc);
+            deviceRef = IOHidNative.IOHIDDeviceCreate(CoreFoundation.kCFAllocatorDefault, deviceSvc);
             if(deviceRef == IntPtr.Zero) throw new Exception();
             if(!( ReadDeviceInfo() )) throw new Exception();
             ReadConnectionType();
@@ -93,20 +93,20 @@ internal sealed class HidDevice : IDisposable, IHidDevice {
         pollState = 0;
 
         Int32 number;
-        // All four checks must hold before the serial prefix is examined. A nonzero
+        // All four checks must hold before the product prefix is examined. A nonzero
         // TicksSinceStart or any other vendor, product or manufacturer leaves logicalNumber at -1
         // and controllerType at its default.
         if(( TicksSinceStart == 0 ) && ( VendorId == 1118 ) && ( ProductId == 654 ) && ( string.Equals(Manufacturer, "Microsoft", StringComparison.OrdinalIgnoreCase) )) {
             SteamControllerType steamType = SteamControllerType.None;
-            if(SerialNumber.StartsWith("GamePad-", StringComparison.OrdinalIgnoreCase))
+            if(ProductName.StartsWith("GamePad-", StringComparison.OrdinalIgnoreCase))
                 steamType = SteamControllerType.GamePad;
-            else if(SerialNumber.StartsWith("StreamingGamePad-", StringComparison.OrdinalIgnoreCase))
+            else if(ProductName.StartsWith("StreamingGamePad-", StringComparison.OrdinalIgnoreCase))
                 steamType = SteamControllerType.StreamingGamePad;
 
             // The substring offsets equal the prefix lengths, 17 for "StreamingGamePad-" and 8 for
             // "GamePad-", so only the trailing digits are parsed; for example "StreamingGamePad-3"
             // yields 3. A non-numeric tail leaves the device unchanged.
-            if(( steamType != SteamControllerType.None ) && int.TryParse(SerialNumber.Substring(steamType == SteamControllerType.StreamingGamePad ? 17 : 8), out number)) {
+            if(( steamType != SteamControllerType.None ) && int.TryParse(ProductName.Substring(steamType == SteamControllerType.StreamingGamePad ? 17 : 8), out number)) {
                 logicalNumber = number;
                 controllerType = steamType;
                 // Each key is removed before it is added because Dictionary.Add throws on a
@@ -125,10 +125,10 @@ internal sealed class HidDevice : IDisposable, IHidDevice {
 
         // This runs after the property rewrite above, so a recognised streamed controller gets
         // GUIDs from the replaced VendorID, ProductID and Manufacturer values.
-        instanceGuid = MiscTools.CreateHIDProductGuid(VendorId, ProductId);
+        productGuid = MiscTools.CreateHIDProductGuid(VendorId, ProductId);
         // Null strings are replaced with empty ones so the concatenation stays stable.
         // logicalDeviceIndex is appended so two identical devices still hash to different GUIDs.
-        productGuid = MiscTools.CreateGuidHashSHA1((Manufacturer ?? string.Empty) + (SerialNumber ?? string.Empty) + VendorId + ProductId + (ManufacturerName ?? string.Empty) + DeviceKey  + (DevicePath ?? string.Empty) + logicalDeviceIndex);
+        instanceGuid = MiscTools.CreateGuidHashSHA1((Manufacturer ?? string.Empty) + (SerialNumber ?? string.Empty) + VendorId + ProductId + (ManufacturerName ?? string.Empty) + DeviceKey  + (DevicePath ?? string.Empty) + logicalDeviceIndex);
     }
 
     /// <summary>
@@ -195,7 +195,7 @@ internal sealed class HidDevice : IDisposable, IHidDevice {
         CfIndex length = (CfIndex)bufferLength;
         // length goes in as the buffer capacity and comes back as the size actually read, which is
         // why it is passed by ref.
-        try { int result = IOHidNative.IOHIDDeviceGetReport(deviceRef, reportType, (CfIndex)reportId, buffer, ref length); return ( result == 0 ) ? length.Value : 0; } catch { return 0; } finally { if(( openedHere )) Close(); }
+        try { int result = IOHidNative.IOHIDDeviceGetReport(deviceRef, reportType, (CfIndex)reportId, buffer, ref length); return ( result == 0 ) ? length.Int32Value : 0; } catch { return 0; } finally { if(( openedHere )) Close(); }
     }
 
     public Boolean WriteOutputReport(Rewired.HID.OutputReport report) {
@@ -226,7 +226,8 @@ internal sealed class HidDevice : IDisposable, IHidDevice {
     public UInt32 Revision { get { return deviceService; } }
     public DeviceConnectionType ConnectionType { get { return connectionType; } }
 
-    public String SerialNumber { get { string product = CollectionTools.GetDictionaryValueSafe<string>(properties, "Product"); return StringTools.SanitizeDeviceString(product); } }
+    public String SerialNumber { get { return StringTools.SanitizeDeviceString(CollectionTools.GetDictionaryValueSafe<string>(properties, "SerialNumber")); } }
+    public String ProductName { get { return StringTools.SanitizeDeviceString(CollectionTools.GetDictionaryValueSafe<string>(properties, "Product")); } }
     public String Manufacturer { get { return StringTools.SanitizeDeviceString(CollectionTools.GetDictionaryValueSafe<string>(properties, "Manufacturer")); } }
     public Int32 VendorId { get { return (int)CollectionTools.GetDictionaryValueSafe<long>(properties, "VendorID"); } }
     public Int32 ProductId { get { return (int)CollectionTools.GetDictionaryValueSafe<long>(properties, "ProductID"); } }
@@ -238,7 +239,7 @@ internal sealed class HidDevice : IDisposable, IHidDevice {
     public Rewired.Controller.Extension Extension { get { return extension; } set { extension = value; } }
 
     public Int64 TicksSinceStart { get { return CollectionTools.GetDictionaryValueSafe<long>(properties, "LocationID"); } }
-    public string ManufacturerName { get { return StringTools.SanitizeDeviceString(CollectionTools.GetDictionaryValueSafe<string>(properties, "SerialNumber")); } }
+    public string ManufacturerName { get { return StringTools.SanitizeDeviceString(CollectionTools.GetDictionaryValueSafe<string>(properties, "Manufacturer")); } }
     public string DevicePath { get { return StringTools.SanitizeDeviceString(CollectionTools.GetDictionaryValueSafe<string>(properties, "Transport")); } }
     public Int64 DeviceKey { get { return CollectionTools.GetDictionaryValueSafe<long>(properties, "VersionNumber"); } }
 

@@ -135,9 +135,9 @@ internal static class HidDeviceInfoReader {
 				long size = (long)CoreFoundation.CFNumberGetByteSize(obj);
 				long value;
 				if(size == 4) {
-					value = (long)CoreFoundation.CFNumberGetIntValue(obj);
+					value = (long)CoreFoundation.CFNumberGetInt32(obj);
 				} else if(size == 8) {
-					value = (long)CoreFoundation.CFNumberGetLongValue(obj);
+					value = (long)CoreFoundation.CFNumberGetInt64(obj);
 				} else {
 					throw new Exception("Unexpected number of bytes in CFNumber: " + size);
 				}

@@ -49,6 +49,10 @@ internal sealed class HidElement {
     public nint ElementRef { get { return _elementRef; } }
     public bool IsFixedRange { get { return _isMinMaxKnown; } }
     public bool IsMinMaxSet { get { return _isMinMaxSet; } }
+    /// <summary>
+    /// A button usage wider than one bit, whose range is set in the constructor.
+    /// </summary>
+    public bool IsPressureSensitive { get { return _isMinMaxSet; } }
     #endregion
 
     #region Constructors

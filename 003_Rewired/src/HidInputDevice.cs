@@ -225,7 +225,7 @@ internal sealed class HidInputDevice : IDisposable
 
         try
         {
-            IOHidNative.IOHIDDeviceScheduleWithRunLoop(_deviceRef, _runLoop, CoreFoundation.RunLoopDefaultMode);
+            IOHidNative.IOHIDDeviceScheduleWithRunLoop(_deviceRef, _runLoop, CoreFoundation.kCFRunLoopDefaultMode);
         }
         catch
         {
@@ -254,7 +254,7 @@ internal sealed class HidInputDevice : IDisposable
 
         try
         {
-            IOHidNative.IOHIDDeviceUnscheduleFromRunLoop(_deviceRef, _runLoop, CoreFoundation.RunLoopDefaultMode);
+            IOHidNative.IOHIDDeviceUnscheduleFromRunLoop(_deviceRef, _runLoop, CoreFoundation.kCFRunLoopDefaultMode);
         }
         catch
         {

@@ -163,7 +163,7 @@ internal sealed partial class HidJoystickManager : IDisposable, IControllerDetec
             if (device == null) continue;
 
             // If the device is already in our list, use the same object.
-            int index = FindIndexOfJoystick(_joysticks, device.ProductGuid, device.TicksSinceStart);
+            int index = FindIndexOfJoystick(_joysticks, device.InstanceGuid, device.TicksSinceStart);
             if (index >= 0) {
                 device.Dispose();
                 devices.RemoveAt(i);
@@ -272,7 +272,7 @@ internal sealed partial class HidJoystickManager : IDisposable, IControllerDetec
         HidDevice device = HidDevice.Create(deviceSvc, -1);
         if (device == null) return;
         try {
-            if (device.ControllerType == HidControllerType.Unknown) {
+            if (device.ControllerType == SteamControllerType.None) {
                 // The unstarted check and the ignore filter only apply to devices of Unknown
                 // controller type. Recognised types are kept even if they are listed in the
                 // filter.
@@ -282,12 +282,16 @@ internal sealed partial class HidJoystickManager : IDisposable, IControllerDetec
 
             bool foundElements = false;
             var collections = new List<HidDevice>();
+            int logicalIndex = -1;
             for (int i = 0; i < device.ElementCount; i++) {
                 HidElement element = device.Elements[i];
+                // The logical index counts the joystick, gamepad and multi-axis collections only,
+                // as JoystickWithSticks numbers its logical devices.
+                if (element.Usage.Page == 1 && HidUsageMapper.GenericDesktop.IsJoystick(element.Usage.Id)) logicalIndex++;
                 if (element.Usage.Page != usagePage || element.Usage.Id != usage) continue;
-                // Index -1 opens the whole device. Here i opens the collection rooted at that
-                // element.
-                HidDevice collection = HidDevice.Create(deviceSvc, i);
+                // Index -1 opens the whole device. Here logicalIndex opens the collection rooted
+                // at that element.
+                HidDevice collection = HidDevice.Create(deviceSvc, logicalIndex);
                 if (collection == null) continue;
                 collections.Add(collection);
                 foundElements |= collection.HasElements;
@@ -399,7 +403,7 @@ internal sealed partial class HidJoystickManager : IDisposable, IControllerDetec
         if (array == null) return -1;
         for (int i = 0; i < array.Length; i++) {
             if (array[i] == null || array[i].TicksSinceStart != ticksSinceStart) continue;
-            if (array[i].ProductGuid == productGuid) return i;
+            if (array[i].InstanceGuid == productGuid) return i;
         }
         return -1;
     }

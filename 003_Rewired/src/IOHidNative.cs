@@ -564,6 +564,16 @@ internal static class IOHidNative
             return new ElementCookie(IOHIDElementGetCookiePtr(element));
     }
 
+    public static ElementCookie IOHIDElementGetCookie(IntPtr element) { return CreateElementCookie(element); }
+
+    /// <summary>
+    /// Takes an element (HidValue passes its value's element) and returns that element's cookie,
+    /// by which queued values are routed to their elements.
+    /// </summary>
+    public static uint GetValueLength(IntPtr element) { return CreateElementCookie(element).Value; }
+
+    public static void RegisterQueueWithDevice(IntPtr device, IntPtr queue) { SetNumericProperty(device, queue); }
+
     /// <summary>
     /// Reads back the value SetNumericProperty stored under DeviceQueueKeyName and turns it into a
     /// pointer. If the device is null, is not a device, or lacks the property, both locals stay 0

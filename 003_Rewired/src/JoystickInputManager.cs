@@ -348,6 +348,7 @@ internal class JoystickInputManager : PlatformInputManager {
                 // controller, with its held buttons and axis values carried over.
                 joystick.CopyStateFrom(previous);
                 _recordStore.AddOrUpdate(joystick);
+                break;
             }
         }
     }
@@ -363,7 +364,7 @@ internal class JoystickInputManager : PlatformInputManager {
             // Only records with a non-negative input manager id whose rewiredId is not yet held by
             // a current device can be returned here.
             record = FindStoredRecord(joystick, joysticks, mode);
-            if (record == null) return;
+            if (record == null) continue;
 
             inputManagerId = record.InputManagerId;
             if (inputManagerId < 0) continue;
@@ -630,6 +631,8 @@ internal class JoystickInputManager : PlatformInputManager {
 
         public void SetStickValue(StickElement element, int stickIndex, int elementIndex, int value, double timestamp) {
             if (!IsConnected) return;
+            // Buttons belong to the device, not to a stick, so a device without sticks takes them too.
+            if (element == StickElement.Button) { SetButtonValue(elementIndex, value, timestamp); return; }
             // Throws on an out-of-range stick index. Callers reach this from the event queue, so a
             // bad index stops the remaining events from being processed that frame.
             if (stickIndex < 0 || stickIndex >= StickCount) throw new ArgumentOutOfRangeException("stickIndex");

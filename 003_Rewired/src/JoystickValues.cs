@@ -160,6 +160,18 @@ internal sealed class JoystickValues : HidDevice2, IDisposable, IHidDevice, Joys
         }
     }
 
+    public float pBSPxcOugvpejNoTDiVhUOsxnpY(int index) { return GetAxisValue(index); }
+    public bool FIBFKLaUcUqYhRiEflpcztsLbDT(int index) { return IsButtonPressed(index); }
+    public int unabOfZlnUJluHvpBKyZAmduaVW(int index) { return GetHatValue(index); }
+    public bool GetButtonPressed(int index) { return IsButtonPressed(index); }
+    public int GyroCount { get { return GyroscopeCount; } }
+    public HIDGyroscope[] Gyros { get { return Gyroscopes; } }
+
+    /// <summary>
+    /// The HID usage name of the axis (for example "X").
+    /// </summary>
+    public string MapAxis(int index) { return HidUsage.Create(_axisInfo[index].UsagePage, _axisInfo[index].Usage).UsageName; }
+
     public override bool IsAvailable
     {
         get
@@ -181,6 +193,11 @@ internal sealed class JoystickValues : HidDevice2, IDisposable, IHidDevice, Joys
     {
         _elementChangedDelegate = d;
     }
+
+    /// <summary>
+    /// Values arrive with input reports and are polled; there is no element to read here.
+    /// </summary>
+    public override void UpdateValueOfAllElements() { }
 
     public override bool IsButtonPressureSensitive(int index)
     {

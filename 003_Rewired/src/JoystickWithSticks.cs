@@ -92,6 +92,9 @@ internal sealed class JoystickWithSticks : HidDevice2, IDisposable, IHidDevice, 
         return this.sticks[index];
     }
 
+    public int lkqdsvHbcLSpToVzllpAAjNfyReA { get { return this.StickCount2; } }
+    public HidElementCollection kEBjliGVKKTqWVzLMFADlVsoMuzi(int index) { return this.GetStick(index); }
+
     public void HandleInputReport(HidValueQueue device) {
     }
 
@@ -190,7 +193,7 @@ internal sealed class JoystickWithSticks : HidDevice2, IDisposable, IHidDevice, 
                         // forceFeedback null, and its native reference is released below.
                         if(IOKitObject.IOObjectConformsTo(this.Device.Revision, "Xbox360ControllerClass") || IOKitObject.IOObjectConformsTo(this.Device.Revision, "Wireless360Controller")) {
 
-                            if(ffCapabilities.FfAxisCount == 0u) { // XBox compatible device must report its motors
+                            if(ffCapabilities.dwAxesCount == 0u) { // XBox compatible device must report its motors
                                 Rewired.Logger.LogWarning("Detected a force-feedback capable XBox-compatible gamepad with an invalid motor count. Vibration will be disabled. Make you have installed the latest version of 360Controller driver.");
                             } else {
                                 // serviceDeviceRef is handed to the vibration device and is not
@@ -617,4 +620,6 @@ internal sealed class JoystickWithSticks : HidDevice2, IDisposable, IHidDevice, 
             return null;
         }
     }
+
+    public static JoystickWithSticks Create(HidDevice device) { return TryCreate(device); }
 }

@@ -219,7 +219,7 @@ internal static class CfDictionaryConverter
                 throw new Exception("Dictionary key \"" + key.Value + "\" not found!");
         }
 
-        return CfString.GetString(valuePtr);
+        return CfString.ToManagedString(valuePtr);
     }
 
     public static IntPtr ReadIntPtrValue(IntPtr dictionary, CfString key, bool throwExceptions = true)
@@ -279,10 +279,10 @@ internal static class CfDictionaryConverter
     {
         if (valuePtr == IntPtr.Zero)
             return string.Empty;
-        if ((int)CoreFoundation.CFGetTypeID(valuePtr) != CfString.GetTypeId())
+        if ((int)CoreFoundation.CFGetTypeID(valuePtr) != CfString.GetTypeID())
             return string.Empty;
 
-        string value = CfString.GetString(valuePtr);
+        string value = CfString.ToManagedString(valuePtr);
         return value;
     }
 

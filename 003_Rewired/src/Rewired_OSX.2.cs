@@ -32,9 +32,9 @@ internal static class ReportConstants
 }
 internal enum SteamControllerType
 {
-    Off = 0,
-    On = 1,
-    Auto = 2,
+    None = 0,
+    GamePad = 1,
+    StreamingGamePad = 2,
 }
 internal enum AxisDirection
 {
@@ -46,6 +46,7 @@ internal enum ElementPolarity
 {
     Disabled = 0,
     Enabled = 1,
+    Hid = Enabled,
 }
 internal delegate void ConnectCallback();
 internal delegate void DeviceDetachedHandler();
@@ -127,6 +128,7 @@ internal delegate void ElementChangedHandler(
 /// </summary>
 internal enum ResultCode : int {
     Ok = unchecked((int)0x00000000),
+    Success = Ok,
     /// <summary>
     /// Only Ok and Pending are non-negative. Every other value has the top bit set and is negative
     /// as an int, so a sign test separates them from the rest.
@@ -161,6 +163,7 @@ internal struct IntPoint {
 
 internal struct ConstantForceParams {
 	public int Value;
+	public int magnitude { get { return Value; } set { Value = value; } }
 }
 internal struct EnvelopeData {
 	public uint Delay;
@@ -210,6 +213,10 @@ internal struct NativeEffect
     public uint StartDelay;
     public IntPtr ParametersPointer;
     public uint Reserved;
+
+    public uint size { get { return Size; } set { Size = value; } }
+    public uint duration { get { return Duration; } set { Duration = value; } }
+    public IntPtr typeSpecificParams { get { return ParametersPointer; } set { ParametersPointer = value; } }
 }
 
 // interfaces

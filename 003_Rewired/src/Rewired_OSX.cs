@@ -129,6 +129,14 @@ internal class ForceFeedbackJoystick : ForceFeedbackDeviceBase, IForceFeedbackDe
 	{
 	}
 
+    private int axisCount { get { return this.Index; } }
+    private bool isSupported { get { return this.HasDeviceHandle; } }
+    private float[] motorLevels { get { return this.ValueBuffer; } }
+    private bool vibrationDirty { get { return this.IsDirty; } set { this.IsDirty = value; } }
+    private IntPtr ffDeviceRef { get { return this.DeviceHandle; } }
+    private ref IntPtr effectRef { get { return ref this.AuxHandle; } }
+    private bool effectCreated { get { return this.HasAuxHandle; } }
+
     /// <summary>
     /// The effect is rebuilt from the current motor levels before the base commit runs.
     /// </summary>
