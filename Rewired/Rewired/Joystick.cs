@@ -32,6 +32,13 @@ namespace Rewired
             return index < _data.axisCount ? _data.axisValues[index] : 0f;
         }
 
+        internal int buttonCount { get { return _data.buttonCount; } }
+
+        internal bool GetButton(int index)
+        {
+            return index < _data.buttonCount && _data.buttonValues[index];
+        }
+
         /// <summary>Sets one motor's vibration level (0..1) on the device.</summary>
         public void SetVibration(int motorIndex, float level)
         {

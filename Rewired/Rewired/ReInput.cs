@@ -113,7 +113,8 @@ namespace Rewired
         /// <summary>
         /// No controller definitions ship, so every device gets the unknown-controller map: its
         /// axes and buttons one to one with the hardware's. On macOS the axes are read from the
-        /// first stick: X, Y, then its other axes.
+        /// first stick: X, Y, then its other axes. On Linux each hat adds 8 buttons after the
+        /// hardware's, one per direction clockwise from up (as the layer counts them).
         /// </summary>
         public static HardwareJoystickMap_InputManager GetHardwareJoystickMap_InputManager(BridgedControllerHWInfo info)
         {
@@ -148,11 +149,16 @@ namespace Rewired
                 {
                     linux.Axes_orig[i] = new HardwareJoystickMap.Platform_Linux_Base.Axis { sourceType = HardwareElementSourceTypeWithHat.Axis, sourceAxis = i };
                 }
-                linux.Buttons_orig = new HardwareJoystickMap.Platform_Linux_Base.Button[buttonCount];
+                linux.Buttons_orig = new HardwareJoystickMap.Platform_Linux_Base.Button[buttonCount + info.hardwareHatCount * 8];
                 for (int i = 0; i < buttonCount; i++)
                 {
                     linux.Buttons_orig[i] = new HardwareJoystickMap.Platform_Linux_Base.Button { sourceType = HardwareElementSourceTypeWithHat.Button, sourceButton = i };
                 }
+                for (int i = buttonCount; i < linux.Buttons_orig.Length; i++)
+                {
+                    linux.Buttons_orig[i] = new HardwareJoystickMap.Platform_Linux_Base.Button { sourceType = HardwareElementSourceTypeWithHat.Hat, sourceHat = (i - buttonCount) / 8, sourceHatDirection = (HatDirection)((i - buttonCount) % 8) };
+                }
+                buttonCount = linux.Buttons_orig.Length;
                 map = linux;
             }
             return new HardwareJoystickMap_InputManager

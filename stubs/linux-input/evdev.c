@@ -161,9 +161,12 @@ int open(const char *path, int flags, ...)
     va_start(args, flags);
     mode = va_arg(args, int);
     va_end(args);
+    static int (*next)(const char *, int, ...);
+    if (!next)
+        next = real("open");
     if (strcmp(path, DEVNODE) != 0)
-        return ((int (*)(const char *, int, ...))real("open"))(path, flags, mode);
-    fd = ((int (*)(const char *, int, ...))real("open"))("/dev/null", O_RDWR);
+        return next(path, flags, mode);
+    fd = next("/dev/null", O_RDWR);
     pthread_mutex_lock(&lock);
     stub_file_poll(on_line);
     queue_length = 0;
@@ -175,19 +178,25 @@ int open(const char *path, int flags, ...)
 
 int close(int fd)
 {
+    static int (*next)(int);
+    if (!next)
+        next = real("close");
     pthread_mutex_lock(&lock);
     for (int i = 0; i < fd_count; i++)
         if (fds[i] == fd)
             fds[i] = fds[--fd_count];
     pthread_mutex_unlock(&lock);
-    return ((int (*)(int))real("close"))(fd);
+    return next(fd);
 }
 
 ssize_t read(int fd, void *buffer, size_t count)
 {
+    static ssize_t (*next)(int, void *, size_t);
     int n;
+    if (!next)
+        next = real("read");
     if (!is_stub_fd(fd))
-        return ((ssize_t (*)(int, void *, size_t))real("read"))(fd, buffer, count);
+        return next(fd, buffer, count);
     pthread_mutex_lock(&lock);
     stub_file_poll(on_line);
     n = (int)(count / sizeof(struct input_event));
@@ -204,9 +213,12 @@ ssize_t read(int fd, void *buffer, size_t count)
 
 ssize_t write(int fd, const void *buffer, size_t count)
 {
+    static ssize_t (*next)(int, const void *, size_t);
     const struct input_event *events = buffer;
+    if (!next)
+        next = real("write");
     if (!is_stub_fd(fd))
-        return ((ssize_t (*)(int, const void *, size_t))real("write"))(fd, buffer, count);
+        return next(fd, buffer, count);
     for (size_t i = 0; i < count / sizeof(struct input_event); i++)
         if (events[i].type == EV_FF)
             stub_file_record("play %d %d\n", events[i].code, events[i].value);
@@ -217,12 +229,15 @@ int ioctl(int fd, unsigned long request, ...)
 {
     va_list args;
     void *arg;
+    static int (*next)(int, unsigned long, ...);
     int result;
+    if (!next)
+        next = real("ioctl");
     va_start(args, request);
     arg = va_arg(args, void *);
     va_end(args);
     if (!is_stub_fd(fd))
-        return ((int (*)(int, unsigned long, ...))real("ioctl"))(fd, request, arg);
+        return next(fd, request, arg);
     pthread_mutex_lock(&lock);
     stub_file_poll(on_line);
     result = device_ioctl(request, arg);
