@@ -113,7 +113,7 @@ namespace Rewired
         /// <summary>
         /// No controller definitions ship, so every device gets the unknown-controller map: its
         /// axes and buttons one to one with the hardware's. On macOS the axes are read from the
-        /// first stick: X, Y, then its other axes. On Linux each hat adds 8 buttons after the
+        /// first stick: X, Y, then its other axes. On both, each hat adds 8 buttons after the
         /// hardware's, one per direction clockwise from up (as the layer counts them).
         /// </summary>
         public static HardwareJoystickMap_InputManager GetHardwareJoystickMap_InputManager(BridgedControllerHWInfo info)
@@ -134,11 +134,16 @@ namespace Rewired
                         sourceOtherAxis = i - 2
                     };
                 }
-                osx.Buttons_orig = new HardwareJoystickMap.Platform_OSX_Base.Button[buttonCount];
+                osx.Buttons_orig = new HardwareJoystickMap.Platform_OSX_Base.Button[buttonCount + info.hardwareHatCount * 8];
                 for (int i = 0; i < buttonCount; i++)
                 {
                     osx.Buttons_orig[i] = new HardwareJoystickMap.Platform_OSX_Base.Button { sourceType = HardwareElementSourceTypeWithHat.Button, sourceButton = i };
                 }
+                for (int i = buttonCount; i < osx.Buttons_orig.Length; i++)
+                {
+                    osx.Buttons_orig[i] = new HardwareJoystickMap.Platform_OSX_Base.Button { sourceType = HardwareElementSourceTypeWithHat.Hat, sourceHat = (i - buttonCount) / 8, sourceHatDirection = (HatDirection)((i - buttonCount) % 8) };
+                }
+                buttonCount = osx.Buttons_orig.Length;
                 map = osx;
             }
             else
