@@ -101,7 +101,7 @@ internal static class CoreFoundation
     /// <summary>
     /// The two indexes are the CFRange (location, length) that the native function takes by value.
     /// </summary>
-    [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
     public static extern void CFStringGetCharacters(IntPtr theString, NativeIndex location, NativeIndex length, [Out] char[] buffer);
 
     /// <summary>
