@@ -4,6 +4,8 @@ using System.Runtime.InteropServices;
 namespace Rewired.Utils.Classes.Data
 {
     /// <summary>A block of unmanaged memory, zeroed on allocation, freed on Dispose.</summary>
+    /// <remarks>Sequential, so layer classes with sequential layout (ReportBuffer) can derive from it.</remarks>
+    [StructLayout(LayoutKind.Sequential)]
     public class NativeBuffer : IDisposable
     {
         IntPtr _pointer;
