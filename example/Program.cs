@@ -34,6 +34,7 @@ static class Program {
             }
             SceneManager.LoadPending();
         }
+        Send("OnApplicationQuit");
         return 0;
     }
 

@@ -102,7 +102,7 @@ public class addforce : MonoBehaviour
         Time.fixedDeltaTime = 0.02f;
         musposition = Input.mousePosition;
         kanvasen = GameObject.Find("Canvas");
-        if (PlayerPrefs.GetInt("collision", 0) == 1)
+        if (PlayerPrefs.GetInt("collision", 1) == 1)
         {
             GetComponent<Rigidbody>().collisionDetectionMode = CollisionDetectionMode.Continuous;
         }
@@ -114,7 +114,7 @@ public class addforce : MonoBehaviour
         camerafov = PlayerPrefs.GetInt("cameraFOV", 7000) / 100.0f;
         mass = PlayerPrefs.GetInt("mass", 50) / 100.0f;
         drag = PlayerPrefs.GetInt("drag", 80) / 100.0f;
-        angulardrag = PlayerPrefs.GetInt("angulardrag", 3000) / 100.0f;
+        angulardrag = PlayerPrefs.GetInt("angulardrag", 2310) / 100.0f;
         gravity = PlayerPrefs.GetInt("gravity", 4000) / 100.0f;
         expo_ny = PlayerPrefs.GetInt("expo_ny", 50) / 100.0f;
         superexpo = PlayerPrefs.GetInt("superexpo", 50) / 100.0f;

@@ -1,6 +1,6 @@
 namespace Rewired
 {
-    /// <summary>The scene component: Awake initialises the library once, Update ticks it.</summary>
+    /// <summary>The scene component: Awake initialises the library once, Update ticks it, quitting shuts it down.</summary>
     public class InputManager : UnityEngine.MonoBehaviour
     {
         void Awake()
@@ -11,6 +11,11 @@ namespace Rewired
         void Update()
         {
             ReInput.Tick();
+        }
+
+        void OnApplicationQuit()
+        {
+            ReInput.Shutdown();
         }
     }
 }
