@@ -109,6 +109,8 @@ static class Program {
                     : c is Camera cam ? "fov " + cam.fieldOfView.ToString(CultureInfo.InvariantCulture)
                     : c is Rigidbody r ? "body " + o.transform.position + " velocity " + r.velocity + " rotation " + o.transform.eulerAngles
                     : c is AudioSource a ? "audio " + a.volume.ToString("F2", CultureInfo.InvariantCulture) + " played " + a.playCount
+                    : c is Renderer rd && rd.material.mainTexture is Texture2D tex ? "texture " + Drawn(tex)
+                    : c is Transform tr && (tr.localPosition.sqrMagnitude > 0f || tr.localRotation.w < 1f) ? "at " + tr.localPosition + " rotation " + tr.localEulerAngles
                     : c is Behaviour b && !(c is MonoBehaviour) && !b.enabled ? "disabled"
                     : null;
                 if (v != null) Console.WriteLine(p + ": " + v);
@@ -117,6 +119,16 @@ static class Program {
         foreach (var pref in PlayerPrefs.All()) Console.WriteLine("pref " + pref.Key + " = " + pref.Value);
         foreach (string url in Application.openedURLs) Console.WriteLine("url " + url);
         Console.WriteLine("cursor " + Cursor.visible + " quality " + QualitySettings.GetQualityLevel() + " volume " + AudioListener.volume.ToString(CultureInfo.InvariantCulture));
+    }
+
+    /// <summary>How many pixels of a texture are drawn (not blank), and a checksum of where.</summary>
+    static string Drawn(Texture2D t) {
+        int n = 0;
+        long sum = 0;
+        for (int y = 0; y < t.height; y++)
+            for (int x = 0; x < t.width; x++)
+                if (t.GetPixel(x, y).a > 0f) { n++; sum += y * t.width + x; }
+        return n + " drawn, checksum " + sum;
     }
 
     /// <summary>Gives a script's inspector sprites placeholder sprites named after their fields.</summary>
