@@ -101,16 +101,16 @@ static class Program {
         Console.WriteLine("scene " + SceneManager.GetActiveScene().buildIndex);
         foreach (GameObject o in SceneManager.objects.Where(x => x.activeInHierarchy)) {
             string p = Path(o);
+            Console.WriteLine(p + ": at " + o.transform.localPosition + " rotation " + o.transform.localEulerAngles);
             foreach (Component c in o.GetComponents<Component>()) {
                 string v = c is Text t ? "text " + t.text.Replace("\r", "\\r").Replace("\n", "\\n")
                     : c is Slider s ? "slider " + s.value.ToString(CultureInfo.InvariantCulture)
                     : c is CanvasGroup g ? "alpha " + g.alpha.ToString(CultureInfo.InvariantCulture)
                     : c is UnityEngine.UI.Image i ? "image " + (i.sprite ? i.sprite.name : "-") + " " + i.color
                     : c is Camera cam ? "fov " + cam.fieldOfView.ToString(CultureInfo.InvariantCulture)
-                    : c is Rigidbody r ? "body " + o.transform.position + " velocity " + r.velocity + " rotation " + o.transform.eulerAngles
+                    : c is Rigidbody r ? "velocity " + r.velocity
                     : c is AudioSource a ? "audio " + a.volume.ToString("F2", CultureInfo.InvariantCulture) + " played " + a.playCount
                     : c is Renderer rd && rd.material.mainTexture is Texture2D tex ? "texture " + Drawn(tex)
-                    : c is Transform tr && (tr.localPosition.sqrMagnitude > 0f || tr.localRotation.w < 1f) ? "at " + tr.localPosition + " rotation " + tr.localEulerAngles
                     : c is Behaviour b && !(c is MonoBehaviour) && !b.enabled ? "disabled"
                     : null;
                 if (v != null) Console.WriteLine(p + ": " + v);

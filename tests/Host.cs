@@ -51,6 +51,16 @@ public sealed class Host : IDisposable {
         return output.LastOrDefault(l => l.StartsWith("pref " + key + " = "))?.Substring(key.Length + 8);
     }
 
+    /// <summary>The lines of the last `show`.</summary>
+    public static string[] LastShow(string[] output) {
+        return output.Skip(Array.FindLastIndex(output, l => l.StartsWith("scene "))).ToArray();
+    }
+
+    /// <summary>All values of that kind for that object in the last `show` (e.g. its AudioSources in order).</summary>
+    public static string[] Values(string[] output, string name, string kind) {
+        return LastShow(output).Where(l => l.StartsWith(name + ": " + kind + " ")).Select(l => l.Substring(name.Length + kind.Length + 3)).ToArray();
+    }
+
     public static string Scene(string[] output) { return output.Last(l => l.StartsWith("scene ")).Substring(6); }
 
     public void Dispose() { Directory.Delete(Dir, true); }

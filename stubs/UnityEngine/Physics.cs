@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's physics: a Rigidbody that integrates gravity, forces and torques
 // each fixed step, a raycast against the flat plane of the object named "Terrain", and the
-// collision data that the host sends as messages. Not a physics engine.
+// collision data that the host sends as messages; bodies rest on that plane. Not a physics engine.
 using System;
 using System.Linq;
 using UnityEngine.SceneManagement;
@@ -69,14 +69,21 @@ namespace UnityEngine {
         public void AddRelativeTorque(Vector3 t) { torque = torque + transform.rotation * t; }
         public void AddRelativeTorque(float x, float y, float z) { AddRelativeTorque(new Vector3(x, y, z)); }
 
-        /// <summary>One fixed step: forces and gravity into velocity, torques into angular velocity (unit inertia per mass), drag, then position and rotation.</summary>
+        /// <summary>One fixed step: forces and gravity into velocity, torques into angular velocity (unit inertia per mass), drag, then position (not below the terrain's plane) and rotation.</summary>
         internal void Step(float dt) {
             velocity = (velocity + (Physics.gravity + force * (1f / mass)) * dt) * Math.Max(0f, 1f - drag * dt);
             Vector3 w = (angularVelocity + torque * (1f / mass) * dt) * Math.Max(0f, 1f - angularDrag * dt);
             if (w.magnitude > maxAngularVelocity) w = w.normalized * maxAngularVelocity;
             angularVelocity = w;
             force = torque = Vector3.zero;
-            transform.position = transform.position + velocity * dt;
+            Vector3 p = transform.position + velocity * dt;
+            // The terrain's plane holds the body up.
+            RaycastHit ground;
+            if (velocity.y < 0 && Physics.Raycast(new Ray(p + Vector3.up * 1e4f, -Vector3.up), out ground) && p.y < ground.point.y) {
+                p.y = ground.point.y;
+                velocity = new Vector3(velocity.x, 0, velocity.z);
+            }
+            transform.position = p;
             float angle = w.magnitude * dt * 180f / (float)Math.PI;
             if (angle > 0f) transform.rotation = (Quaternion.AngleAxis(angle, w) * transform.rotation).Normalized();
         }
