@@ -100,6 +100,25 @@ public class ScreenTests {
     }
 
     [Fact]
+    public void ControllerSetupStoresEachHeldStickOnOk() {
+        using var h = new Host();
+        // Rests: yaw (axis 3) at -0.05, throttle (axis 1) at 0.1; pitch (axis 2) is pulled back, throttle down.
+        var o = h.Run("1", "stick axis 3 -1638", "stick axis 1 3277", "click ok", "frames 20",
+            "stick axis 3 16384", "frames 1", "stick axis 3 29491", "frames 1", "click ok",
+            "stick axis 1 -16384", "frames 1", "stick axis 1 -29491", "frames 1", "click ok",
+            "stick axis 0 10000", "frames 1", "stick axis 0 16384", "frames 1", "click ok",
+            "stick axis 2 -10000", "frames 1", "stick axis 2 -19661", "frames 1", "click ok", "show");
+        string[] sticks = { "lefthoriz", "leftvert", "righthoriz", "rightvert" };
+        Assert.Equal(new[] { "yaw", "thr", "roll", "pitch" }, new[] { 3, 1, 0, 2 }.Select(i => Host.Value(o, "Button " + i + "/Text", "text")));
+        Assert.Equal(new[] { "4", "2", "1", "3" }, sticks.Select(k => Host.Pref(o, k)));
+        Assert.Equal(new[] { "0", "1", "0", "1" }, sticks.Select(k => Host.Pref(o, k + "_invertera")));
+        // Scale is the travel from the rest in percent.
+        Assert.Equal(new[] { "95", "100", "50", "60" }, sticks.Select(k => Host.Pref(o, k + "_multiplicera")));
+        // Trim is the rest over the scale, negated, and flipped again for yaw and for inverted axes.
+        Assert.Equal(new[] { "-5", "10", "0", "0" }, sticks.Select(k => Host.Pref(o, k + "_trim")));
+    }
+
+    [Fact]
     public void ControllerSetupCancelGoesToTrim() {
         using var h = new Host();
         Assert.Equal("3", Host.Scene(h.Run("1", "click cancel", "show")));
@@ -122,23 +141,21 @@ public class ScreenTests {
     }
 
     [Fact]
-    public void TrimShowsTheTrimmedSticksAndInverseResetAndOkWork() {
+    public void TrimShowsTheSticksWithScaleInversionAndTrimAndInverseResetAndOkWork() {
         using var h = new Host();
-        h.Prefs("lefthoriz_trim=10", "rightvert_trim=-20");
-        var o = h.Run("3", "frames 1", "show");
-        Assert.Equal("10", Host.Value(o, "lefthorizontaltrim", "slider"));
-        Assert.StartsWith("(-317.50, 40.00, 0.00)", Host.Value(o, "leftcircle", "at"));
+        h.Prefs("leftvert_multiplicera=50", "leftvert_invertera=1", "leftvert_trim=10", "lefthoriz_trim=10", "rightvert_trim=-20");
+        // Throttle (axis 0) at 0.25 over scale 0.5, inverted, plus trim 0.1: -0.4; yaw (axis 3) 0.5 plus trim 0.1: 0.6.
+        var o = h.Run("3", "stick axis 0 8192", "stick axis 3 16384", "frames 1", "show", "click leftvert_inverse", "frames 1", "show");
+        Assert.Contains("leftcircle: at (-205.00, -50.00, 0.00) rotation (0.00, 0.00, 0.00)", o);
+        Assert.StartsWith("(-205.00, 130.00, 0.00)", Host.Value(o, "leftcircle", "at"));
+        Assert.Equal("-10", Host.Value(o, "leftverticaltrim", "slider"));
         Assert.StartsWith("(340.00, -5.00, 0.00)", Host.Value(o, "rightcircle", "at"));
-        Assert.StartsWith("(497.00, 334.30, -358.00)", Host.Value(o, "qav250", "at"));
-        Assert.EndsWith(" (342.00, 9.00, 0.00)", Host.Value(o, "qav250", "at"));
-        o = h.Run("3", "click lefthoriz_inverse", "frames 1", "show");
-        Assert.Equal("-10", Host.Value(o, "lefthorizontaltrim", "slider"));
-        Assert.StartsWith("(-362.50, 40.00, 0.00)", Host.Value(o, "leftcircle", "at"));
+        Assert.Contains("qav250: at (497.00, 333.90, -358.00) rotation (342.00, 54.00, 360.00)", o);
         // Reset reloads the saved scale and trim but keeps the flipped inversion.
-        o = h.Run("3", "click rightvert_inverse", "slider leftverticalscale 50", "click reset", "show",
+        o = h.Run("3", "click rightvert_inverse", "slider leftverticalscale 80", "click reset", "show",
             "slider righthorizontaltrim 7", "frames 1", "click OK", "show");
         Assert.Equal("-20", Host.Value(o, "rightverticaltrim", "slider"));
-        Assert.Equal("100", Host.Value(o, "leftverticalscale", "slider"));
+        Assert.Equal("50", Host.Value(o, "leftverticalscale", "slider"));
         Assert.Equal("0", Host.Scene(o));
         string[] saved = File.ReadAllLines(h.Env["PLAYERPREFS_FILE"]);
         Assert.Contains("rightvert_invertera=1", saved);
