@@ -131,10 +131,12 @@ static class Program {
         return n + " drawn, checksum " + sum;
     }
 
-    /// <summary>Gives a script's inspector sprites placeholder sprites named after their fields.</summary>
-    static T Add<T>(GameObject o) where T : MonoBehaviour, new() {
-        T s = o.AddComponent<T>();
-        foreach (FieldInfo f in typeof(T).GetFields()) {
+    static T Add<T>(GameObject o) where T : MonoBehaviour { return (T)Add(o, typeof(T)); }
+
+    /// <summary>Adds a script and gives its inspector sprites placeholder sprites named after their fields.</summary>
+    static Component Add(GameObject o, Type type) {
+        Component s = o.AddComponent(type);
+        foreach (FieldInfo f in type.GetFields()) {
             if (f.FieldType == typeof(Sprite)) f.SetValue(s, new Sprite { name = f.Name });
             if (f.FieldType == typeof(Sprite[])) {
                 Sprite[] a = (Sprite[])f.GetValue(s);
@@ -156,9 +158,7 @@ static class Program {
         }
         if (index == 3) Add<joystick_trim>(Object("Trim"));
         if (index == 4 && script != null) {
-            GameObject o = Object(script);
-            o.AddComponent(Type.GetType(script + ", Assembly-CSharp", true));
-            if (o.GetComponent<MonoBehaviour>() is force f) f.speed = 10f;
+            if (Add(Object(script), Type.GetType(script + ", Assembly-CSharp", true)) is force f) f.speed = 10f;
         }
         if (index >= 6 && index <= 12) {
             GameObject terrain = Object("Terrain");
