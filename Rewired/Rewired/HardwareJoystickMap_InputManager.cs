@@ -15,22 +15,12 @@ namespace Rewired
 
         public HardwareControllerMap_Game ToGameHardwareControllerMap()
         {
-            return new HardwareControllerMap_Game(controllerName, axisCount, buttonCount);
+            return new HardwareControllerMap_Game();
         }
     }
 
-    /// <summary>The game-side view of a hardware map: the controller's name and element counts.</summary>
+    /// <summary>The game-side view of a hardware map; nothing here reads more than its presence.</summary>
     public sealed class HardwareControllerMap_Game
     {
-        public readonly string controllerName;
-        public readonly int axisCount;
-        public readonly int buttonCount;
-
-        internal HardwareControllerMap_Game(string controllerName, int axisCount, int buttonCount)
-        {
-            this.controllerName = controllerName;
-            this.axisCount = axisCount;
-            this.buttonCount = buttonCount;
-        }
     }
 }
