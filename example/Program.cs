@@ -16,6 +16,7 @@ static class Program {
     static CNAbstractController[] touchSticks = new CNAbstractController[2];
 
     static int Main(string[] args) {
+        MacStandIn.Setup();
         demo = args.Contains("demo");
         string start = args.FirstOrDefault(a => a != "demo") ?? "0";
         int index;
@@ -82,7 +83,7 @@ static class Program {
                 Send("OnTriggerEnter", GameObject.Find(line.Substring(8)).GetComponent<Collider>());
                 break;
             case "frames":
-                for (int i = int.Parse(w[1]); i > 0 && !Application.isQuitting; i--) EngineLoop.Frame();
+                for (int i = int.Parse(w[1]); i > 0 && !Application.isQuitting; i--) { MacStandIn.RunLoop(); EngineLoop.Frame(); }
                 break;
             case "show":
                 Show();
@@ -107,6 +108,7 @@ static class Program {
                     : c is Slider s ? "slider " + s.value.ToString(CultureInfo.InvariantCulture)
                     : c is CanvasGroup g ? "alpha " + g.alpha.ToString(CultureInfo.InvariantCulture)
                     : c is UnityEngine.UI.Image i ? "image " + (i.sprite ? i.sprite.name : "-") + " " + i.color
+                    : c is ElementIdentifier id ? "page " + id.page.text.Replace("\n", "\\n")
                     : c is Camera cam ? "fov " + cam.fieldOfView.ToString(CultureInfo.InvariantCulture)
                     : c is Rigidbody r ? "velocity " + r.velocity
                     : c is AudioSource a ? "audio " + a.volume.ToString("F2", CultureInfo.InvariantCulture) + " played " + a.playCount
@@ -158,7 +160,8 @@ static class Program {
         }
         if (index == 3) Add<joystick_trim>(Object("Trim"));
         if (index == 4 && script != null) {
-            if (Add(Object(script), Type.GetType(script + ", Assembly-CSharp", true)) is force f) f.speed = 10f;
+            if (script == "identifier") Object(script).AddComponent<ElementIdentifier>();
+            else if (Add(Object(script), Type.GetType(script + ", Assembly-CSharp", true)) is force f) f.speed = 10f;
         }
         if (index >= 6 && index <= 12) {
             GameObject terrain = Object("Terrain");
