@@ -103,6 +103,18 @@ public sealed class LinuxLayerTests : IDisposable {
     }
 
     [Fact]
+    public void ADeviceOnTheIgnoreListIsLeftOut() {
+        Environment.SetEnvironmentVariable("SDL_GAMECONTROLLER_IGNORE_DEVICES", "0x1234/0x5678");
+        try {
+            ReInput.Shutdown();
+            ReInput.Initialize();
+            Assert.Null(Stick);
+        } finally {
+            Environment.SetEnvironmentVariable("SDL_GAMECONTROLLER_IGNORE_DEVICES", null);
+        }
+    }
+
+    [Fact]
     public void VibrationArrivesAsARumbleEffectAndAPlayEvent() {
         Stick.SetVibration(0, 0.5f);
         Stick.SetVibration(1, 1f);

@@ -21,7 +21,7 @@
 #define DEVNODE "/dev/input/event0"
 #define AXES 4
 #define BUTTONS 12
-#define MAX_FDS 16
+#define MAX_FDS 64
 #define QUEUE 256
 
 static const int axis_codes[AXES] = { ABS_X, ABS_Y, ABS_Z, ABS_RX };
