@@ -371,7 +371,14 @@ void IOHIDQueueAddElement(queue *q, element *e) { q->watched[e - elements] = 1; 
 void IOHIDQueueRegisterValueAvailableCallback(queue *q, QueueCallback callback, void *context) { q->callback = callback; q->context = context; }
 void IOHIDQueueScheduleWithRunLoop(queue *q, void *run_loop, const void *mode) { }
 void IOHIDQueueUnscheduleFromRunLoop(queue *q, void *run_loop, const void *mode) { }
-void IOHIDQueueStart(queue *q) { q->started = 1; }
+/* The first input report after opening carries every element that is off its zero value. */
+void IOHIDQueueStart(queue *q)
+{
+    q->started = 1;
+    for (int i = 0; i < ELEMENTS; i++)
+        if (state[i] != 0 && plugged)
+            change(i, state[i]);
+}
 void IOHIDQueueStop(queue *q) { q->started = 0; q->count = 0; }
 
 void *IOHIDQueueCopyNextValueWithTimeout(queue *q, double timeout)
