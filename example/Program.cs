@@ -16,6 +16,8 @@ static class Program {
     static CNAbstractController[] touchSticks = new CNAbstractController[2];
 
     static int Main(string[] args) {
+        int? exitCode = LinuxStandIn.Restart(args);
+        if (exitCode != null) return exitCode.Value;
         MacStandIn.Setup();
         demo = args.Contains("demo");
         string start = args.FirstOrDefault(a => a != "demo") ?? "0";
