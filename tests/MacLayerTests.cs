@@ -197,4 +197,15 @@ public sealed class MacLayerTests : IDisposable {
             Assert.Contains(line, lines);
         Send("button 3 0", "button 7 0");
     }
+
+    [Fact]
+    public void TheStartRunsTheIdentifierOnTheStandIn() {
+        using var h = new Host();
+        h.Env["UNITY_PLATFORM"] = "OSXPlayer";
+        var o = h.Run("identifier", "frames 2", "stick axis 0 -32767", "stick hat 1 1", "frames 1", "show");
+        string page = Host.Value(o, "identifier", "page");
+        Assert.Contains("\\nProduct Name = Stand-in Gamepad\\n", page);
+        Assert.Contains("\\nStick 0 Axis X: = -65536\\n", page);
+        Assert.Contains("\\nStick 0 Hat 0 = 13500\\n", page);
+    }
 }
