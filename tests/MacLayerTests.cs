@@ -142,6 +142,21 @@ public sealed class MacLayerTests : IDisposable {
         Assert.Equal(1f, ReInput.players.GetPlayer(0).GetAxisRaw("axis1"));
     }
 
+    // A device without a stored record no longer stops the stored ids of the devices after it.
+    [Fact]
+    public void AKnownPadKeepsItsIdWhenAnUnknownPadSortsBeforeIt() {
+        int id = Pad.id;
+        Send("unplug");
+        Frames(2);
+        Send("plug 1", "plug", "axis 0 32767");
+        Frames(3);
+        Joystick[] pads = ReInput.controllers.Joysticks.ToArray();
+        Assert.Equal(2, pads.Length);
+        Assert.Equal(id, pads.Single(j => j.GetAxisRaw(0) == 1f).id);
+        Assert.NotEqual(id, pads.Single(j => j.GetAxisRaw(0) == 0f).id);
+        Send("unplug 1");
+    }
+
     [Fact]
     public void VibrationReachesTheDriverAsMotorCommandsResentWhileOnAndZeroedOnStop() {
         int before = Sent().Length;

@@ -1,12 +1,13 @@
 /*
  * Stand-in for macOS's CoreFoundation, IOKit (HID manager, device, element, value and queue,
  * registry, power assertions), ForceFeedback and OSServices, as far as the macOS joystick layer
- * reaches them: a small CF object runtime and one HID gamepad (X, Y, Z, Rz, a hat and 12
+ * reaches them: a small CF object runtime and an HID gamepad (X, Y, Z, Rz, a hat and 12
  * buttons) behind the 360-controller driver class, so that its rumble commands are reached.
  *
  * Its state and events come from $JOYSTICK_STUB_FILE, in the Linux stand-in's line format
  * (../linux-input/stub-file.h): axis 0..3 are X, Y, Z, Rz; the hat's x/y give the 8 HID hat
- * positions. What the layer sends is appended to the same file:
+ * positions. A second pad of the same model, unplugged at first, comes and goes with "plug 1" and
+ * "unplug 1" (its sticks stay centred). What the layer sends is appended to the same file:
  *   ff <command> <in-buffer bytes...>    an FFDeviceEscape (0 initialize, 1 set motors, 3 shutdown)
  *   assertion create <id> / assertion release <id>    IOPMAssertionCreateWithDescription/Release
  *   activity                             UpdateSystemActivity
@@ -31,9 +32,9 @@ typedef struct { object o; char *chars; CFIndex length; } string;
 typedef struct { object o; long long value; int size; } number;
 typedef struct { object o; void **items; CFIndex count; } array;
 typedef struct { object o; void **keys, **values; CFIndex count; } dict;
-typedef struct element { object o; unsigned cookie, page, usage, kind, size; long min, max; int null_state; struct element *parent; array *children; } element;
+typedef struct element { object o; unsigned cookie, page, usage, kind, size; long min, max; int null_state, index; struct pad *pad; struct element *parent; array *children; } element;
 typedef struct { object o; element *element; CFIndex value; } value;
-typedef struct { object o; int depth, head, count, started; unsigned char watched[32]; value *values[32]; QueueCallback callback; void *context; } queue;
+typedef struct { object o; struct pad *pad; int depth, head, count, started; unsigned char watched[32]; value *values[32]; QueueCallback callback; void *context; } queue;
 typedef struct { object o; HidCallback matched, removed; void *matched_context, *removed_context; int open, announced; } manager;
 
 /* ---- CoreFoundation ---- */
@@ -147,72 +148,91 @@ void CFDictionarySetValue(dict *d, const void *key, const void *v)
     d->values[i] = (void *)v;
 }
 
-/* ---- the gamepad ---- */
+/* ---- the gamepads ---- */
 
 #define SERVICE 0x1001u
 #define ITERATOR 0x2001u
+#define PADS 2
 #define ELEMENTS 19
 enum { K_BUTTON = 2, K_AXIS = 3, K_MISC = 1, K_COLLECTION = 513 };
 
-static element elements[ELEMENTS];
-static int state[ELEMENTS];
-static dict *properties;
-static object device_object = { T_DEVICE };
-static int plugged = 1, iterator_done;
+/* The pad is the IOHIDDevice; its service is SERVICE + its index. */
+typedef struct pad { object o; int plugged; element elements[ELEMENTS]; int state[ELEMENTS]; dict *properties; } pad;
+
+static pad pads[PADS];
+static int iterator_next = PADS;
 static queue *queues[64];
 static int queue_count;
 static manager *managers[64];
 static int manager_count;
 static pthread_mutex_t record_lock = PTHREAD_MUTEX_INITIALIZER;
 
-static void set_element(int i, unsigned page, unsigned usage, unsigned kind, unsigned size, long min, long max)
+static void set_element(pad *p, int i, unsigned page, unsigned usage, unsigned kind, unsigned size, long min, long max)
 {
-    element *e = &elements[i];
+    element *e = &p->elements[i];
     e->o.type = T_ELEMENT;
     e->cookie = (unsigned)i + 1;
+    e->index = i, e->pad = p;
     e->page = page, e->usage = usage, e->kind = kind, e->size = size, e->min = min, e->max = max;
     if (i > 1) {
-        e->parent = &elements[1];
-        CFArrayAppendValue(elements[1].children, e);
+        e->parent = &p->elements[1];
+        CFArrayAppendValue(p->elements[1].children, e);
     }
 }
 
-static void set_property(const char *key, void *v) { CFDictionarySetValue(properties, cfstr(key), v); }
+static void set_property(pad *p, const char *key, void *v) { CFDictionarySetValue(p->properties, cfstr(key), v); }
+
+/* Plugged in and centred: pad 0 only. */
+static void reset(void)
+{
+    for (int k = 0; k < PADS; k++) {
+        memset(pads[k].state, 0, sizeof pads[k].state);
+        pads[k].state[6] = 8;
+        pads[k].plugged = k == 0;
+    }
+}
 
 /*
  * Element 0 is a vendor-defined collection that comes first, as on many pads; 1 is the Game Pad
  * collection holding 2..5 X, Y, Z, Rz, 6 the hat (0..7, 8 = centred) and 7..18 buttons 1..12.
+ * Pad 1 is the same model with another serial number, on a port that sorts before pad 0's.
  */
 static void init(void)
 {
     static const unsigned axes[] = { 0x30, 0x31, 0x32, 0x35 };
-    if (properties)
+    if (pads[0].o.type)
         return;
-    elements[0].children = CFArrayCreateMutable(NULL, 0, NULL);
-    elements[1].children = CFArrayCreateMutable(NULL, 0, NULL);
-    set_element(0, 0xff00, 1, K_COLLECTION, 0, 0, 0);
-    set_element(1, 1, 5, K_COLLECTION, 0, 0, 0);
-    for (int i = 0; i < 4; i++)
-        set_element(2 + i, 1, axes[i], K_MISC, 16, -32767, 32767);
-    set_element(6, 1, 0x39, K_MISC, 4, 0, 7);
-    elements[6].null_state = 1;
-    state[6] = 8;
-    for (int i = 0; i < 12; i++)
-        set_element(7 + i, 9, (unsigned)i + 1, K_BUTTON, 1, 0, 1);
-    properties = CFDictionaryCreateMutable(NULL, 0, NULL, NULL);
-    set_property("Product", cfstr("Stand-in Gamepad"));
-    set_property("Manufacturer", cfstr("Stand-in"));
-    set_property("SerialNumber", cfstr("0001"));
-    set_property("Transport", cfstr("USB"));
-    set_property("VendorID", cfnum(0x045e));
-    set_property("ProductID", cfnum(0x028e));
-    set_property("VersionNumber", cfnum(0x0114));
-    set_property("LocationID", cfnum(0x14100000));
-    set_property("PrimaryUsagePage", cfnum(1));
-    set_property("PrimaryUsage", cfnum(5));
-    set_property("MaxInputReportSize", cfnum(20));
-    set_property("MaxOutputReportSize", cfnum(8));
+    for (int k = 0; k < PADS; k++) {
+        pad *p = &pads[k];
+        p->o.type = T_DEVICE;
+        p->elements[0].children = CFArrayCreateMutable(NULL, 0, NULL);
+        p->elements[1].children = CFArrayCreateMutable(NULL, 0, NULL);
+        set_element(p, 0, 0xff00, 1, K_COLLECTION, 0, 0, 0);
+        set_element(p, 1, 1, 5, K_COLLECTION, 0, 0, 0);
+        for (int i = 0; i < 4; i++)
+            set_element(p, 2 + i, 1, axes[i], K_MISC, 16, -32767, 32767);
+        set_element(p, 6, 1, 0x39, K_MISC, 4, 0, 7);
+        p->elements[6].null_state = 1;
+        for (int i = 0; i < 12; i++)
+            set_element(p, 7 + i, 9, (unsigned)i + 1, K_BUTTON, 1, 0, 1);
+        p->properties = CFDictionaryCreateMutable(NULL, 0, NULL, NULL);
+        set_property(p, "Product", cfstr("Stand-in Gamepad"));
+        set_property(p, "Manufacturer", cfstr("Stand-in"));
+        set_property(p, "SerialNumber", cfstr(k == 0 ? "0001" : "0002"));
+        set_property(p, "Transport", cfstr("USB"));
+        set_property(p, "VendorID", cfnum(0x045e));
+        set_property(p, "ProductID", cfnum(0x028e));
+        set_property(p, "VersionNumber", cfnum(0x0114));
+        set_property(p, "LocationID", cfnum(k == 0 ? 0x14100000 : 0x14000000));
+        set_property(p, "PrimaryUsagePage", cfnum(1));
+        set_property(p, "PrimaryUsage", cfnum(5));
+        set_property(p, "MaxInputReportSize", cfnum(20));
+        set_property(p, "MaxOutputReportSize", cfnum(8));
+    }
+    reset();
 }
+
+static pad *service_pad(unsigned service) { return service >= SERVICE && service < SERVICE + PADS ? &pads[service - SERVICE] : NULL; }
 
 static void record(const char *format, ...)
 {
@@ -238,37 +258,39 @@ static value *make_value(element *e, int v)
 }
 
 /* Sets an element and queues the value on every started queue watching it (a full queue drops it). */
-static void change(int i, int v)
+static void change(pad *p, int i, int v)
 {
-    state[i] = v;
+    p->state[i] = v;
     for (int q = 0; q < queue_count; q++) {
         queue *qu = queues[q];
-        if (!qu->started || !qu->watched[i] || qu->count >= qu->depth)
+        if (qu->pad != p || !qu->started || !qu->watched[i] || qu->count >= qu->depth)
             continue;
-        qu->values[(qu->head + qu->count++) % 32] = make_value(&elements[i], v);
+        qu->values[(qu->head + qu->count++) % 32] = make_value(&p->elements[i], v);
     }
 }
 
 static void on_line(const char *word, int a, int b)
 {
     static const int hat[3][3] = { { 7, 0, 1 }, { 6, 8, 2 }, { 5, 4, 3 } }; /* [y + 1][x + 1] */
-    if (strcmp(word, "unplug") == 0 || strcmp(word, "plug") == 0) {
-        plugged = word[0] == 'p';
+    pad *p = &pads[0];
+    if ((strcmp(word, "unplug") == 0 || strcmp(word, "plug") == 0) && a >= 0 && a < PADS) {
+        p = &pads[a];
+        p->plugged = word[0] == 'p';
         for (int m = 0; m < manager_count; m++) {
-            if (!plugged && managers[m]->announced && managers[m]->removed)
-                managers[m]->removed(managers[m]->removed_context, 0, managers[m], &device_object);
-            managers[m]->announced &= plugged;
+            if (!p->plugged && managers[m]->announced & 1 << a && managers[m]->removed)
+                managers[m]->removed(managers[m]->removed_context, 0, managers[m], p);
+            managers[m]->announced &= ~(!p->plugged << a);
         }
         return;
     }
-    if (!plugged)
+    if (!p->plugged)
         return;
     if (strcmp(word, "axis") == 0 && a >= 0 && a < 4)
-        change(2 + a, b);
+        change(p, 2 + a, b);
     else if (strcmp(word, "button") == 0 && a >= 0 && a < 12)
-        change(7 + a, b != 0);
+        change(p, 7 + a, b != 0);
     else if (strcmp(word, "hat") == 0 && a >= -1 && a <= 1 && b >= -1 && b <= 1)
-        change(6, hat[b + 1][a + 1]);
+        change(p, 6, hat[b + 1][a + 1]);
 }
 
 /* One pass of the run loop: new lines of the stub file, then the callbacks they caused. */
@@ -278,9 +300,11 @@ int CFRunLoopRunInMode(const void *mode, double seconds, int return_after_source
     stub_file_poll(on_line);
     for (int m = 0; m < manager_count; m++) {
         manager *mg = managers[m];
-        if (mg->open && plugged && !mg->announced && mg->matched) {
-            mg->announced = 1;
-            mg->matched(mg->matched_context, 0, mg, &device_object);
+        for (int k = 0; k < PADS; k++) {
+            if (mg->open && pads[k].plugged && !(mg->announced & 1 << k) && mg->matched) {
+                mg->announced |= 1 << k;
+                mg->matched(mg->matched_context, 0, mg, &pads[k]);
+            }
         }
     }
     for (int q = 0; q < queue_count; q++)
@@ -296,42 +320,42 @@ void *IOServiceMatching(const char *name) { init(); return CFDictionaryCreateMut
 int IOServiceGetMatchingServices(unsigned port, const void *matching, unsigned *iterator)
 {
     *iterator = ITERATOR;
-    iterator_done = !plugged;
+    iterator_next = 0;
     return 0;
 }
 
 unsigned IOIteratorNext(unsigned iterator)
 {
-    if (iterator != ITERATOR || iterator_done)
-        return 0;
-    iterator_done = 1;
-    return SERVICE;
+    while (iterator == ITERATOR && iterator_next < PADS)
+        if (pads[iterator_next++].plugged)
+            return SERVICE + (unsigned)iterator_next - 1;
+    return 0;
 }
 
 int IOObjectRetain(unsigned o) { return 0; }
 int IOObjectRelease(unsigned o) { return 0; }
-int IOObjectConformsTo(unsigned o, const char *class_name) { return o == SERVICE && strcmp(class_name, "Xbox360ControllerClass") == 0; }
+int IOObjectConformsTo(unsigned o, const char *class_name) { return service_pad(o) && strcmp(class_name, "Xbox360ControllerClass") == 0; }
 
 /* ---- IOKit HID: device, element, value ---- */
 
 CFIndex IOHIDDeviceGetTypeID(void) { return T_DEVICE; }
-void *IOHIDDeviceCreate(const void *alloc, unsigned service) { init(); return service == SERVICE && plugged ? &device_object : NULL; }
-int IOHIDDeviceOpen(void *device, unsigned options) { return plugged ? 0 : (int)0xe00002c0; }
-int IOHIDDeviceClose(void *device, unsigned options) { return 0; }
-const void *IOHIDDeviceGetProperty(void *device, const void *key) { return CFDictionaryGetValue(properties, key); }
-int IOHIDDeviceSetProperty(void *device, const void *key, const void *v) { CFDictionarySetValue(properties, key, v); return 1; }
+void *IOHIDDeviceCreate(const void *alloc, unsigned service) { pad *p; init(); p = service_pad(service); return p && p->plugged ? p : NULL; }
+int IOHIDDeviceOpen(pad *p, unsigned options) { return p->plugged ? 0 : (int)0xe00002c0; }
+int IOHIDDeviceClose(pad *p, unsigned options) { return 0; }
+const void *IOHIDDeviceGetProperty(pad *p, const void *key) { return CFDictionaryGetValue(p->properties, key); }
+int IOHIDDeviceSetProperty(pad *p, const void *key, const void *v) { CFDictionarySetValue(p->properties, key, v); return 1; }
 
-void *IOHIDDeviceCopyMatchingElements(void *device, const void *matching, unsigned options)
+void *IOHIDDeviceCopyMatchingElements(pad *p, const void *matching, unsigned options)
 {
     array *a = CFArrayCreateMutable(NULL, 0, NULL);
     for (int i = 0; i < ELEMENTS; i++)
-        CFArrayAppendValue(a, &elements[i]);
+        CFArrayAppendValue(a, &p->elements[i]);
     return a;
 }
 
-int IOHIDDeviceGetValue(void *device, element *e, value **v)
+int IOHIDDeviceGetValue(pad *p, element *e, value **v)
 {
-    *v = make_value(e, state[e - elements]);
+    *v = make_value(e, e->pad->state[e->index]);
     return 0;
 }
 
@@ -357,17 +381,18 @@ void *IOHIDValueGetElement(value *v) { return v->element; }
 
 /* ---- IOKit HID: queue ---- */
 
-void *IOHIDQueueCreate(const void *alloc, void *device, CFIndex depth, unsigned options)
+void *IOHIDQueueCreate(const void *alloc, pad *p, CFIndex depth, unsigned options)
 {
     queue *q;
     if (queue_count == 64)
         return NULL;
     q = make(T_QUEUE, sizeof *q);
+    q->pad = p;
     q->depth = depth < 32 ? (int)depth : 32;
     return queues[queue_count++] = q;
 }
 
-void IOHIDQueueAddElement(queue *q, element *e) { q->watched[e - elements] = 1; }
+void IOHIDQueueAddElement(queue *q, element *e) { q->watched[e->index] = 1; }
 void IOHIDQueueRegisterValueAvailableCallback(queue *q, QueueCallback callback, void *context) { q->callback = callback; q->context = context; }
 void IOHIDQueueScheduleWithRunLoop(queue *q, void *run_loop, const void *mode) { }
 void IOHIDQueueUnscheduleFromRunLoop(queue *q, void *run_loop, const void *mode) { }
@@ -376,8 +401,8 @@ void IOHIDQueueStart(queue *q)
 {
     q->started = 1;
     for (int i = 0; i < ELEMENTS; i++)
-        if (state[i] != 0 && plugged)
-            change(i, state[i]);
+        if (q->pad->state[i] != 0 && q->pad->plugged)
+            change(q->pad, i, q->pad->state[i]);
 }
 void IOHIDQueueStop(queue *q) { q->started = 0; q->count = 0; }
 
@@ -395,8 +420,8 @@ void *IOHIDQueueCopyNextValueWithTimeout(queue *q, double timeout)
 /* ---- IOKit HID: manager ---- */
 
 /*
- * A new manager starts a new session: the gamepad is plugged in and centred, and only lines
- * written from now on count (the file may hold an earlier session's lines).
+ * A new manager starts a new session: pad 0 is plugged in and centred, and only lines written from
+ * now on count (the file may hold an earlier session's lines).
  */
 void *IOHIDManagerCreate(const void *alloc, unsigned options)
 {
@@ -406,9 +431,7 @@ void *IOHIDManagerCreate(const void *alloc, unsigned options)
     init();
     if (manager_count == 64)
         return NULL;
-    memset(state, 0, sizeof state);
-    state[6] = 8;
-    plugged = 1;
+    reset();
     stub_file_offset = 0;
     if (path && (f = fopen(path, "r"))) {
         if (fseek(f, 0, SEEK_END) == 0)
@@ -432,7 +455,7 @@ int IOHIDManagerClose(manager *m, unsigned options) { m->open = 0; return 0; }
 typedef struct { unsigned size, command; unsigned char *in; unsigned in_size; void *out; unsigned out_size; } FFEFFESCAPE;
 static object ff_device = { T_DEVICE };
 
-int FFIsForceFeedback(unsigned service) { return service == SERVICE ? 0 : (int)0x80040200; }
+int FFIsForceFeedback(unsigned service) { return service_pad(service) ? 0 : (int)0x80040200; }
 int FFCreateDevice(unsigned service, void **device) { *device = &ff_device; return 0; }
 int FFReleaseDevice(void *device) { return 0; }
 
