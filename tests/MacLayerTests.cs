@@ -92,6 +92,8 @@ public sealed class MacLayerTests : IDisposable {
 
     static Joystick Pad { get { return ReInput.controllers.Joysticks.SingleOrDefault(); } }
 
+    // The pad's gamepad collection follows a vendor collection (its logical index counts only the
+    // joystick collections), and queued values find their element by the element's cookie.
     [Fact]
     public void TheGamepadAppearsAndItsSticksMoveThePlayersAxes() {
         Assert.NotNull(Pad);
