@@ -160,6 +160,18 @@ public sealed class MacLayerTests : IDisposable {
     }
 
     [Fact]
+    public void APadWithoutSticksTakesItsButtons() {
+        Send("unplug", "plug 2");
+        Frames(2);
+        Assert.Equal("Stand-in Button Box", Pad.name);
+        Assert.Empty(Pad.calibrationMap.Axes);
+        Send("button 5 1");
+        Frames(1);
+        Assert.True(Pad.GetButton(5));
+        Send("button 5 0", "unplug 2");
+    }
+
+    [Fact]
     public void VibrationReachesTheDriverAsMotorCommandsResentWhileOnAndZeroedOnStop() {
         int before = Sent().Length;
         Func<string, int> count = line => Sent().Skip(before).Count(l => l == line);

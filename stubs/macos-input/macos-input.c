@@ -6,8 +6,9 @@
  *
  * Its state and events come from $JOYSTICK_STUB_FILE, in the Linux stand-in's line format
  * (../linux-input/stub-file.h): axis 0..3 are X, Y, Z, Rz; the hat's x/y give the 8 HID hat
- * positions. A second pad of the same model, unplugged at first, comes and goes with "plug 1" and
- * "unplug 1" (its sticks stay centred). What the layer sends is appended to the same file:
+ * positions. Two more pads, unplugged at first, come and go with "plug <n>" and "unplug <n>": 1 of
+ * the same model (its sticks stay centred) and 2 a button box without sticks, which takes the
+ * button lines too. What the layer sends is appended to the same file:
  *   ff <command> <in-buffer bytes...>    an FFDeviceEscape (0 initialize, 1 set motors, 3 shutdown)
  *   assertion create <id> / assertion release <id>    IOPMAssertionCreateWithDescription/Release
  *   activity                             UpdateSystemActivity
@@ -152,7 +153,7 @@ void CFDictionarySetValue(dict *d, const void *key, const void *v)
 
 #define SERVICE 0x1001u
 #define ITERATOR 0x2001u
-#define PADS 2
+#define PADS 3
 #define ELEMENTS 19
 enum { K_BUTTON = 2, K_AXIS = 3, K_MISC = 1, K_COLLECTION = 513 };
 
@@ -196,6 +197,7 @@ static void reset(void)
  * Element 0 is a vendor-defined collection that comes first, as on many pads; 1 is the Game Pad
  * collection holding 2..5 X, Y, Z, Rz, 6 the hat (0..7, 8 = centred) and 7..18 buttons 1..12.
  * Pad 1 is the same model with another serial number, on a port that sorts before pad 0's.
+ * Pad 2 is a button box: a Joystick collection with the 12 buttons and no sticks or hat.
  */
 static void init(void)
 {
@@ -204,28 +206,30 @@ static void init(void)
         return;
     for (int k = 0; k < PADS; k++) {
         pad *p = &pads[k];
+        int box = k == 2;
         p->o.type = T_DEVICE;
         p->elements[0].children = CFArrayCreateMutable(NULL, 0, NULL);
         p->elements[1].children = CFArrayCreateMutable(NULL, 0, NULL);
         set_element(p, 0, 0xff00, 1, K_COLLECTION, 0, 0, 0);
-        set_element(p, 1, 1, 5, K_COLLECTION, 0, 0, 0);
-        for (int i = 0; i < 4; i++)
+        set_element(p, 1, 1, box ? 4 : 5, K_COLLECTION, 0, 0, 0);
+        for (int i = 0; i < 4 && !box; i++)
             set_element(p, 2 + i, 1, axes[i], K_MISC, 16, -32767, 32767);
-        set_element(p, 6, 1, 0x39, K_MISC, 4, 0, 7);
+        if (!box)
+            set_element(p, 6, 1, 0x39, K_MISC, 4, 0, 7);
         p->elements[6].null_state = 1;
         for (int i = 0; i < 12; i++)
             set_element(p, 7 + i, 9, (unsigned)i + 1, K_BUTTON, 1, 0, 1);
         p->properties = CFDictionaryCreateMutable(NULL, 0, NULL, NULL);
-        set_property(p, "Product", cfstr("Stand-in Gamepad"));
+        set_property(p, "Product", cfstr(box ? "Stand-in Button Box" : "Stand-in Gamepad"));
         set_property(p, "Manufacturer", cfstr("Stand-in"));
-        set_property(p, "SerialNumber", cfstr(k == 0 ? "0001" : "0002"));
+        set_property(p, "SerialNumber", cfstr(k == 0 ? "0001" : k == 1 ? "0002" : "0003"));
         set_property(p, "Transport", cfstr("USB"));
         set_property(p, "VendorID", cfnum(0x045e));
         set_property(p, "ProductID", cfnum(0x028e));
         set_property(p, "VersionNumber", cfnum(0x0114));
-        set_property(p, "LocationID", cfnum(k == 0 ? 0x14100000 : 0x14000000));
+        set_property(p, "LocationID", cfnum(k == 0 ? 0x14100000 : k == 1 ? 0x14000000 : 0x14200000));
         set_property(p, "PrimaryUsagePage", cfnum(1));
-        set_property(p, "PrimaryUsage", cfnum(5));
+        set_property(p, "PrimaryUsage", cfnum(box ? 4 : 5));
         set_property(p, "MaxInputReportSize", cfnum(20));
         set_property(p, "MaxOutputReportSize", cfnum(8));
     }
@@ -260,6 +264,8 @@ static value *make_value(element *e, int v)
 /* Sets an element and queues the value on every started queue watching it (a full queue drops it). */
 static void change(pad *p, int i, int v)
 {
+    if (!p->elements[i].o.type)
+        return;
     p->state[i] = v;
     for (int q = 0; q < queue_count; q++) {
         queue *qu = queues[q];
@@ -283,14 +289,17 @@ static void on_line(const char *word, int a, int b)
         }
         return;
     }
-    if (!p->plugged)
-        return;
-    if (strcmp(word, "axis") == 0 && a >= 0 && a < 4)
-        change(p, 2 + a, b);
-    else if (strcmp(word, "button") == 0 && a >= 0 && a < 12)
-        change(p, 7 + a, b != 0);
-    else if (strcmp(word, "hat") == 0 && a >= -1 && a <= 1 && b >= -1 && b <= 1)
-        change(p, 6, hat[b + 1][a + 1]);
+    for (int k = 0; k < PADS; k += 2) { /* pad 1's sticks stay centred */
+        p = &pads[k];
+        if (!p->plugged)
+            continue;
+        if (strcmp(word, "axis") == 0 && a >= 0 && a < 4)
+            change(p, 2 + a, b);
+        else if (strcmp(word, "button") == 0 && a >= 0 && a < 12)
+            change(p, 7 + a, b != 0);
+        else if (strcmp(word, "hat") == 0 && a >= -1 && a <= 1 && b >= -1 && b <= 1)
+            change(p, 6, hat[b + 1][a + 1]);
+    }
 }
 
 /* One pass of the run loop: new lines of the stub file, then the callbacks they caused. */
@@ -349,7 +358,8 @@ void *IOHIDDeviceCopyMatchingElements(pad *p, const void *matching, unsigned opt
 {
     array *a = CFArrayCreateMutable(NULL, 0, NULL);
     for (int i = 0; i < ELEMENTS; i++)
-        CFArrayAppendValue(a, &p->elements[i]);
+        if (p->elements[i].o.type)
+            CFArrayAppendValue(a, &p->elements[i]);
     return a;
 }
 
