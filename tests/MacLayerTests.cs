@@ -23,14 +23,17 @@ public sealed class MacLayerTests : IDisposable {
     [DllImport("libc")]
     static extern IntPtr getenv(string name);
 
+    [DllImport("libc")]
+    static extern int unsetenv(string name);
+
     // The engine's player loop runs the main run loop once a frame on a Mac.
     [DllImport(Frameworks + "CoreFoundation.framework/CoreFoundation")]
     static extern int CFRunLoopRunInMode(IntPtr mode, double seconds, bool returnAfterSourceHandled);
 
-    static readonly string file;
+    static readonly string file = Path.GetTempFileName();
+    readonly string hostFile;
 
-    // The framework paths of the DllImports load the stand-in. The stand-in reads the process's
-    // own environment, which Environment.SetEnvironmentVariable does not change.
+    // The framework paths of the DllImports load the stand-in.
     static MacLayerTests() {
         string lib = Environment.GetEnvironmentVariable("MACOS_INPUT_LIB");
         for (string dir = AppContext.BaseDirectory; lib == null && dir != null; dir = Path.GetDirectoryName(dir)) {
@@ -38,14 +41,13 @@ public sealed class MacLayerTests : IDisposable {
             if (File.Exists(candidate)) lib = candidate;
         }
         AssemblyLoadContext.Default.ResolvingUnmanagedDll += (assembly, name) => name.StartsWith(Frameworks) ? NativeLibrary.Load(lib) : IntPtr.Zero;
-        file = Marshal.PtrToStringAnsi(getenv("JOYSTICK_STUB_FILE"));
-        if (string.IsNullOrEmpty(file)) {
-            file = Path.GetTempFileName();
-            setenv("JOYSTICK_STUB_FILE", file, 1);
-        }
     }
 
+    // The stand-in reads the process's own environment, which Environment.SetEnvironmentVariable
+    // does not change; the Linux stand-in's file is given back afterwards.
     public MacLayerTests() {
+        hostFile = Marshal.PtrToStringAnsi(getenv("JOYSTICK_STUB_FILE"));
+        setenv("JOYSTICK_STUB_FILE", file, 1);
         Environment.SetEnvironmentVariable("UNITY_PLATFORM", "OSXPlayer");
         ReInput.Shutdown();
         // The layer takes power assertions from macOS 10.7 on; the stand-in OS is macOS 14 while
@@ -61,8 +63,7 @@ public sealed class MacLayerTests : IDisposable {
     public void Dispose() {
         ReInput.Shutdown();
         Environment.SetEnvironmentVariable("UNITY_PLATFORM", null);
-        // The file is shared with the Linux stand-in: leave the joystick centred and plugged.
-        Send("axis 0 0", "axis 1 0", "axis 2 0", "axis 3 0", "hat 0 0", "plug");
+        if (hostFile == null) unsetenv("JOYSTICK_STUB_FILE"); else setenv("JOYSTICK_STUB_FILE", hostFile, 1);
     }
 
     static void Send(params string[] lines) {
@@ -156,7 +157,6 @@ public sealed class MacLayerTests : IDisposable {
         Assert.Equal(2, pads.Length);
         Assert.Equal(id, pads.Single(j => j.GetAxisRaw(0) == 1f).id);
         Assert.NotEqual(id, pads.Single(j => j.GetAxisRaw(0) == 0f).id);
-        Send("unplug 1");
     }
 
     [Fact]
@@ -168,7 +168,6 @@ public sealed class MacLayerTests : IDisposable {
         Send("button 5 1");
         Frames(1);
         Assert.True(Pad.GetButton(5));
-        Send("button 5 0", "unplug 2");
     }
 
     [Fact]
@@ -224,7 +223,6 @@ public sealed class MacLayerTests : IDisposable {
                 "Axis Count = 4", "Button Count = 12", "Hat Count = 1", "Stick 0 Axis X: = 0", "Stick 0 Axis Y: = 65536",
                 "Stick 0 Axis Other 1 = 0", "Stick 0 Hat 0 = -1", "Buttons  = 3, 7" })
             Assert.Contains(line, lines);
-        Send("button 3 0", "button 7 0");
     }
 
     [Fact]
