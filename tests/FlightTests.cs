@@ -42,6 +42,17 @@ public class FlightTests {
     }
 
     [Fact]
+    public void FlightButtonsCycleStabilizerRatesAndLapsAndGoBackToTheMenu() {
+        using var h = new Host();
+        var o = h.Run("6", "click stabilizer", "click stabilizer", "click rates", "click laps", "click laps", "show", "click stabilizer", "click menu", "show");
+        Assert.Equal("3D mode", Host.Value(Host.BeforeLastShow(o), "button_stabilizer/Text", "text"));
+        Assert.Equal("Rates x1.5", Host.Value(o, "button_rates/Text", "text"));
+        Assert.Equal("Laps: 3", Host.Value(o, "button_laps/Text", "text"));
+        Assert.Equal(new[] { "0", "2", "3" }, new[] { "stabilizer", "rates", "laps" }.Select(k => Host.Pref(o, k)));
+        Assert.Equal("0", Host.Scene(o));
+    }
+
+    [Fact]
     public void HigherRatesTurnFaster() {
         using var h = new Host();
         h.Prefs("keyboardinput=2", "stabilizer=1", "rates=1");
@@ -71,8 +82,7 @@ public class FlightTests {
     public void SteepOrFastCollisionsCrashAndTheSceneReloads(string collision, bool crash) {
         using var h = new Host();
         var o = h.Run("6", "frames 10", "collide " + collision, "frames 1", "show", "frames 100", "show");
-        string[] first = o.Take(System.Array.FindLastIndex(o, l => l.StartsWith("scene "))).ToArray();
-        Assert.Equal(crash ? "1.00 played 1" : "1.00 played 0", Host.Values(first, "qav250", "audio")[2]);
+        Assert.Equal(crash ? "1.00 played 1" : "1.00 played 0", Host.Values(Host.BeforeLastShow(o), "qav250", "audio")[2]);
         Assert.Equal("1.00 played 0", Host.Values(o, "qav250", "audio")[2]);
         Assert.Equal(crash, Craft(o).position[1] > 0.9f);
     }
@@ -145,7 +155,7 @@ public class CourseAndCameraTests {
         using var h = new Host();
         h.Prefs("keyboardinput=2");
         var o = h.Run("6", "frames 1", "show", "key W", "frames 100", "show");
-        float near = float.Parse(Host.Values(o.Take(o.Length / 2).ToArray(), "CameraGround", "fov")[0], System.Globalization.CultureInfo.InvariantCulture);
+        float near = float.Parse(Host.Value(Host.BeforeLastShow(o), "CameraGround", "fov"), System.Globalization.CultureInfo.InvariantCulture);
         float far = float.Parse(Host.Value(o, "CameraGround", "fov"), System.Globalization.CultureInfo.InvariantCulture);
         Assert.InRange(near, 54, 56);
         Assert.True(far < near - 5);

@@ -56,6 +56,11 @@ public sealed class Host : IDisposable {
         return output.Skip(Array.FindLastIndex(output, l => l.StartsWith("scene "))).ToArray();
     }
 
+    /// <summary>The lines before the last `show`.</summary>
+    public static string[] BeforeLastShow(string[] output) {
+        return output.Take(Array.FindLastIndex(output, l => l.StartsWith("scene "))).ToArray();
+    }
+
     /// <summary>All values of that kind for that object in the last `show` (e.g. its AudioSources in order).</summary>
     public static string[] Values(string[] output, string name, string kind) {
         return LastShow(output).Where(l => l.StartsWith(name + ": " + kind + " ")).Select(l => l.Substring(name.Length + kind.Length + 3)).ToArray();
