@@ -29,6 +29,14 @@ public class FlightTests {
         Assert.NotEqual("0.00", Host.Values(o, "qav250", "audio")[0].Split(' ')[0]);
     }
 
+    [Fact]
+    public void UsbThrottleStickLiftsTheCraft() {
+        using var h = new Host();
+        var o = h.Run("6", "frames 30", "show", "stick axis 0 32767", "frames 50", "show");
+        Assert.True(Craft(Host.BeforeLastShow(o)).position[1] < 0.1f);
+        Assert.True(Craft(o).position[1] > 3);
+    }
+
     [Theory]
     [InlineData(0)]
     [InlineData(1)]

@@ -99,9 +99,12 @@ public class ScreenTests {
         Assert.Equal("3", Host.Scene(o));
     }
 
-    [Fact]
-    public void ControllerSetupStoresEachHeldStickOnOk() {
+    [Theory]
+    [InlineData("LinuxPlayer")]
+    [InlineData("OSXPlayer")]
+    public void ControllerSetupStoresEachHeldStickOnOk(string platform) {
         using var h = new Host();
+        h.Env["UNITY_PLATFORM"] = platform;
         // Rests: yaw (axis 3) at -0.05, throttle (axis 1) at 0.1; pitch (axis 2) is pulled back, throttle down.
         var o = h.Run("1", "stick axis 3 -1638", "stick axis 1 3277", "click ok", "frames 20",
             "stick axis 3 16384", "frames 1", "stick axis 3 29491", "frames 1", "click ok",
