@@ -234,5 +234,10 @@ public sealed class MacLayerTests : IDisposable {
         Assert.Contains("\\nProduct Name = Stand-in Gamepad\\n", page);
         Assert.Contains("\\nStick 0 Axis X: = -65536\\n", page);
         Assert.Contains("\\nStick 0 Hat 0 = 13500\\n", page);
+        // A device without sticks (the button box) takes its buttons; + moves to it.
+        o = h.Run("identifier", "frames 2", "stick plug 2", "frames 2", "stick button 1 1", "frames 2", "key Equals", "frames 1", "show");
+        page = Host.Value(o, "identifier", "page");
+        Assert.Contains("\\nProduct Name = Stand-in Button Box\\n", page);
+        Assert.Contains("\\nButtons  = 1\\n", page);
     }
 }

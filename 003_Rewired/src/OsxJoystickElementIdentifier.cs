@@ -434,11 +434,12 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool {
         }
 
         /// <summary>
-        /// A stickIndex outside 0 to StickCount-1 throws. That includes every device that is not a
-        /// joystick, because StickCount is 0 for those and Sticks is never allocated.
+        /// Button states belong to the device, so a device without sticks takes them too. For the
+        /// other kinds a stickIndex outside 0 to StickCount-1 throws.
         /// </summary>
         public void SetElementValue(ElementKind kind, int stickIndex, int index, int value)
         {
+            if (kind == ElementKind.Hat) { SetButtonValue(index, value); return; }
             if (stickIndex < 0 || stickIndex >= StickCount) throw new System.ArgumentOutOfRangeException("stickIndex");
 
             Stick stick = Sticks[stickIndex];
