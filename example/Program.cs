@@ -69,6 +69,9 @@ static class Program {
             case "mouse":
                 if (w[1] == "click") Input.ClickMouse(); else Input.mousePosition = new Vector3(F(w[1]), F(w[2]), 0);
                 break;
+            case "gyro":
+                Input.gyro.rotationRateUnbiased = new Vector3(F(w[1]), F(w[2]), F(w[3]));
+                break;
             case "touch":
                 CNAbstractController stick = touchSticks[w[1] == "right" ? 1 : 0];
                 if (w[2] == "up") stick.Release(); else stick.Touch(new Vector3(F(w[2]), F(w[3]), 0));

@@ -171,4 +171,11 @@ public class CourseAndCameraTests {
         h.Prefs("keyboardinput=2", "autozoom=0");
         Assert.Equal("40", Host.Value(h.Run("6", "frames 1", "show"), "CameraGround", "fov"));
     }
+
+    [Fact]
+    public void GyroHeadTrackingTurnsTheLosCameraByTheRotationRate() {
+        using var h = new Host();
+        h.Prefs("gyro=1");
+        Assert.Equal("(0.00, 3.00, -10.00) rotation (0.00, 340.00, 0.00)", Host.Value(h.Run("6", "gyro 0 2 0", "frames 10", "show"), "CameraGround", "at"));
+    }
 }
