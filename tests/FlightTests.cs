@@ -27,6 +27,11 @@ public class FlightTests {
         Assert.True(Signed(rotation[2]) > 1, "roll");
         Assert.Equal("0.00", Host.Values(h.Run("6", "frames 10", "show"), "qav250", "audio")[0].Split(' ')[0]);
         Assert.NotEqual("0.00", Host.Values(o, "qav250", "audio")[0].Split(' ')[0]);
+        // In 3D mode the keyboard's throttle rests at zero, and W arms and lifts the craft.
+        h.Prefs("keyboardinput=2", "stabilizer=2");
+        o = h.Run("6", "frames 150", "show", "key W", "frames 50", "show");
+        Assert.Equal(0f, Craft(Host.BeforeLastShow(o)).position[1]);
+        Assert.True(Craft(o).position[1] > 3);
     }
 
     [Fact]

@@ -634,10 +634,11 @@ public class addforce : MonoBehaviour
             }
             throttle = throttle * 0.5f + 0.5f;
         }
-        if (stabbe == 2)
+        if (stabbe == 2 && keyb_input != 2)
         {
-            // In mode 2 throttle becomes -1..1 again, allowing reversed thrust. The first positive
-            // throttle sets armed3d.
+            // In mode 2 the stick's and touch stick's throttle becomes -1..1 again, allowing
+            // reversed thrust; the keyboard's throttle is kept from step to step, so it is not
+            // mapped again. The first positive throttle sets armed3d.
             throttle = throttle * 2 - 1;
         }
         if (stabbe == 2 && throttle > 0)
