@@ -157,6 +157,7 @@ public class CourseAndCameraTests {
         using var h = new Host();
         string[] first = Course(h.Run("12", "show"));
         Assert.Contains(first, l => l.StartsWith("Port 5: at"));
+        Assert.Contains(first, l => l.StartsWith("Cone: at"));
         Assert.Equal(first, Course(h.Run("12", "show")));
         var o = h.Run("12", "click newcourse", "show");
         Assert.NotEqual("162972199", Host.Pref(o, "random_seed"));

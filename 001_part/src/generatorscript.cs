@@ -436,6 +436,8 @@ public class generatorscript : MonoBehaviour {
 		flagga.transform.position = finishgate.transform.position;
 		flagga.transform.rotation = finishgate.transform.rotation;
 
+		placecones ();
+
 		// The templates are hidden only at the end because Find cannot locate inactive objects.
 		port.SetActive (false);
 		gate.SetActive (false);
