@@ -180,7 +180,11 @@ static class Program {
             for (int i = 0; i < 5; i++) lamps.AddComponent<AudioSource>();
             for (int i = 0; i < 2; i++) touchSticks[i] = Object(i == 0 ? "MovementJoystick" : "MovementJoystickright").AddComponent<CNAbstractController>();
             Object("GUImanager").AddComponent<GUImanager>();
-            if (index == 12) Object("Generator").AddComponent<generatorscript>();
+            if (index == 12) {
+                // The generator scene holds no numbered gates of its own: a lap is the five it makes.
+                for (int n = 6; n <= 38; n++) SceneManager.Absent("Gate " + n);
+                Object("Generator").AddComponent<generatorscript>();
+            }
             addforce flight = craft.AddComponent<addforce>();
             flight.MovementJoystick = touchSticks[0];
             flight.MovementJoystickright = touchSticks[1];

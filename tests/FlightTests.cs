@@ -102,8 +102,8 @@ public class FlightTests {
 }
 
 public class RaceTests {
-    static string[] Triggers(int laps) {
-        return Enumerable.Range(0, laps * 38).Select(i => "trigger Gate " + (i % 38 + 1)).ToArray();
+    static string[] Triggers(int laps, int gates = 38) {
+        return Enumerable.Range(0, laps * gates).Select(i => "trigger Gate " + (i % gates + 1)).ToArray();
     }
 
     [Fact]
@@ -124,6 +124,16 @@ public class RaceTests {
         Assert.Equal("Timed Race", Host.Value(o, "Racebutton/Text", "text"));
         Assert.Equal("0", Host.Pref(o, "race"));
         Assert.DoesNotContain(Host.LastShow(o), l => l.StartsWith("Gate "));
+    }
+
+    [Fact]
+    public void ARaceInTheGeneratorSceneIsItsFiveGates() {
+        using var h = new Host();
+        h.Prefs("laps=2");
+        var o = h.Run("12", new[] { "click race", "frames 100" }.Concat(Triggers(2, 5)).Append("frames 1").Append("show").ToArray());
+        Assert.Matches(@"^Time: \d+\.\d\ds$", Host.Value(o, "Timer", "text"));
+        Assert.Matches(@"^Lap 1: \d+\.\d\ds\\r\\nLap 2: \d+\.\d\ds\\r\\n$", Host.Value(o, "laptimes", "text"));
+        Assert.Equal("0", Host.Pref(o, "race"));
     }
 
     [Fact]

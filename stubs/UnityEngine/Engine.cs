@@ -237,6 +237,9 @@ namespace UnityEngine.SceneManagement {
             return true;
         }
 
+        /// <summary>For the host's set-up: a name the scene does not hold, so Find returns null for it.</summary>
+        public static void Absent(string name) { namesHeld.Add(name); }
+
         internal static void Register(GameObject o) { objects.Add(o); }
         internal static void NameUsed(string name) { namesHeld.Add(name); }
         internal static bool NameHeld(string name) { return namesHeld.Contains(name); }
