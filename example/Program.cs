@@ -38,6 +38,8 @@ static class Program {
             SceneManager.LoadPending();
         }
         Send("OnApplicationQuit");
+        // The end of input is the player closing the game: the engine writes the prefs then too.
+        PlayerPrefs.Save();
         return 0;
     }
 
@@ -50,7 +52,8 @@ static class Program {
     static void Run(string[] w, string line) {
         switch (w[0]) {
             case "click":
-                if (w.Length > 1) Send("ClickButton", line.Substring(6).Trim()); else Send("ClickButton");
+                if (w.Length == 1) Send("ClickButton");
+                else if (Clickable(line.Substring(6).Trim())) Send("ClickButton", line.Substring(6).Trim());
                 break;
             case "slider":
                 GameObject.Find(w[1]).GetComponent<Slider>().value = F(w[2]);
@@ -97,6 +100,17 @@ static class Program {
                 Console.WriteLine("error: unknown command " + w[0]);
                 break;
         }
+    }
+
+    /// <summary>
+    /// The engine delivers no click to a button that is hidden or not interactable. A button's
+    /// object is named after its id: button_quality0 for quality_0, backbutton for back,
+    /// Racebutton for race; an id whose button the scene does not hold is delivered.
+    /// </summary>
+    static bool Clickable(string id) {
+        Func<string, string> key = n => n.Replace("_", "").ToLowerInvariant();
+        GameObject[] buttons = SceneManager.objects.Where(o => key(o.name) == "button" + key(id) || key(o.name) == key(id) + "button").ToArray();
+        return buttons.Length == 0 || buttons.Any(b => b.activeInHierarchy && b.GetComponents<Button>().All(x => x.interactable));
     }
 
     static string Path(GameObject o) {

@@ -68,13 +68,17 @@ public class MenuTests {
         o = h.Run("", "show");
         Assert.Equal("1", Host.Value(o, "button_quality1", "alpha"));
         Assert.Equal("1", Host.Pref(o, "stabilizer"));
+        // The end of input closes the game, and the prefs are written then too.
+        h.Run("", "click quality_3");
+        Assert.Equal("3", Host.Pref(h.Run("", "show"), "quality"));
     }
 
     [Fact]
     public void DemoWritesItsFlightValuesLocksMapsAndCountsDesertRuns() {
         using var h = new Host();
-        var o = h.Run("demo", "click island", "click settings", "show");
+        var o = h.Run("demo", "click island", "click settings", "click getthefullversion", "show");
         Assert.Equal("0", Host.Scene(o));
+        Assert.DoesNotContain(o, l => l.StartsWith("url "));   // the promo button is hidden
         Assert.Equal("1000", Host.Pref(o, "yawrate"));
         Assert.Equal("1", Host.Pref(o, "demoversion"));
         Assert.StartsWith("button_island_fullversiononly", Host.Value(o, "button_island", "image"));

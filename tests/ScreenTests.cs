@@ -40,7 +40,7 @@ public class ScreenTests {
         Assert.Equal("3000", Host.Pref(o, "user_a_yawrate"));
         Assert.Equal("4000", Host.Pref(o, "user_b_yawrate"));
         o = h.Run("2", "click user_b_load", "show");
-        Assert.Equal("1355", Host.Value(o, "Slideryaw", "slider"));
+        Assert.Equal("4000", Host.Value(o, "Slideryaw", "slider"));   // the slot was kept at the end of the last run
     }
 
     [Fact]
@@ -169,8 +169,9 @@ public class ScreenTests {
     [Fact]
     public void DemoTimeLimitShowsBackAfter500FramesAndOpensTheFullVersion() {
         using var h = new Host();
-        var o = h.Run("demo_time_limit_script", "frames 499", "show", "frames 1", "show", "click getthefullversion", "click back", "show");
+        var o = h.Run("demo_time_limit_script", "frames 3", "click back", "frames 496", "show", "frames 1", "show", "click getthefullversion", "click back", "show");
         Assert.Contains("backbutton: alpha 0", o);
+        Assert.Equal("4", Host.Scene(Host.BeforeLastShow(o)));
         Assert.Equal("1", Host.Value(o, "backbutton", "alpha"));
         Assert.Contains("url http://game-store.example/full-version", o);
         Assert.Equal("0", Host.Scene(o));
