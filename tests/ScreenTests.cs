@@ -106,7 +106,8 @@ public class ScreenTests {
         using var h = new Host();
         h.Env["UNITY_PLATFORM"] = platform;
         // Rests: yaw (axis 3) at -0.05, throttle (axis 1) at 0.1; pitch (axis 2) is pulled back, throttle down.
-        var o = h.Run("1", "stick axis 3 -1638", "stick axis 1 3277", "click ok", "frames 20",
+        // An ok with no stick moved stores nothing.
+        var o = h.Run("1", "stick axis 3 -1638", "stick axis 1 3277", "click ok", "frames 20", "click ok",
             "stick axis 3 16384", "frames 1", "stick axis 3 29491", "frames 1", "click ok",
             "stick axis 1 -16384", "frames 1", "stick axis 1 -29491", "frames 1", "click ok",
             "stick axis 0 10000", "frames 1", "stick axis 0 16384", "frames 1", "click ok",
@@ -130,7 +131,8 @@ public class ScreenTests {
     [Fact]
     public void CalibrationWithUnityInputStoresTheMostMovedAxisPerStickThenGoesToTheMenu() {
         using var h = new Host();
-        var o = h.Run("kontrollscript", "frames 25",
+        // A click with no axis moved stores nothing.
+        var o = h.Run("kontrollscript", "frames 25", "click",
             "axis axis4 -0.5", "frames 1", "axis axis4 -0.9", "frames 1", "click",
             "axis axis2 0.5", "frames 1", "axis axis2 1", "frames 1", "click",
             "axis axis7 0.3", "frames 1", "axis axis7 0.6", "frames 1", "click",

@@ -77,6 +77,7 @@ public class kontrollscript : MonoBehaviour {
 
 		GameObject.Find("Image").GetComponent<Image>().sprite = bild[spaknummer+1];
 		xpos_max = 0;
+		objekt_max_axisnummer = 0;
 		for (int i=20; i>=1; i--) {
 			string s = "axis"+i.ToString();
 			xpos = Input.GetAxis(s);
@@ -85,7 +86,7 @@ public class kontrollscript : MonoBehaviour {
 			// marks the axis as inverted.
 			if (xpos < 0) {xpos = -xpos; inverterat = true;}
 			// A winner needs more than 0.2 of movement since the last click; if none qualifies,
-			// the previous axis is stored again.
+			// nothing is stored and the picture stays.
 			if (xpos >= xpos_max && dx[i] > 0.2) {
 				xpos_max = xpos;
 				objekt_xpos_max = xpos;
@@ -98,6 +99,7 @@ public class kontrollscript : MonoBehaviour {
 			}
 			dx[i] = 0;
 		}
+		if (objekt_max_axisnummer == 0) {GameObject.Find("Image").GetComponent<Image>().sprite = bild[spaknummer];return;}
 
 		PlayerPrefs.SetInt(joystick_spak_namn[spaknummer],objekt_max_axisnummer);
 		PlayerPrefs.SetInt(joystick_spak_namn[spaknummer]+"_invertera",objekt_xpos_invertera);

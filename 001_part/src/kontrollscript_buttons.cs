@@ -118,7 +118,8 @@ public class kontrollscript_buttons : MonoBehaviour {
 		if (paus>0) {return;}
 		if (buttonID == "cancel") {SceneManager.LoadScene(3);return;}
 
-		if (spaknummer == 0) {GameObject.Find("Button_cancel").SetActive(false);}
+		// An ok with no axis moved keeps spaknummer, so cancel may be hidden already.
+		if (spaknummer == 0 && GameObject.Find("Button_cancel")) {GameObject.Find("Button_cancel").SetActive(false);}
 
 		// Picture for the next stick; spaknummer is -1 on the first click, giving index 0.
 		GameObject.Find("Image").GetComponent<Image>().sprite = bild[spaknummer+1];
@@ -162,6 +163,8 @@ public class kontrollscript_buttons : MonoBehaviour {
 					dx [i] = 0;
 				}
 			}
+			// No axis moved: nothing is stored and the picture stays on this stick.
+			if (objekt_max_axisnummer == 29) {GameObject.Find("Image").GetComponent<Image>().sprite = bild[spaknummer];return;}
 		}
 
 		// om personen faktiskt vill välja specifik axel
