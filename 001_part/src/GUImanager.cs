@@ -33,8 +33,8 @@ public class GUImanager : MonoBehaviour {
 
 	public void ClickButton(string buttonID) {
 		if (buttonID == "race") {
-			// 1 runs a race, 3 asks addforce to abort it. The race counters only start over with the
-			// scene, so a new race reloads it.
+			// 1 runs a race, 3 asks addforce to abort it. A new race reloads the scene, which puts the
+			// craft back at its start.
 			if (PlayerPrefs.GetInt("race", 0) == 1) {
 				PlayerPrefs.SetInt("race", 3);
 			} else {

@@ -324,6 +324,7 @@ public class addforce : MonoBehaviour
                     timerobject.GetComponent<UnityEngine.UI.Text>().text = "Time: " + (Time.time - racingtimer).ToString("F") + "s";
                     GameObject.Find("Racebutton").transform.Find("Text").GetComponent<UnityEngine.UI.Text>().text = "Timed Race";
                     PlayerPrefs.SetInt("race", 0);
+                    racingcounter = 0;
                     muscounter = 0;
                     return;
                 }
@@ -512,6 +513,7 @@ public class addforce : MonoBehaviour
             GameObject.Find("laptimes").GetComponent<UnityEngine.UI.Text>().text = string.Empty;
             laptimestext = string.Empty;
             PlayerPrefs.SetInt("race", 0);
+            racingcounter = 0;
             for (int g = 1; g <= numgates; g = g + 1)
             {
                 gatelight[g].SetActive(false);
@@ -677,7 +679,7 @@ public class addforce : MonoBehaviour
                 // at 0 it is the full thrust.
                 float raymul = 1f - raydistance;
                 raymul = raymul * raymul * raymul * raymul * raymul;
-                GetComponent<Rigidbody>().AddRelativeForce(hitnormal * armed3d * throttle * throttlerate * deltatid * raymul);
+                GetComponent<Rigidbody>().AddForce(hitnormal * armed3d * throttle * throttlerate * deltatid * raymul);
             }
         }
         // Outside scene 7, forces push the craft back inward and slightly up within 10 units of
