@@ -96,13 +96,13 @@ public class generatorscript : MonoBehaviour {
 			if (xpo < -130 && rotat == 270)
 				rotat = 90;
 		
-			if (xpo > 2600 && rotat == 90)
+			if (xpo > 130 && rotat == 90)
 				rotat = 270;
 		
-			if (zpo < -2600 && rotat == 180)
+			if (zpo < -130 && rotat == 180)
 				rotat = 0;
 		
-			if (zpo > 2600 && rotat == 0)
+			if (zpo > 130 && rotat == 0)
 				rotat = 180;
 			
 		}
@@ -324,7 +324,7 @@ public class generatorscript : MonoBehaviour {
 
 					Object tre = Instantiate (tree, tmp, Quaternion.Euler(0, rot, 0));
 					tre.name = "Tree " + i;
-					GameObject tre2 = GameObject.Find ("Tree " + i);
+					GameObject tre2 = (GameObject)tre;
 					float skx = UnityEngine.Random.Range (1.0f, 2.0f);
 					float sky = UnityEngine.Random.Range (1.0f, 2.0f);
 					// Adds 1..2 to the template scale, so trees are always larger than the
@@ -357,6 +357,7 @@ public class generatorscript : MonoBehaviour {
 		size=UnityEngine.Random.Range (2, 9);
 
 		int i = 0;
+		bool placed;
 		do {
 			i++;
 			// Gate 1 lands on a 20-unit grid from -100..80, facing a random multiple of 90
@@ -365,8 +366,8 @@ public class generatorscript : MonoBehaviour {
 			zpos = Random.Range (-5, 5) * 20;
 			rot = Random.Range (0, 4) * 90;
 
-		} while (!placegate (1, xpos, 3.6f, zpos, rot, false) && (i<40));
-		if (i == 40)
+		} while (!(placed = placegate (1, xpos, 3.6f, zpos, rot, false)) && (i<40));
+		if (!placed)
 		{Debug.Log ("failed to put the first gate");}
 	
 		// placequad needs latest_pos and latest_rot from gate 1.
@@ -422,8 +423,8 @@ public class generatorscript : MonoBehaviour {
 					}
 				}
 
-			} while (!placegate (k, xpos, ypos, zpos, rot, checkingbehind) && (i < 40));
-			if (i == 40) {
+			} while (!(placed = placegate (k, xpos, ypos, zpos, rot, checkingbehind)) && (i < 40));
+			if (!placed) {
 				Debug.Log ("failed to place gate");
 				// A failed gate ends generation here, so the flag and template hiding below are
 				// skipped.

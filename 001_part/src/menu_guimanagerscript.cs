@@ -202,6 +202,7 @@ public class menu_guimanagerscript : MonoBehaviour {
 
 	public void setvolume() {
 		PlayerPrefs.SetInt("soundvolume",(int)(GameObject.Find("Slidervolume").GetComponent<Slider>().value));
+		AudioListener.volume = (PlayerPrefs.GetInt("soundvolume",50)/100f);
 	}
 	
 
