@@ -253,14 +253,14 @@ internal sealed class HidDevice : IDisposable, IHidDevice {
 
     /// <summary>
     /// options is 1 when enabled and 0 otherwise. isListening is set only when the mode matched a
-    /// listening path.
+    /// listening path and, for values, the device is still open (a failed queue closes it).
     /// </summary>
     public void StartListening() {
         if(( isListening )) return;
         uint options = isEnabled ? 1u : 0u;
         if(!( Open(options) )) { Logger.LogError("Error opening HID device! This device will not function."); return; }
         switch(mode) {
-            case HidDevice.DeviceMode.Values: StartValueQueue(); break;
+            case HidDevice.DeviceMode.Values: StartValueQueue(); if(!( isOpen )) return; break;
             case HidDevice.DeviceMode.Reports: StartReportListening(); break;
             default: return;
         }

@@ -49,11 +49,9 @@ internal sealed class HidValueQueue : IDisposable {
 
             // Create the queue
             m_queueRef = IOHidNative.IOHIDQueueCreate(CoreFoundation.kCFAllocatorDefault, hidDeviceRef, (CfIndex)(int)size, 0u); // IOOptionBits = UInt32
-            // A zero queue ref is kept without error, so later native calls can receive a zero
-            // queue.
-            if(m_queueRef != System.IntPtr.Zero) {
-                IOHidNative.RegisterQueueWithDevice(hidDeviceRef, m_queueRef);
-            }
+            // A zero queue ref fails the construction, so Create returns null.
+            if(m_queueRef == System.IntPtr.Zero) throw new System.Exception("IOHIDQueueCreate failed");
+            IOHidNative.RegisterQueueWithDevice(hidDeviceRef, m_queueRef);
 
         } catch {
             Logger.LogWarning("Error creating HID queue!");
