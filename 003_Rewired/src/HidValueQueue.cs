@@ -95,9 +95,8 @@ internal sealed class HidValueQueue : IDisposable {
         for(int i = 0; i < elements.Count; i++) {
             var element = elements[i];
             AddElement(element);
-            // Recursion goes through the one-argument overload, so only one level of children is
-            // added.
-            if(recursive) AddElements(element.Children);
+            // Recursion keeps the flag, so children at every depth are added.
+            if(recursive) AddElements(element.Children, true);
         }
     }
 
