@@ -75,6 +75,7 @@ internal static class HidDeviceInfoReader {
 			dictionary.Add("Name", CfDictionaryConverter.ReadStringSafe(IOHidNative.IOHIDElementGetName(currentRef)));
 
 			dictionary.Add("HasNullState", IOHidNative.IOHIDElementHasNullState(currentRef));
+			dictionary.Add("HasPreferredState", IOHidNative.IOHIDElementHasPreferredState(currentRef));
 			dictionary.Add("IsArray", IOHidNative.IOHIDElementIsArray(currentRef));
 			dictionary.Add("IsRelative", IOHidNative.IOHIDElementIsRelative(currentRef));
 			dictionary.Add("IsWrapping", IOHidNative.IOHIDElementIsWrapping(currentRef));

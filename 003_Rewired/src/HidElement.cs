@@ -36,7 +36,7 @@ internal sealed class HidElement {
     public List<HidElement> Children { get { return _elements; } }
     public string Name { get { return (string)_properties["Name"]; } }
     public bool HasNullState { get { return (bool)_properties["HasNullState"]; } }
-    public bool HasPreferredState { get { return (bool)_properties["HasNullState"]; } }
+    public bool HasPreferredState { get { return (bool)_properties["HasPreferredState"]; } }
     public bool IsArray { get { return (bool)_properties["IsArray"]; } }
     public bool IsRelative { get { return (bool)_properties["IsRelative"]; } }
     public bool IsWrapping { get { return (bool)_properties["IsWrapping"]; } }

@@ -381,6 +381,7 @@ int IOHIDElementIsRelative(element *e) { return 0; }
 int IOHIDElementIsWrapping(element *e) { return 0; }
 int IOHIDElementIsArray(element *e) { return 0; }
 int IOHIDElementHasNullState(element *e) { return e->null_state; }
+int IOHIDElementHasPreferredState(element *e) { return 1; }
 void *IOHIDElementGetName(element *e) { return NULL; }
 unsigned IOHIDElementGetReportSize(element *e) { return e->size; }
 CFIndex IOHIDElementGetLogicalMin(element *e) { return e->min; }
