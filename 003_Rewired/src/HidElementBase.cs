@@ -84,12 +84,12 @@ internal class HidAxisElement : HidElementBase {
                 this.IsSigned = false;
 
             if (((bitSize > 1)) && ((bitSize < 32))) {
-                // Example: 8 bits gives 256; unsigned range 0..255 with center 128.
+                // Example: 8 bits gives 256; unsigned 0..255 with center 128, signed -128..127.
                 var int32 = 1 << bitSize;
                 if (IsSigned) {
                     this.Center = 0;
-                    this.LogicalMin = int32 * -1;
-                    this.LogicalMax = int32 - 1;
+                    this.LogicalMin = (int32 >> 1) * -1;
+                    this.LogicalMax = (int32 >> 1) - 1;
                 } else {
                     this.Center = int32 >> 1;
                     this.LogicalMin = 0;
