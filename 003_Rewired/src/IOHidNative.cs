@@ -594,7 +594,9 @@ internal static class IOHidNative
             GC.KeepAlive(_strKey);
         }
 
-        return new IntPtr(HidDeviceMonitor.Is64Bit ? longValue : intValue);
+        // The 32-bit value goes back through int, as SetNumericProperty stored it, so an address
+        // at or above 2 GB fits a 32-bit IntPtr.
+        return HidDeviceMonitor.Is64Bit ? new IntPtr(longValue) : new IntPtr((int)intValue);
     }
 
     public enum SwitchState : uint
