@@ -49,6 +49,10 @@ internal static class CoreFoundation
     public static extern NativeIndex CFBooleanGetTypeID();
 
     [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
+    [return: MarshalAs(UnmanagedType.U1)]
+    public static extern bool CFBooleanGetValue(IntPtr boolean);
+
+    [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
     public static extern NativeIndex CFArrayGetTypeID();
 
     [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]

@@ -201,9 +201,9 @@ internal static class CfDictionaryConverter
                 throw new Exception("Dictionary key \"" + key.Value + "\" not found!");
         }
 
-        // Reads the first byte at the value pointer as the flag, so any nonzero byte there counts
-        // as true. No CFBoolean type check is made here, unlike in ReadBoolSafe.
-        bool boolValue = (System.Runtime.InteropServices.Marshal.ReadByte(valuePtr) == 0) ? false : true;
+        // CFBooleanGetValue reads the flag. No CFBoolean type check is made here, unlike in
+        // ReadBoolSafe.
+        bool boolValue = CoreFoundation.CFBooleanGetValue(valuePtr);
         return boolValue;
     }
 
@@ -268,10 +268,10 @@ internal static class CfDictionaryConverter
     public static bool ReadBoolSafe(IntPtr valuePtr)
     {
         if (valuePtr == IntPtr.Zero) return false;
-        // The object must be a CFBoolean. The first byte at the pointer is then taken as the flag.
+        // The object must be a CFBoolean. CFBooleanGetValue then reads the flag.
         if ((int)CoreFoundation.CFGetTypeID(valuePtr) != (int)CoreFoundation.CFBooleanGetTypeID())
             return false;
-        bool value = (System.Runtime.InteropServices.Marshal.ReadByte(valuePtr) == 0) ? false : true;
+        bool value = CoreFoundation.CFBooleanGetValue(valuePtr);
         return value;
     }
 
