@@ -424,7 +424,7 @@ internal sealed class HidDevice : IDisposable, IHidDevice {
         if(isOpen) return true;
 
         try {
-            int result = IOHidNative.IOHIDDeviceOpen(deviceRef, 0);
+            int result = IOHidNative.IOHIDDeviceOpen(deviceRef, options);
             if(( result != 0 )) return false;
             isOpen = true;
         } catch {
