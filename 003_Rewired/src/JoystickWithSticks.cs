@@ -423,7 +423,8 @@ internal sealed class JoystickWithSticks : HidDevice2, IDisposable, IHidDevice, 
         for(int j = 0; j < this.elements.Count; j++) {
             HidElement button = this.elements[j];
             int value = this.Device.GetElementValue(button);
-            this.elementChangedHandler.ElementValueChanged_Button(this, j, value);
+            // Normalized as in OnValueReceived: 0..65536 when pressure-sensitive, else 0 or 1.
+            this.elementChangedHandler.ElementValueChanged_Button(this, j, button.IsPressureSensitive ? this.NormalizeValue(button, value, true) : (value > 0 ? 1 : 0));
         }
 
         for(int j = 0; j < this.sticks.Count; j++) {
