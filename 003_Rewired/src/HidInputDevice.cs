@@ -73,10 +73,10 @@ internal sealed class HidInputDevice : IDisposable
         try
         {
             // Each step must succeed in order; on failure or exception the device stays marked as
-            // not listening.
+            // not listening, and what the earlier steps set up is released again.
             if (!CreateBufferAndCallback()) return;
-            if (!RegisterCallback()) return;
-            if (!AddToRunLoop()) return;
+            if (!RegisterCallback()) { DestroyBufferAndCallback(); return; }
+            if (!AddToRunLoop()) { UnregisterCallback(); DestroyBufferAndCallback(); return; }
         }
         catch (Exception)
         {
