@@ -482,9 +482,10 @@ internal sealed class HidDevice : IDisposable, IHidDevice {
         if(first.TicksSinceStart < second.TicksSinceStart) return -1;
         if(first.LogicalDeviceIndex > second.LogicalDeviceIndex) return 1;
         if(first.LogicalDeviceIndex < second.LogicalDeviceIndex) return -1;
-        // A first device with no controller type counts as equal here, whatever the second one is.
-        if(( first.ControllerType == SteamControllerType.None )) return 0;
-        if(( first.ControllerType != second.ControllerType )) return -1;
+        // Two devices with no controller type count as equal here; two different types sort by
+        // type, and a typed device (it always has a number) sorts before one without below.
+        if(( first.ControllerType == SteamControllerType.None ) && ( second.ControllerType == SteamControllerType.None )) return 0;
+        if(( first.ControllerType != second.ControllerType ) && ( first.ControllerType != SteamControllerType.None ) && ( second.ControllerType != SteamControllerType.None )) return first.ControllerType.CompareTo(second.ControllerType);
         if(first.LogicalNumber >= 0 && second.LogicalNumber < 0) return -1;
         if(second.LogicalNumber >= 0 && first.LogicalNumber < 0) return 1;
         return first.LogicalNumber.CompareTo(second.LogicalNumber);
