@@ -71,9 +71,11 @@ public sealed class LinuxLayerTests : IDisposable {
         Assert.Equal(-1f, player.GetAxisRaw("axis1"));
         Assert.Equal(0f, player.GetAxisRaw("axis2"));
         Assert.Equal(0.5f, player.GetAxisRaw("axis3"), 3);
-        Send("axis 0 0");
+        Send("axis 0 0", "axis 2 1");
         ReInput.Tick();
         Assert.Equal(0f, player.GetAxisRaw("axis0"));
+        // One step off the centre of -32767..32767 (which is 0) is not read as the centre.
+        Assert.True(player.GetAxisRaw("axis2") > 0f);
     }
 
     [Fact]

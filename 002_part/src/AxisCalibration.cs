@@ -56,7 +56,7 @@ internal class AxisCalibration {
         // the short range. Min and Max still keep the values passed in. For example, -32768..32767
         // gives 0 and 0..255 gives 128.
         Zero = min < 0 && max > 0
-            ? max + 1 + min
+            ? (max + 1 + min) >> 1
             : max > 0 ? (max + 1) >> 1 : 0;
     }
 
