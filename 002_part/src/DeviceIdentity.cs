@@ -34,7 +34,7 @@ internal class DeviceIdentity {
 	public void ComputeIdentity() {
 		// Casting to ushort keeps only the low 16 bits, so ids outside 0 to 65535 wrap rather than
 		// fail.
-		this.HardwareId = new Rewired.PidVid((ushort)this.VendorId, (ushort)this.ProductId);
+		this.HardwareId = new Rewired.PidVid((ushort)this.ProductId, (ushort)this.VendorId);
 		// The guid hashes BaseName alone, so devices sharing a base name get the same
 		// InstanceGuid.
 		this.InstanceGuid = Rewired.Utils.MiscTools.CreateGuidHashSHA1(this.BaseName);

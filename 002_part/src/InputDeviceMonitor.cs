@@ -264,7 +264,7 @@ internal class InputDeviceMonitor
 	{
 		// Parsed as hex, for example "045e" becomes 1118. On a missing or bad value the exception
 		// is swallowed and the field keeps its default.
-		identity.ProductId = Convert.ToInt32 ( (string)UdevLibraryLoader.GetDeviceValue ( parent, "id/vendor" ), 16 );
+		identity.VendorId = Convert.ToInt32 ( (string)UdevLibraryLoader.GetDeviceValue ( parent, "id/vendor" ), 16 );
 	}
 	catch
 	{
@@ -272,7 +272,7 @@ internal class InputDeviceMonitor
 
 	try
 	{
-		identity.VendorId = Convert.ToInt32 ( (string)UdevLibraryLoader.GetDeviceValue ( parent, "id/product" ), 16 );
+		identity.ProductId = Convert.ToInt32 ( (string)UdevLibraryLoader.GetDeviceValue ( parent, "id/product" ), 16 );
 	}
 	catch
 	{
@@ -281,7 +281,7 @@ internal class InputDeviceMonitor
 	// The identity is dropped before it is added, so a blacklisted device never reaches
 	// update_devices. If parsing failed, the IDs stay at their default and that default is what
 	// gets checked.
-	if ( DeviceBlacklist.IsBlacklisted ( (ushort)identity.ProductId, (ushort)identity.VendorId ) )
+	if ( DeviceBlacklist.IsBlacklisted ( (ushort)identity.VendorId, (ushort)identity.ProductId ) )
 	{
 		return;
 	}

@@ -46,8 +46,8 @@ internal abstract class MatchableDevice : IDisposable, InputDevice {
 	public string ProductName => this.deviceInfo.Subcategory;
 	public string Manufacturer => this.deviceInfo.Revision;
 	public string UniqueId => this.deviceInfo.Manufacturer;
-	public int VendorId => this.deviceInfo.ProductId;
-	public int ProductId => this.deviceInfo.VendorId;
+	public int VendorId => this.deviceInfo.VendorId;
+	public int ProductId => this.deviceInfo.ProductId;
 	public PidVid HardwareId => this.deviceInfo.HardwareId;
 	public Guid InstanceGuid => this.deviceInfo.InstanceGuid;
 	public bool IsPolled => this.deviceInfo.IsEditable;
