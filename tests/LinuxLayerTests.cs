@@ -94,11 +94,18 @@ public sealed class LinuxLayerTests : IDisposable {
         Assert.False(Stick.GetButton(12 + 2));
     }
 
+    // The stand-in's device node is open as /dev/null.
+    static int NodesOpen() {
+        return new DirectoryInfo("/proc/self/fd").GetFiles().Count(f => f.LinkTarget == "/dev/null");
+    }
+
     [Fact]
     public void UnpluggingRemovesTheJoystickAndReplugGivesItsIdBack() {
         int id = Stick.id;
+        int open = NodesOpen();
         Send("unplug");
         Assert.True(TickUntil(() => Stick == null));
+        Assert.True(NodesOpen() < open);
         Send("plug");
         Assert.True(TickUntil(() => Stick != null));
         Assert.Equal(id, Stick.id);

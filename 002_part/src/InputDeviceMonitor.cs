@@ -369,6 +369,15 @@ internal class InputDeviceMonitor
 			}
 		}
 
+		// A device that is no longer present (unplugged) is disposed, which closes its node.
+		for ( int i = 0; i < _joystick_devices.Count; i++ )
+		{
+			if ( !devices.Contains ( _joystick_devices[i] ) )
+			{
+				_joystick_devices[i].Dispose ();
+			}
+		}
+
 		// The list is rebuilt in place under its own lock, so GetDevices and GetJoysticks always
 		// see either the old set or the new set.
 		_joystick_devices.Clear ();
