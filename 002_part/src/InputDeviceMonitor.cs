@@ -81,6 +81,8 @@ internal class InputDeviceMonitor
 	detect_joystick_devices(_udev);
 
 	_thread = new Thread ( worker );
+	// A background thread, so a monitor that is never disposed does not keep the process alive.
+	_thread.IsBackground = true;
       	_thread.Start ();
 
 	// Wait until the thread is started
