@@ -555,6 +555,9 @@ internal class InputDeviceMonitor
 
 	if ( _udev != IntPtr.Zero )
 	{
+		UdevLibraryLoader.ReleaseDeviceMonitor ( _udev_mon );
+		_udev_uevent.Dispose ();
+		_evdev_uevent.Dispose ();
 		UdevLibraryLoader.CloseLibrary ( _udev );
 	}
 

@@ -55,7 +55,6 @@ internal abstract class UdevBackendBase {
     public static int GetDeviceCount(IntPtr handle) { throw new NotSupportedException(); }
     public static int GetDeviceFlagCount(IntPtr handle) { throw new NotSupportedException(); }
     public static IntPtr GetDeviceLinks(IntPtr handle) { throw new NotSupportedException(); }
-    public static void ReleaseDeviceMonitor(IntPtr handle) { throw new NotSupportedException(); }
     public static IntPtr GetDeviceDriverHandle(IntPtr handle) { throw new NotSupportedException(); }
     public static IntPtr GetDeviceSysattrHandle(IntPtr handle) { throw new NotSupportedException(); }
     public static int GetDeviceAccess(IntPtr handle) { throw new NotSupportedException(); }
@@ -79,6 +78,7 @@ internal class PrimaryUdevBackend : UdevBackendBase {
     [DllImport(Library, EntryPoint = "udev_monitor_enable_receiving", CharSet = CharSet.Ansi)] public static extern int GetDeviceInitialized(IntPtr handle);
     [DllImport(Library, EntryPoint = "udev_monitor_get_fd", CharSet = CharSet.Ansi)] public static extern int GetDeviceTimeout(IntPtr handle);
     [DllImport(Library, EntryPoint = "udev_monitor_receive_device", CharSet = CharSet.Ansi)] public static extern IntPtr GetDeviceMountpoint(IntPtr handle);
+    [DllImport(Library, EntryPoint = "udev_monitor_unref", CharSet = CharSet.Ansi)] public static extern void ReleaseDeviceMonitor(IntPtr handle);
     [DllImport(Library, EntryPoint = "udev_enumerate_new", CharSet = CharSet.Ansi)] public static extern IntPtr OpenDevice(IntPtr handle);
     [DllImport(Library, EntryPoint = "udev_enumerate_add_match_subsystem", CharSet = CharSet.Ansi)] public static extern int AddMatchSubsystem(IntPtr handle, string name);
     [DllImport(Library, EntryPoint = "udev_enumerate_add_match_sysname", CharSet = CharSet.Ansi)] public static extern int GetDeviceSubsystem(IntPtr handle, string name);
@@ -113,6 +113,7 @@ internal class FallbackUdevBackend : UdevBackendBase {
     [DllImport(Library, EntryPoint = "udev_monitor_enable_receiving", CharSet = CharSet.Ansi)] public static extern int GetDeviceInitialized(IntPtr handle);
     [DllImport(Library, EntryPoint = "udev_monitor_get_fd", CharSet = CharSet.Ansi)] public static extern int GetDeviceTimeout(IntPtr handle);
     [DllImport(Library, EntryPoint = "udev_monitor_receive_device", CharSet = CharSet.Ansi)] public static extern IntPtr GetDeviceMountpoint(IntPtr handle);
+    [DllImport(Library, EntryPoint = "udev_monitor_unref", CharSet = CharSet.Ansi)] public static extern void ReleaseDeviceMonitor(IntPtr handle);
     [DllImport(Library, EntryPoint = "udev_enumerate_new", CharSet = CharSet.Ansi)] public static extern IntPtr OpenDevice(IntPtr handle);
     [DllImport(Library, EntryPoint = "udev_enumerate_add_match_subsystem", CharSet = CharSet.Ansi)] public static extern int AddMatchSubsystem(IntPtr handle, string name);
     [DllImport(Library, EntryPoint = "udev_enumerate_add_match_sysname", CharSet = CharSet.Ansi)] public static extern int GetDeviceSubsystem(IntPtr handle, string name);
@@ -147,6 +148,7 @@ internal class SecondaryUdevBackend : UdevBackendBase {
     [DllImport(Library, EntryPoint = "udev_monitor_enable_receiving", CharSet = CharSet.Ansi)] public static extern int GetDeviceInitialized(IntPtr handle);
     [DllImport(Library, EntryPoint = "udev_monitor_get_fd", CharSet = CharSet.Ansi)] public static extern int GetDeviceTimeout(IntPtr handle);
     [DllImport(Library, EntryPoint = "udev_monitor_receive_device", CharSet = CharSet.Ansi)] public static extern IntPtr GetDeviceMountpoint(IntPtr handle);
+    [DllImport(Library, EntryPoint = "udev_monitor_unref", CharSet = CharSet.Ansi)] public static extern void ReleaseDeviceMonitor(IntPtr handle);
     [DllImport(Library, EntryPoint = "udev_enumerate_new", CharSet = CharSet.Ansi)] public static extern IntPtr OpenDevice(IntPtr handle);
     [DllImport(Library, EntryPoint = "udev_enumerate_add_match_subsystem", CharSet = CharSet.Ansi)] public static extern int AddMatchSubsystem(IntPtr handle, string name);
     [DllImport(Library, EntryPoint = "udev_enumerate_add_match_sysname", CharSet = CharSet.Ansi)] public static extern int GetDeviceSubsystem(IntPtr handle, string name);

@@ -60,6 +60,14 @@ struct udev_monitor *udev_monitor_new_from_netlink(struct udev *udev, const char
     monitor->fd = open("/dev/null", O_RDONLY);
     return monitor;
 }
+struct udev_monitor *udev_monitor_unref(struct udev_monitor *monitor)
+{
+    if (monitor) {
+        close(monitor->fd);
+        free(monitor);
+    }
+    return NULL;
+}
 int udev_monitor_filter_add_match_subsystem_devtype(struct udev_monitor *m, const char *s, const char *t) { return 0; }
 int udev_monitor_enable_receiving(struct udev_monitor *monitor) { return 0; }
 int udev_monitor_get_fd(struct udev_monitor *monitor) { return monitor->fd; }
