@@ -208,10 +208,10 @@ public class kontrollscript_buttons : MonoBehaviour {
 		PlayerPrefs.SetInt(joystick_spak_namn[spaknummer]+"_multiplicera",multiplicera);
 
 		// beräkna trimvärde (avvikelsen från nollvärdet för varje axel
-		float _multiplicera = (float)(multiplicera/100f);
+		float _multiplicera = multiplicera/100f;
 		// Rest offset in percent of the scale; for example rest 0.1 with scale 80 gives -12,
 		// before the sign flips below.
-		int trimvalue = (int)(-(int)(grundxpos[objekt_max_axisnummer]*100f/_multiplicera));
+		int trimvalue = -(int)(grundxpos[objekt_max_axisnummer]*100f/_multiplicera);
 		if (spaknummer == 0) {trimvalue = -trimvalue;}
 		if (objekt_xpos_invertera == 1) {trimvalue = -trimvalue;}
 		PlayerPrefs.SetInt(joystick_spak_namn[spaknummer]+"_trim",trimvalue);
