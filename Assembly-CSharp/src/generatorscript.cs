@@ -153,8 +153,7 @@ public class generatorscript : MonoBehaviour {
 		
 		// Low gates (3.6) lose the middle bar on the Port, leaving the opening clear.
 		if (ypo < 4) {
-			GameObject bb = gaten1.transform.Find("middlebar").gameObject;
-			bb.SetActive(false);
+			gaten1.transform.Find("middlebar").gameObject.SetActive(false);
 		}
 		return(true);
 	}
@@ -178,8 +177,7 @@ public class generatorscript : MonoBehaviour {
 		// avoid the take-off runway. Occupied cells are left as they are.
 		for (int i = -2; i<= back * 2; i++) {
 			Vector3 vektorn = latest_pos - quaden.transform.forward * (float)(i) * 10.0f;
-			int temp= checkgrid(vektorn.x, vektorn.z);
-			if (temp == 0)
+			if (checkgrid(vektorn.x, vektorn.z) == 0)
 				setgrid (vektorn.x, vektorn.z, 1000);
 			}
 
@@ -190,8 +188,7 @@ public class generatorscript : MonoBehaviour {
 		// The ground camera sits 10 units behind the quad, lifted 3 and shifted 1 sideways.
 		Vector3 cpos = xyz - quaden.transform.forward * 10 + new Vector3(1.0f, 3.0f, 0.0f);
 		cg.transform.position = cpos;
-		int temp2 = checkgrid (cpos.x, cpos.z);
-		if (temp2 == 0)
+		if (checkgrid (cpos.x, cpos.z) == 0)
 			setgrid (cpos.x, cpos.z, 101);
 
 	}
@@ -351,7 +348,6 @@ public class generatorscript : MonoBehaviour {
 		placetrees ();
 
 
-		Quaternion vorigvinkel = gate.transform.rotation;
 	
 		// size is 2..8 and sets how far apart consecutive gates may be.
 		size=UnityEngine.Random.Range (2, 9);
@@ -394,10 +390,8 @@ public class generatorscript : MonoBehaviour {
 				}
 				if (i > 14) {
 					checkingbehind = false;
-					float xpos1 = latest_pos.x;
-					float zpos1 = latest_pos.z;
-					xpos = xpos1 + UnityEngine.Random.Range (-size / 2 - 1, size / 2 + 1) * 20;
-					zpos = zpos1 + UnityEngine.Random.Range (-size / 2 - 1, size / 2 + 1) * 20;
+					xpos = latest_pos.x + UnityEngine.Random.Range (-size / 2 - 1, size / 2 + 1) * 20;
+					zpos = latest_pos.z + UnityEngine.Random.Range (-size / 2 - 1, size / 2 + 1) * 20;
 					ypos = 3.6f;
 				}
 				// About one gate in five is raised to 11.
