@@ -173,8 +173,7 @@ public class kontrollscript_buttons : MonoBehaviour {
 			int _objekt_max_axisnummer = 0;
 			// On a failed parse the number stays 0, so any non-numeric ID other than ok or cancel
 			// picks axis 0.
-			bool success = int.TryParse(buttonID,out _objekt_max_axisnummer);
-			if (success){success = true;}
+			int.TryParse(buttonID,out _objekt_max_axisnummer);
 
 			objekt_max_axisnummer = _objekt_max_axisnummer;
 			string s = "axis" + objekt_max_axisnummer;
