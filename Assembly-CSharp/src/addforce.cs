@@ -43,7 +43,7 @@ public class addforce : MonoBehaviour
     private int leftvert_trim;
     private int righthoriz_trim;
     private int rightvert_trim;
-    private int i;
+    private int axisnumber;
     private int diecounter;
     private int counter;
     private int racingcounter;
@@ -124,15 +124,15 @@ public class addforce : MonoBehaviour
         GetComponent<Rigidbody>().drag = drag;
         GetComponent<Rigidbody>().angularDrag = angulardrag;
         fpvkamera = GameObject.Find("CameraFPV");
-        Camera On_fpvkamera = GameObject.Find("CameraFPV").GetComponent<Camera>();
+        Camera fpvcam = GameObject.Find("CameraFPV").GetComponent<Camera>();
         Camera sbscam_left = GameObject.Find("sbscam_left").GetComponent<Camera>();
         Camera sbscam_right = GameObject.Find("sbscam_right").GetComponent<Camera>();
-        On_fpvkamera.fieldOfView = camerafov;
+        fpvcam.fieldOfView = camerafov;
         sbscam_left.fieldOfView = camerafov;
         sbscam_right.fieldOfView = camerafov;
-        Vector3 currEulerAngls = On_fpvkamera.transform.localEulerAngles;       //Vector3
+        Vector3 currEulerAngls = fpvcam.transform.localEulerAngles;       //Vector3
         currEulerAngls.x = cameraangle;
-        On_fpvkamera.transform.localEulerAngles = currEulerAngls;
+        fpvcam.transform.localEulerAngles = currEulerAngls;
         sbscam_left.transform.localEulerAngles = currEulerAngls;
         sbscam_right.transform.localEulerAngles = currEulerAngls;
         int stereoi = PlayerPrefs.GetInt("stereo", 1);
@@ -167,14 +167,14 @@ public class addforce : MonoBehaviour
         GetComponents<AudioSource>()[1].volume = 0;
         GetComponents<AudioSource>()[0].Play();
         GetComponents<AudioSource>()[1].PlayDelayed(0.3f);
-        i = PlayerPrefs.GetInt(joystick_spak_namn[0], 4);
-        lefthoriz = "axis" + (i - 1).ToString();
-        i = PlayerPrefs.GetInt(joystick_spak_namn[1], 1);
-        leftvert = "axis" + (i - 1).ToString();
-        i = PlayerPrefs.GetInt(joystick_spak_namn[2], 2);
-        righthoriz = "axis" + (i - 1).ToString();
-        i = PlayerPrefs.GetInt(joystick_spak_namn[3], 3);
-        rightvert = "axis" + (i - 1).ToString();
+        axisnumber = PlayerPrefs.GetInt(joystick_spak_namn[0], 4);
+        lefthoriz = "axis" + (axisnumber - 1).ToString();
+        axisnumber = PlayerPrefs.GetInt(joystick_spak_namn[1], 1);
+        leftvert = "axis" + (axisnumber - 1).ToString();
+        axisnumber = PlayerPrefs.GetInt(joystick_spak_namn[2], 2);
+        righthoriz = "axis" + (axisnumber - 1).ToString();
+        axisnumber = PlayerPrefs.GetInt(joystick_spak_namn[3], 3);
+        rightvert = "axis" + (axisnumber - 1).ToString();
         lefthoriz_inverse = PlayerPrefs.GetInt(joystick_spak_namn[0] + "_invertera", 1);
         leftvert_inverse = PlayerPrefs.GetInt(joystick_spak_namn[1] + "_invertera", 0);
         righthoriz_inverse = PlayerPrefs.GetInt(joystick_spak_namn[2] + "_invertera", 1);
@@ -240,22 +240,22 @@ public class addforce : MonoBehaviour
             Vector3 col_xyz;
             col_xyz = collision.contacts[0].normal;
 
-            Vector3 relvel;
+            Vector3 normaldiff;
             Vector3 xyz;
 
             xyz = transform.up;
-            relvel = (col_xyz - xyz);
+            normaldiff = (col_xyz - xyz);
 
             // The contact normal minus the craft's up vector is near zero when landing level. A
             // squared length of 1.9 or more means the craft struck at a steep angle, which always
             // counts as a crash.
-            if (relvel.sqrMagnitude >= 1.9)
+            if (normaldiff.sqrMagnitude >= 1.9)
             {
                 die();
             }
             // At a moderate angle, only a horizontal impact speed above 19 on x or z causes a
             // crash. Vertical speed is ignored here.
-            if (relvel.sqrMagnitude >= 1.2)
+            if (normaldiff.sqrMagnitude >= 1.2)
             {
                 float relvel_x;
                 relvel_x = collision.relativeVelocity.x;
@@ -617,8 +617,8 @@ public class addforce : MonoBehaviour
         }
         if (keyb_input == 1)
         {
-            int MJM = PlayerPrefs.GetInt("mode_touch", 2);
-            if (MJM == 2 || MJM == 4)
+            int mode_touch = PlayerPrefs.GetInt("mode_touch", 2);
+            if (mode_touch == 2 || mode_touch == 4)
             {
                 throttle = MovementJoystick.GetAxis("Vertical");
             }
@@ -739,8 +739,8 @@ public class addforce : MonoBehaviour
         }
         if (keyb_input == 1)
         {
-            int MJM = PlayerPrefs.GetInt("mode_touch", 2);
-            if (MJM == 1 || MJM == 2)
+            int mode_touch = PlayerPrefs.GetInt("mode_touch", 2);
+            if (mode_touch == 1 || mode_touch == 2)
             {
                 yaw = MovementJoystick.GetAxis("Horizontal");
             }
@@ -805,8 +805,8 @@ public class addforce : MonoBehaviour
         }
         if (keyb_input == 1)
         {
-            int MJM = PlayerPrefs.GetInt("mode_touch", 2);
-            if (MJM == 2 || MJM == 4)
+            int mode_touch = PlayerPrefs.GetInt("mode_touch", 2);
+            if (mode_touch == 2 || mode_touch == 4)
             {
                 pitch = MovementJoystickright.GetAxis("Vertical");
             }
@@ -858,8 +858,8 @@ public class addforce : MonoBehaviour
         }
         if (keyb_input == 1)
         {
-            int MJM = PlayerPrefs.GetInt("mode_touch", 2);
-            if (MJM == 1 || MJM == 2)
+            int mode_touch = PlayerPrefs.GetInt("mode_touch", 2);
+            if (mode_touch == 1 || mode_touch == 2)
             {
                 aileron = -MovementJoystickright.GetAxis("Horizontal");
             }
@@ -978,12 +978,12 @@ public class addforce : MonoBehaviour
         GetComponents<AudioSource>()[1].volume = throttleaudiovol * yawpitchrollmovement + movementaudiopluslegacy * 0.5f;
         GetComponents<AudioSource>()[1].pitch = 0.8f + throttlemu * 1.9f * yawpitchrollmovement + yawpitchrollplusaudiopitch2 + movementaudiopluslegacy * 0.7f;
         float screeg = 0;
-        Vector3 temp1 = GetComponent<Rigidbody>().velocity;        //Vector3
-        Vector3 temp2 = transform.up * throttle * 10;      //Vector3
-        float angle = Vector3.Angle(temp1, temp2);
+        Vector3 velocity = GetComponent<Rigidbody>().velocity;        //Vector3
+        Vector3 thrust = transform.up * throttle * 10;      //Vector3
+        float angle = Vector3.Angle(velocity, thrust);
         angle = angle * 0.01f;
         // At low speed and low thrust the angle is meaningless, so the prop-wash sound is muted.
-        if (temp1.magnitude <= 0.7 && temp2.magnitude <= 0.7)
+        if (velocity.magnitude <= 0.7 && thrust.magnitude <= 0.7)
         {
             angle = 0;
         }
