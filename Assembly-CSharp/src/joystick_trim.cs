@@ -11,7 +11,7 @@ public class joystick_trim : MonoBehaviour {
 	int lefthoriz_inverse, leftvert_inverse, righthoriz_inverse, rightvert_inverse;
 	int lefthoriz_mul, leftvert_mul, righthoriz_mul, rightvert_mul;
 	int lefthoriz_trim, leftvert_trim, righthoriz_trim, rightvert_trim;
-	int i;
+	int axisnumber;
 	float throttle, yaw, pitch, aileron;
 	GameObject quad;
 	Rewired.Player player;
@@ -46,17 +46,17 @@ public class joystick_trim : MonoBehaviour {
 	void Start () {
 
 		// Saved axis numbers are 1-based, so the default 4 maps to Rewired action "axis3".
-		i = PlayerPrefs.GetInt (joystick_spak_namn [0], 4);
-		lefthoriz = "axis" + (i - 1).ToString ();
+		axisnumber = PlayerPrefs.GetInt (joystick_spak_namn [0], 4);
+		lefthoriz = "axis" + (axisnumber - 1).ToString ();
 
-		i = PlayerPrefs.GetInt (joystick_spak_namn [1], 1);
-		leftvert = "axis" + (i - 1).ToString ();
+		axisnumber = PlayerPrefs.GetInt (joystick_spak_namn [1], 1);
+		leftvert = "axis" + (axisnumber - 1).ToString ();
 
-		i = PlayerPrefs.GetInt (joystick_spak_namn [2], 2);
-		righthoriz = "axis" + (i - 1).ToString ();
+		axisnumber = PlayerPrefs.GetInt (joystick_spak_namn [2], 2);
+		righthoriz = "axis" + (axisnumber - 1).ToString ();
 
-		i = PlayerPrefs.GetInt (joystick_spak_namn [3], 3);
-		rightvert = "axis" + (i - 1).ToString ();
+		axisnumber = PlayerPrefs.GetInt (joystick_spak_namn [3], 3);
+		rightvert = "axis" + (axisnumber - 1).ToString ();
 
 		// Horizontal axes default to inverted and vertical ones do not.
 		lefthoriz_inverse = PlayerPrefs.GetInt (joystick_spak_namn [0] + "_invertera", 1);

@@ -24,7 +24,7 @@ public class menu_guimanagerscript : MonoBehaviour {
 	private int throttle_zero;
 	private int mode_touch;
 	private bool helpscreen;
-	private int i;
+	private int deadzone_setting;
 	int counter;
 
 	void update_inputbutton() {
@@ -287,10 +287,10 @@ public class menu_guimanagerscript : MonoBehaviour {
 			update_throttlezerobutton();
 		}	
 		if (buttonID == "deadzone" && kbin == 0) {
-			i = PlayerPrefs.GetInt("deadzone",0);
+			deadzone_setting = PlayerPrefs.GetInt("deadzone",0);
 			// Cycles 0 off, 1 large, 2 medium, 3 small; an out-of-range stored value resets to 0.
-			i+=1;if (i>=4 || i<0) {i=0;}
-			PlayerPrefs.SetInt("deadzone",i);
+			deadzone_setting+=1;if (deadzone_setting>=4 || deadzone_setting<0) {deadzone_setting=0;}
+			PlayerPrefs.SetInt("deadzone",deadzone_setting);
 			update_deadzonebutton();
 		}
 		if (buttonID == "mode_touch" && kbin == 1) {
