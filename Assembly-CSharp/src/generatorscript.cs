@@ -228,7 +228,7 @@ public class generatorscript : MonoBehaviour {
 		gatepos [numgates +1] = gatepos [1];
 		gatenormal [numgates + 1] = gatenormal [1];
 
-		int ding;
+		int steps;
 
 		// Each gate gets two legs: one steering to 7 units before the gate and one to 7 units
 		// after it. A cone is dropped every step.
@@ -240,12 +240,12 @@ public class generatorscript : MonoBehaviour {
 		Vector3 force = new Vector3(0, 0, 0);
 		for (int i = 1; i <= numgates + 1; i++) {
 
-			ding = 0;
+			steps = 0;
 			current.y = 0;
 			target = gatepos[i] - gatenormal[i] * 7;
 			target.y = 0;
 			do {
-				ding++;
+				steps++;
 				dir = target - current;
 				dir.y = 0;
 				force += dir * 0.5f;
@@ -254,9 +254,9 @@ public class generatorscript : MonoBehaviour {
 				current += force;
 				placecone (current.x, current.z);
 					
-			} while(dir.magnitude > 5 && ding<50);
+			} while(dir.magnitude > 5 && steps<50);
 
-			ding = 0;
+			steps = 0;
 
 			target = gatepos[i] + gatenormal[i] * 7;
 
@@ -264,7 +264,7 @@ public class generatorscript : MonoBehaviour {
 			target.y = 0;
 
 			do {
-				ding++;
+				steps++;
 				dir = target - current;
 				
 				force += dir * 0.5f;
@@ -278,7 +278,7 @@ public class generatorscript : MonoBehaviour {
 				current += force;
 				placecone (current.x, current.z);
 				
-			} while(dir.magnitude > 5 && ding<50);
+			} while(dir.magnitude > 5 && steps<50);
 
 		} //for-loop
 
