@@ -58,14 +58,14 @@ public class settingsscript : MonoBehaviour
 			int texturindex_x = (int)((float)i*(512f/1024f));
 			// Input runs from 0 to just under 1 (509/512 ≈ 0.994), so only the positive half of
 			// the stick curve is drawn and the Abs below never changes the sign.
-			float adr_value = (float)i / 512f;
+			float expo_input = (float)i / 512f;
 			// Cubic/linear blend by expo: at expo 0.5 and input 0.5, skala = 0.125*0.5 + 0.5*0.5 =
 			// 0.3125; at expo 0 the line is straight.
-			float skala=adr_value * adr_value * adr_value * current_expo_ny + adr_value * (1f - current_expo_ny);
+			float skala=expo_input * expo_input * expo_input * current_expo_ny + expo_input * (1f - current_expo_ny);
 			// Super-expo divides by (1 - input*superexpo), which reaches 0 only when both are 1;
 			// with superexpo 1 the numerator is also 0, so the result is NaN rather than a spike.
 			// With superexpo 0.5 and input 0.5: 0.3125*0.5/0.75 ≈ 0.208.
-			float superexpo_del = skala*(1f-current_superexpo)/(1f-Mathf.Abs(adr_value)*current_superexpo);//curve(i) = (power(i,super_expo)*mix/100+i*(100-mix)/100)/100*(100-abs(i)*curve_super)
+			float superexpo_del = skala*(1f-current_superexpo)/(1f-Mathf.Abs(expo_input)*current_superexpo);//curve(i) = (power(i,super_expo)*mix/100+i*(100-mix)/100)/100*(100-abs(i)*curve_super)
 
 			// A curve value of 1 maps to row 255, so the graph uses the lower 256 rows; the +1
 			// pixel writes reach row 256.
