@@ -65,7 +65,7 @@ internal static class NativeQuery {
     public static ulong GetEffectCountRequest() { return Request(2, 0x84, sizeof(int)); }
 
     /// <summary>EVIOCSFF: upload a force-feedback effect (the report ReportBuffer holds).</summary>
-    public static ulong UploadEffectRequest() { return Request(1, 0x80, pWoBlnpzDggEkJhWFtonQNltitq.eUoXfsbpHaLkxzuxsVteOCrRcDE.MxsKsjNbCvzmZAiQUhmrdCBaEylC); }
+    public static ulong UploadEffectRequest() { return Request(1, 0x80, EvdevStructs.FfEffect.Size); }
 
     private static ulong Request(uint direction, int number, int size) {
         return (ulong)(direction << 30 | (uint)size << 16 | (uint)'E' << 8 | (uint)number);

@@ -106,9 +106,9 @@ internal class AxisCalibration2
     /// <summary>
     /// Copies the six native values in order: value, minimum, maximum, fuzz, flat, resolution.
     /// </summary>
-    public static implicit operator AxisCalibration2(pWoBlnpzDggEkJhWFtonQNltitq.INlMVPfzUoYsqsyJwjkZIarEVxM absInfo)
+    public static implicit operator AxisCalibration2(EvdevStructs.InputAbsInfo absInfo)
     {
-        return new AxisCalibration2((System.Int32)absInfo.IOqfetyZgTWaFWCvKNqxKmJAPtT, (System.Int32)absInfo.gByNZuTtkAoMuBGEzCIFjKbPvSR, (System.Int32)absInfo.eLtojAxkFvDeeGmwMTTcigcukgr, (System.Int32)absInfo.eKTcnymTYygneGPIXAcEoZbNsCbQ, (System.Int32)absInfo.OTTikpsvJyTIPALpQzVmjUcNpQj, (System.Int32)absInfo.hoYNvUEtzsaqOBMpgxsbrVYvotb);
+        return new AxisCalibration2((System.Int32)absInfo.Value, (System.Int32)absInfo.Minimum, (System.Int32)absInfo.Maximum, (System.Int32)absInfo.Fuzz, (System.Int32)absInfo.Flat, (System.Int32)absInfo.Resolution);
     }
 }
 /// <summary>A wrapper for AxisCalibration2 backed by unmanaged memory whose address can be passed to native code.</summary>
@@ -396,7 +396,7 @@ internal class ReportBuffer : NativeBuffer
         }
     }
 
-    public ReportBuffer() : base(pWoBlnpzDggEkJhWFtonQNltitq.eUoXfsbpHaLkxzuxsVteOCrRcDE.MxsKsjNbCvzmZAiQUhmrdCBaEylC)
+    public ReportBuffer() : base(EvdevStructs.FfEffect.Size)
     {
     }
 }
