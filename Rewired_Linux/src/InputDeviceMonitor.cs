@@ -188,11 +188,11 @@ internal class InputDeviceMonitor
 	_udev_uevent = EvdevNative.CreateFdSet ();
 	_evdev_uevent = new NativeBuffer ( BufferConstants.Timeval.Size );
 
-	_udev_mon = UdevLibraryLoader.OpenDeviceByName ( udev, "udev" );
-	UdevLibraryLoader.SetDeviceEnvironment ( _udev_mon, "input", null );
-	UdevLibraryLoader.GetDeviceInitialized ( _udev_mon );
+	_udev_mon = UdevLibraryLoader.MonitorNewFromNetlink ( udev, "udev" );
+	UdevLibraryLoader.MonitorFilterAddMatchSubsystemDevtype ( _udev_mon, "input", null );
+	UdevLibraryLoader.MonitorEnableReceiving ( _udev_mon );
 
-	_udev_mon_fd = UdevLibraryLoader.GetDeviceTimeout ( _udev_mon );
+	_udev_mon_fd = UdevLibraryLoader.MonitorGetFd ( _udev_mon );
   }
 
   private void detect_joystick_devices ( IntPtr udev )
@@ -204,35 +204,35 @@ internal class InputDeviceMonitor
 
 	try
 	{
-		enumerate = UdevLibraryLoader.OpenDevice ( udev );
+		enumerate = UdevLibraryLoader.EnumerateNew ( udev );
 		UdevLibraryLoader.AddMatchSubsystem ( enumerate, "input" );
-		UdevLibraryLoader.GetDeviceSubsystem ( enumerate, "event*" );
-		UdevLibraryLoader.GetDeviceMajor ( enumerate );
+		UdevLibraryLoader.EnumerateAddMatchSysname ( enumerate, "event*" );
+		UdevLibraryLoader.EnumerateScanDevices ( enumerate );
 
-		IntPtr entry = UdevLibraryLoader.GetDeviceParentSyspath ( enumerate );
+		IntPtr entry = UdevLibraryLoader.EnumerateGetListEntry ( enumerate );
 
 		while ( entry != IntPtr.Zero )
 		{
-			string syspath = (string)UdevLibraryLoader.GetDeviceInfo ( entry );
-			IntPtr device = UdevLibraryLoader.GetDeviceByName ( udev, syspath );
+			string syspath = (string)UdevLibraryLoader.ListEntryGetName ( entry );
+			IntPtr device = UdevLibraryLoader.DeviceNewFromSyspath ( udev, syspath );
 
 			if ( device != IntPtr.Zero )
 			{
-				IntPtr parent = UdevLibraryLoader.GetNextDevice ( device );
+				IntPtr parent = UdevLibraryLoader.DeviceGetParent ( device );
 
 				if ( parent != IntPtr.Zero
-					&& UdevLibraryLoader.GetDeviceRecord ( parent ).ToString ().StartsWith ( "input" )
+					&& UdevLibraryLoader.DeviceGetSysname ( parent ).ToString ().StartsWith ( "input" )
 					&& is_joystick ( parent ) )
 				{
 					read_device ( device, parent, identities );
 				}
 
-				// Drops the reference taken by GetDeviceByName, whether or not the device was
+				// Drops the reference taken by DeviceNewFromSyspath, whether or not the device was
 				// read.
 				UdevLibraryLoader.ForgetDevice ( device );
 			}
 
-			entry = UdevLibraryLoader.GetDeviceRoot ( entry );
+			entry = UdevLibraryLoader.ListEntryGetNext ( entry );
 		}
 	}
 	catch
@@ -244,7 +244,7 @@ internal class InputDeviceMonitor
 		// so whatever identities were collected before the error still get applied.
 		if ( enumerate != IntPtr.Zero )
 		{
-			UdevLibraryLoader.ReleaseDevice ( enumerate );
+			UdevLibraryLoader.EnumerateUnref ( enumerate );
 		}
 	}
 
@@ -259,14 +259,14 @@ internal class InputDeviceMonitor
 	// A bluetooth link ancestor decides which identity fields are filled next: the bluetooth
 	// address for a bluetooth device, or USB strings for other devices.
 	identity.IsEditable = bluetooth != IntPtr.Zero;
-	identity.Label = (string)UdevLibraryLoader.GetDeviceStatus ( parent );
-	identity.Subcategory = StringTools.SanitizeDeviceString ( (string)UdevLibraryLoader.GetDeviceValue ( parent, "name" ) );
+	identity.Label = (string)UdevLibraryLoader.DeviceGetSyspath ( parent );
+	identity.Subcategory = StringTools.SanitizeDeviceString ( (string)UdevLibraryLoader.DeviceGetSysattrValue ( parent, "name" ) );
 
 	try
 	{
 		// Parsed as hex, for example "045e" becomes 1118. On a missing or bad value the exception
 		// is swallowed and the field keeps its default.
-		identity.VendorId = Convert.ToInt32 ( (string)UdevLibraryLoader.GetDeviceValue ( parent, "id/vendor" ), 16 );
+		identity.VendorId = Convert.ToInt32 ( (string)UdevLibraryLoader.DeviceGetSysattrValue ( parent, "id/vendor" ), 16 );
 	}
 	catch
 	{
@@ -274,7 +274,7 @@ internal class InputDeviceMonitor
 
 	try
 	{
-		identity.ProductId = Convert.ToInt32 ( (string)UdevLibraryLoader.GetDeviceValue ( parent, "id/product" ), 16 );
+		identity.ProductId = Convert.ToInt32 ( (string)UdevLibraryLoader.DeviceGetSysattrValue ( parent, "id/product" ), 16 );
 	}
 	catch
 	{
@@ -292,12 +292,12 @@ internal class InputDeviceMonitor
 	// partly filled identity stays in the list.
 	identities.Add ( identity );
 
-	identity.Keyword = (string)UdevLibraryLoader.GetDeviceValue ( parent, "id/bustype" );
-	identity.Path = (string)UdevLibraryLoader.GetDeviceValue ( parent, "id/version" );
+	identity.Keyword = (string)UdevLibraryLoader.DeviceGetSysattrValue ( parent, "id/bustype" );
+	identity.Path = (string)UdevLibraryLoader.DeviceGetSysattrValue ( parent, "id/version" );
 
 	if ( identity.IsEditable )
 	{
-		identity.Alias = (string)UdevLibraryLoader.GetDeviceValue ( bluetooth, "address" );
+		identity.Alias = (string)UdevLibraryLoader.DeviceGetSysattrValue ( bluetooth, "address" );
 		identity.Revision = identity.Subcategory;
 	}
 	else
@@ -306,9 +306,9 @@ internal class InputDeviceMonitor
 
 		if ( usb != IntPtr.Zero )
 		{
-			identity.Manufacturer = StringTools.SanitizeDeviceString ( (string)UdevLibraryLoader.GetDeviceValue ( usb, "manufacturer" ) );
-			identity.Revision = StringTools.SanitizeDeviceString ( (string)UdevLibraryLoader.GetDeviceValue ( usb, "product" ) );
-			identity.SerialNumber = StringTools.SanitizeDeviceString ( (string)UdevLibraryLoader.GetDeviceValue ( usb, "serial" ) );
+			identity.Manufacturer = StringTools.SanitizeDeviceString ( (string)UdevLibraryLoader.DeviceGetSysattrValue ( usb, "manufacturer" ) );
+			identity.Revision = StringTools.SanitizeDeviceString ( (string)UdevLibraryLoader.DeviceGetSysattrValue ( usb, "product" ) );
+			identity.SerialNumber = StringTools.SanitizeDeviceString ( (string)UdevLibraryLoader.DeviceGetSysattrValue ( usb, "serial" ) );
 		}
 		else
 		{
@@ -316,23 +316,23 @@ internal class InputDeviceMonitor
 		}
 	}
 
-	identity.Extra.AbsCapabilities = (string)UdevLibraryLoader.GetDeviceValue ( parent, "capabilities/abs" );
-	identity.Extra.EvCapabilities = (string)UdevLibraryLoader.GetDeviceValue ( parent, "capabilities/ev" );
-	identity.Extra.FfCapabilities = (string)UdevLibraryLoader.GetDeviceValue ( parent, "capabilities/ff" );
-	identity.Extra.KeyCapabilities = (string)UdevLibraryLoader.GetDeviceValue ( parent, "capabilities/key" );
-	identity.Extra.LedCapabilities = (string)UdevLibraryLoader.GetDeviceValue ( parent, "capabilities/led" );
-	identity.Extra.MscCapabilities = (string)UdevLibraryLoader.GetDeviceValue ( parent, "capabilities/msc" );
-	identity.Extra.RelCapabilities = (string)UdevLibraryLoader.GetDeviceValue ( parent, "capabilities/rel" );
-	identity.Extra.SndCapabilities = (string)UdevLibraryLoader.GetDeviceValue ( parent, "capabilities/snd" );
-	identity.Extra.SwCapabilities = (string)UdevLibraryLoader.GetDeviceValue ( parent, "capabilities/sw" );
+	identity.Extra.AbsCapabilities = (string)UdevLibraryLoader.DeviceGetSysattrValue ( parent, "capabilities/abs" );
+	identity.Extra.EvCapabilities = (string)UdevLibraryLoader.DeviceGetSysattrValue ( parent, "capabilities/ev" );
+	identity.Extra.FfCapabilities = (string)UdevLibraryLoader.DeviceGetSysattrValue ( parent, "capabilities/ff" );
+	identity.Extra.KeyCapabilities = (string)UdevLibraryLoader.DeviceGetSysattrValue ( parent, "capabilities/key" );
+	identity.Extra.LedCapabilities = (string)UdevLibraryLoader.DeviceGetSysattrValue ( parent, "capabilities/led" );
+	identity.Extra.MscCapabilities = (string)UdevLibraryLoader.DeviceGetSysattrValue ( parent, "capabilities/msc" );
+	identity.Extra.RelCapabilities = (string)UdevLibraryLoader.DeviceGetSysattrValue ( parent, "capabilities/rel" );
+	identity.Extra.SndCapabilities = (string)UdevLibraryLoader.DeviceGetSysattrValue ( parent, "capabilities/snd" );
+	identity.Extra.SwCapabilities = (string)UdevLibraryLoader.DeviceGetSysattrValue ( parent, "capabilities/sw" );
 
-	identity.Tag = (string)UdevLibraryLoader.GetDeviceStatus ( device );
-	identity.Suffix = (string)UdevLibraryLoader.GetDeviceRecord ( device );
-	identity.Comment = (string)UdevLibraryLoader.GetDeviceHandle ( device );
-	identity.Description = (string)UdevLibraryLoader.GetDeviceSlot ( device );
-	identity.BaseName = (string)UdevLibraryLoader.GetDeviceSlot ( device );
-	identity.Category = (string)UdevLibraryLoader.ReadDeviceValueEntry ( device );
-	identity.IsHidden = UdevLibraryLoader.GetDeviceIndex ( device ) == 1;
+	identity.Tag = (string)UdevLibraryLoader.DeviceGetSyspath ( device );
+	identity.Suffix = (string)UdevLibraryLoader.DeviceGetSysname ( device );
+	identity.Comment = (string)UdevLibraryLoader.DeviceGetDevpath ( device );
+	identity.Description = (string)UdevLibraryLoader.DeviceGetDevnode ( device );
+	identity.BaseName = (string)UdevLibraryLoader.DeviceGetDevnode ( device );
+	identity.Category = (string)UdevLibraryLoader.DeviceGetDevtype ( device );
+	identity.IsHidden = UdevLibraryLoader.DeviceGetIsInitialized ( device ) == 1;
 	identity.ComputeIdentity ();
   }
 
@@ -404,7 +404,7 @@ internal class InputDeviceMonitor
         // joystick.
         for ( int i = 0; i < max_joysticks; i++ )
         {
-            string js_path = (string)UdevLibraryLoader.GetDeviceValue ( dev, "js" + i + "/dev" );
+            string js_path = (string)UdevLibraryLoader.DeviceGetSysattrValue ( dev, "js" + i + "/dev" );
             if ( !string.IsNullOrEmpty ( js_path ) )
             {
                 return true;
@@ -414,8 +414,8 @@ internal class InputDeviceMonitor
 		//Only pass through supported devices
         try
         {
-            ushort vendor = (ushort)Convert.ToInt32 ( (string)UdevLibraryLoader.GetDeviceValue ( dev, "id/vendor" ), 16 );
-            ushort product = (ushort)Convert.ToInt32 ( (string)UdevLibraryLoader.GetDeviceValue ( dev, "id/product" ), 16 );
+            ushort vendor = (ushort)Convert.ToInt32 ( (string)UdevLibraryLoader.DeviceGetSysattrValue ( dev, "id/vendor" ), 16 );
+            ushort product = (ushort)Convert.ToInt32 ( (string)UdevLibraryLoader.DeviceGetSysattrValue ( dev, "id/product" ), 16 );
 
             return DeviceProbe.IsSupported ( vendor, product );
         }
@@ -427,7 +427,7 @@ internal class InputDeviceMonitor
 
 	private static bool has_joystick_property ( IntPtr dev )
 	{
-        string is_joystick = (string)UdevLibraryLoader.LookupDeviceEntry ( dev, kIdInputJoystick );
+        string is_joystick = (string)UdevLibraryLoader.DeviceGetPropertyValue ( dev, kIdInputJoystick );
         if ( string.IsNullOrEmpty ( is_joystick ) )
         {
             return false;
@@ -474,7 +474,7 @@ internal class InputDeviceMonitor
 		while ( EvdevNative.Select ( fd + 1, (IntPtr)_udev_uevent, IntPtr.Zero, IntPtr.Zero, (IntPtr)_evdev_uevent ) >= 0
 			&& EvdevNative.FdIsSet ( fd, _udev_uevent ) )
 		{
-			IntPtr dev = UdevLibraryLoader.GetDeviceMountpoint ( mon );
+			IntPtr dev = UdevLibraryLoader.MonitorReceiveDevice ( mon );
 			if ( dev == IntPtr.Zero )
 			{
 				// A null device from the monitor ends this pass early; any events already queued
@@ -483,10 +483,10 @@ internal class InputDeviceMonitor
 			}
 
 			DeviceEventId record = new DeviceEventId (
-				(string)UdevLibraryLoader.GetDeviceSlot ( dev ),
-				(string)UdevLibraryLoader.ReadDeviceProperty ( dev ),
-				(string)UdevLibraryLoader.ReadDeviceValueEntry ( dev ),
-				(string)UdevLibraryLoader.GetDeviceData ( dev ) );
+				(string)UdevLibraryLoader.DeviceGetDevnode ( dev ),
+				(string)UdevLibraryLoader.DeviceGetSubsystem ( dev ),
+				(string)UdevLibraryLoader.DeviceGetDevtype ( dev ),
+				(string)UdevLibraryLoader.DeviceGetAction ( dev ) );
 
 			_add_events.Enqueue ( record );
 

@@ -235,16 +235,16 @@ internal static class UdevLibraryLoader {
         }
     }
 
-    public static void ReleaseDevice(IntPtr handle) {
+    public static void EnumerateUnref(IntPtr handle) {
         switch (activeBackend) {
             case UdevBackendKind.Primary:
-                PrimaryUdevBackend.ReleaseDevice(handle);
+                PrimaryUdevBackend.EnumerateUnref(handle);
                 return;
             case UdevBackendKind.Secondary:
-                SecondaryUdevBackend.ReleaseDevice(handle);
+                SecondaryUdevBackend.EnumerateUnref(handle);
                 return;
             case UdevBackendKind.Fallback:
-                FallbackUdevBackend.ReleaseDevice(handle);
+                FallbackUdevBackend.EnumerateUnref(handle);
                 return;
             default:
                 return;
@@ -264,14 +264,14 @@ internal static class UdevLibraryLoader {
         }
     }
 
-    public static IntPtr OpenDevice(IntPtr handle) {
+    public static IntPtr EnumerateNew(IntPtr handle) {
         switch (activeBackend) {
             case UdevBackendKind.Primary:
-                return PrimaryUdevBackend.OpenDevice(handle);
+                return PrimaryUdevBackend.EnumerateNew(handle);
             case UdevBackendKind.Secondary:
-                return SecondaryUdevBackend.OpenDevice(handle);
+                return SecondaryUdevBackend.EnumerateNew(handle);
             case UdevBackendKind.Fallback:
-                return FallbackUdevBackend.OpenDevice(handle);
+                return FallbackUdevBackend.EnumerateNew(handle);
             default:
                 return IntPtr.Zero;
         }
@@ -394,14 +394,14 @@ internal static class UdevLibraryLoader {
         }
     }
 
-    public static int GetDeviceSubsystem(IntPtr handle, string name) {
+    public static int EnumerateAddMatchSysname(IntPtr handle, string name) {
         switch (activeBackend) {
             case UdevBackendKind.Primary:
-                return PrimaryUdevBackend.GetDeviceSubsystem(handle, name);
+                return PrimaryUdevBackend.EnumerateAddMatchSysname(handle, name);
             case UdevBackendKind.Secondary:
-                return SecondaryUdevBackend.GetDeviceSubsystem(handle, name);
+                return SecondaryUdevBackend.EnumerateAddMatchSysname(handle, name);
             case UdevBackendKind.Fallback:
-                return FallbackUdevBackend.GetDeviceSubsystem(handle, name);
+                return FallbackUdevBackend.EnumerateAddMatchSysname(handle, name);
             default:
                 return -1;
         }
@@ -420,14 +420,14 @@ internal static class UdevLibraryLoader {
         }
     }
 
-    public static int GetDeviceMajor(IntPtr handle) {
+    public static int EnumerateScanDevices(IntPtr handle) {
         switch (activeBackend) {
             case UdevBackendKind.Primary:
-                return PrimaryUdevBackend.GetDeviceMajor(handle);
+                return PrimaryUdevBackend.EnumerateScanDevices(handle);
             case UdevBackendKind.Secondary:
-                return SecondaryUdevBackend.GetDeviceMajor(handle);
+                return SecondaryUdevBackend.EnumerateScanDevices(handle);
             case UdevBackendKind.Fallback:
-                return FallbackUdevBackend.GetDeviceMajor(handle);
+                return FallbackUdevBackend.EnumerateScanDevices(handle);
             default:
                 return -1;
         }
@@ -446,14 +446,14 @@ internal static class UdevLibraryLoader {
         }
     }
 
-    public static IntPtr GetDeviceParentSyspath(IntPtr handle) {
+    public static IntPtr EnumerateGetListEntry(IntPtr handle) {
         switch (activeBackend) {
             case UdevBackendKind.Primary:
-                return PrimaryUdevBackend.GetDeviceParentSyspath(handle);
+                return PrimaryUdevBackend.EnumerateGetListEntry(handle);
             case UdevBackendKind.Secondary:
-                return SecondaryUdevBackend.GetDeviceParentSyspath(handle);
+                return SecondaryUdevBackend.EnumerateGetListEntry(handle);
             case UdevBackendKind.Fallback:
-                return FallbackUdevBackend.GetDeviceParentSyspath(handle);
+                return FallbackUdevBackend.EnumerateGetListEntry(handle);
             default:
                 return IntPtr.Zero;
         }
@@ -501,14 +501,14 @@ internal static class UdevLibraryLoader {
         }
     }
 
-    public static IntPtr GetDeviceByName(IntPtr handle, string name) {
+    public static IntPtr DeviceNewFromSyspath(IntPtr handle, string name) {
         switch (activeBackend) {
             case UdevBackendKind.Primary:
-                return PrimaryUdevBackend.GetDeviceByName(handle, name);
+                return PrimaryUdevBackend.DeviceNewFromSyspath(handle, name);
             case UdevBackendKind.Secondary:
-                return SecondaryUdevBackend.GetDeviceByName(handle, name);
+                return SecondaryUdevBackend.DeviceNewFromSyspath(handle, name);
             case UdevBackendKind.Fallback:
-                return FallbackUdevBackend.GetDeviceByName(handle, name);
+                return FallbackUdevBackend.DeviceNewFromSyspath(handle, name);
             default:
                 return IntPtr.Zero;
         }
@@ -557,14 +557,14 @@ internal static class UdevLibraryLoader {
         }
     }
 
-    public static IntPtr GetNextDevice(IntPtr handle) {
+    public static IntPtr DeviceGetParent(IntPtr handle) {
         switch (activeBackend) {
             case UdevBackendKind.Primary:
-                return PrimaryUdevBackend.GetNextDevice(handle);
+                return PrimaryUdevBackend.DeviceGetParent(handle);
             case UdevBackendKind.Secondary:
-                return SecondaryUdevBackend.GetNextDevice(handle);
+                return SecondaryUdevBackend.DeviceGetParent(handle);
             case UdevBackendKind.Fallback:
-                return FallbackUdevBackend.GetNextDevice(handle);
+                return FallbackUdevBackend.DeviceGetParent(handle);
             default:
                 return IntPtr.Zero;
         }
@@ -578,7 +578,7 @@ internal static class UdevLibraryLoader {
     }
 
     /// <summary>
-    /// Walks the chain of devices from handle via GetNextDevice and returns the first whose
+    /// Walks the chain of devices from handle via DeviceGetParent and returns the first whose
     /// subsystem matches. If devType is given, the device type must match too. Both comparisons are
     /// ordinal and ignore case. The result is IntPtr.Zero when nothing matches or when the chain
     /// ends.
@@ -598,13 +598,13 @@ internal static class UdevLibraryLoader {
         try {
             IntPtr current = handle;
 
-            // The first GetNextDevice call moves past handle, so the starting device itself is
+            // The first DeviceGetParent call moves past handle, so the starting device itself is
             // never tested against the filter.
-            while ((current = GetNextDevice(current)) != IntPtr.Zero) {
+            while ((current = DeviceGetParent(current)) != IntPtr.Zero) {
                 // An exception while reading one device skips only that device, and the walk goes
                 // on to the next one.
                 try {
-                    string currentSubsystem = (string)ReadDeviceProperty(current);
+                    string currentSubsystem = (string)DeviceGetSubsystem(current);
 
                     // Devices that report no subsystem are skipped rather than compared.
                     if (string.IsNullOrEmpty(currentSubsystem)) {
@@ -621,7 +621,7 @@ internal static class UdevLibraryLoader {
 
                     // The device type is read only after the subsystem has matched, which saves a
                     // native call per device that does not match.
-                    string currentDevType = (string)ReadDeviceValueEntry(current);
+                    string currentDevType = (string)DeviceGetDevtype(current);
 
                     if (devType.Equals(currentDevType, StringComparison.OrdinalIgnoreCase)) {
                         return current;
@@ -646,92 +646,92 @@ internal static class UdevLibraryLoader {
         }
     }
 
-    public static NativeString ReadDeviceProperty(IntPtr handle) {
+    public static NativeString DeviceGetSubsystem(IntPtr handle) {
         switch (activeBackend) {
             case UdevBackendKind.Primary:
-                return PrimaryUdevBackend.ReadDeviceProperty(handle);
+                return PrimaryUdevBackend.DeviceGetSubsystem(handle);
             case UdevBackendKind.Secondary:
-                return SecondaryUdevBackend.ReadDeviceProperty(handle);
+                return SecondaryUdevBackend.DeviceGetSubsystem(handle);
             case UdevBackendKind.Fallback:
-                return FallbackUdevBackend.ReadDeviceProperty(handle);
+                return FallbackUdevBackend.DeviceGetSubsystem(handle);
             default:
                 return default(NativeString);
         }
     }
 
-    public static NativeString ReadDeviceValueEntry(IntPtr handle) {
+    public static NativeString DeviceGetDevtype(IntPtr handle) {
         switch (activeBackend) {
             case UdevBackendKind.Primary:
-                return PrimaryUdevBackend.ReadDeviceValueEntry(handle);
+                return PrimaryUdevBackend.DeviceGetDevtype(handle);
             case UdevBackendKind.Secondary:
-                return SecondaryUdevBackend.ReadDeviceValueEntry(handle);
+                return SecondaryUdevBackend.DeviceGetDevtype(handle);
             case UdevBackendKind.Fallback:
-                return FallbackUdevBackend.ReadDeviceValueEntry(handle);
+                return FallbackUdevBackend.DeviceGetDevtype(handle);
             default:
                 return default(NativeString);
         }
     }
 
-    public static NativeString GetDeviceStatus(IntPtr handle) {
+    public static NativeString DeviceGetSyspath(IntPtr handle) {
         switch (activeBackend) {
             case UdevBackendKind.Primary:
-                return PrimaryUdevBackend.GetDeviceStatus(handle);
+                return PrimaryUdevBackend.DeviceGetSyspath(handle);
             case UdevBackendKind.Secondary:
-                return SecondaryUdevBackend.GetDeviceStatus(handle);
+                return SecondaryUdevBackend.DeviceGetSyspath(handle);
             case UdevBackendKind.Fallback:
-                return FallbackUdevBackend.GetDeviceStatus(handle);
+                return FallbackUdevBackend.DeviceGetSyspath(handle);
             default:
                 return default(NativeString);
         }
     }
 
-    public static NativeString GetDeviceRecord(IntPtr handle) {
+    public static NativeString DeviceGetSysname(IntPtr handle) {
         switch (activeBackend) {
             case UdevBackendKind.Primary:
-                return PrimaryUdevBackend.GetDeviceRecord(handle);
+                return PrimaryUdevBackend.DeviceGetSysname(handle);
             case UdevBackendKind.Secondary:
-                return SecondaryUdevBackend.GetDeviceRecord(handle);
+                return SecondaryUdevBackend.DeviceGetSysname(handle);
             case UdevBackendKind.Fallback:
-                return FallbackUdevBackend.GetDeviceRecord(handle);
+                return FallbackUdevBackend.DeviceGetSysname(handle);
             default:
                 return default(NativeString);
         }
     }
 
-    public static NativeString GetDeviceHandle(IntPtr handle) {
+    public static NativeString DeviceGetDevpath(IntPtr handle) {
         switch (activeBackend) {
             case UdevBackendKind.Primary:
-                return PrimaryUdevBackend.GetDeviceHandle(handle);
+                return PrimaryUdevBackend.DeviceGetDevpath(handle);
             case UdevBackendKind.Secondary:
-                return SecondaryUdevBackend.GetDeviceHandle(handle);
+                return SecondaryUdevBackend.DeviceGetDevpath(handle);
             case UdevBackendKind.Fallback:
-                return FallbackUdevBackend.GetDeviceHandle(handle);
+                return FallbackUdevBackend.DeviceGetDevpath(handle);
             default:
                 return default(NativeString);
         }
     }
 
-    public static NativeString GetDeviceSlot(IntPtr handle) {
+    public static NativeString DeviceGetDevnode(IntPtr handle) {
         switch (activeBackend) {
             case UdevBackendKind.Primary:
-                return PrimaryUdevBackend.GetDeviceSlot(handle);
+                return PrimaryUdevBackend.DeviceGetDevnode(handle);
             case UdevBackendKind.Secondary:
-                return SecondaryUdevBackend.GetDeviceSlot(handle);
+                return SecondaryUdevBackend.DeviceGetDevnode(handle);
             case UdevBackendKind.Fallback:
-                return FallbackUdevBackend.GetDeviceSlot(handle);
+                return FallbackUdevBackend.DeviceGetDevnode(handle);
             default:
                 return default(NativeString);
         }
     }
 
-    public static int GetDeviceIndex(IntPtr handle) {
+    public static int DeviceGetIsInitialized(IntPtr handle) {
         switch (activeBackend) {
             case UdevBackendKind.Primary:
-                return PrimaryUdevBackend.GetDeviceIndex(handle);
+                return PrimaryUdevBackend.DeviceGetIsInitialized(handle);
             case UdevBackendKind.Secondary:
-                return SecondaryUdevBackend.GetDeviceIndex(handle);
+                return SecondaryUdevBackend.DeviceGetIsInitialized(handle);
             case UdevBackendKind.Fallback:
-                return FallbackUdevBackend.GetDeviceIndex(handle);
+                return FallbackUdevBackend.DeviceGetIsInitialized(handle);
             default:
                 return -1;
         }
@@ -776,14 +776,14 @@ internal static class UdevLibraryLoader {
         }
     }
 
-    public static NativeString LookupDeviceEntry(IntPtr handle, string name) {
+    public static NativeString DeviceGetPropertyValue(IntPtr handle, string name) {
         switch (activeBackend) {
             case UdevBackendKind.Primary:
-                return PrimaryUdevBackend.LookupDeviceEntry(handle, name);
+                return PrimaryUdevBackend.DeviceGetPropertyValue(handle, name);
             case UdevBackendKind.Secondary:
-                return SecondaryUdevBackend.LookupDeviceEntry(handle, name);
+                return SecondaryUdevBackend.DeviceGetPropertyValue(handle, name);
             case UdevBackendKind.Fallback:
-                return FallbackUdevBackend.LookupDeviceEntry(handle, name);
+                return FallbackUdevBackend.DeviceGetPropertyValue(handle, name);
             default:
                 return default(NativeString);
         }
@@ -815,27 +815,27 @@ internal static class UdevLibraryLoader {
         }
     }
 
-    public static NativeString GetDeviceData(IntPtr handle) {
+    public static NativeString DeviceGetAction(IntPtr handle) {
         switch (activeBackend) {
             case UdevBackendKind.Primary:
-                return PrimaryUdevBackend.GetDeviceData(handle);
+                return PrimaryUdevBackend.DeviceGetAction(handle);
             case UdevBackendKind.Secondary:
-                return SecondaryUdevBackend.GetDeviceData(handle);
+                return SecondaryUdevBackend.DeviceGetAction(handle);
             case UdevBackendKind.Fallback:
-                return FallbackUdevBackend.GetDeviceData(handle);
+                return FallbackUdevBackend.DeviceGetAction(handle);
             default:
                 return default(NativeString);
         }
     }
 
-    public static NativeString GetDeviceValue(IntPtr handle, string name) {
+    public static NativeString DeviceGetSysattrValue(IntPtr handle, string name) {
         switch (activeBackend) {
             case UdevBackendKind.Primary:
-                return PrimaryUdevBackend.GetDeviceValue(handle, name);
+                return PrimaryUdevBackend.DeviceGetSysattrValue(handle, name);
             case UdevBackendKind.Secondary:
-                return SecondaryUdevBackend.GetDeviceValue(handle, name);
+                return SecondaryUdevBackend.DeviceGetSysattrValue(handle, name);
             case UdevBackendKind.Fallback:
-                return FallbackUdevBackend.GetDeviceValue(handle, name);
+                return FallbackUdevBackend.DeviceGetSysattrValue(handle, name);
             default:
                 return default(NativeString);
         }
@@ -893,14 +893,14 @@ internal static class UdevLibraryLoader {
         }
     }
 
-    public static IntPtr GetDeviceRoot(IntPtr handle) {
+    public static IntPtr ListEntryGetNext(IntPtr handle) {
         switch (activeBackend) {
             case UdevBackendKind.Primary:
-                return PrimaryUdevBackend.GetDeviceRoot(handle);
+                return PrimaryUdevBackend.ListEntryGetNext(handle);
             case UdevBackendKind.Secondary:
-                return SecondaryUdevBackend.GetDeviceRoot(handle);
+                return SecondaryUdevBackend.ListEntryGetNext(handle);
             case UdevBackendKind.Fallback:
-                return FallbackUdevBackend.GetDeviceRoot(handle);
+                return FallbackUdevBackend.ListEntryGetNext(handle);
             default:
                 return IntPtr.Zero;
         }
@@ -919,14 +919,14 @@ internal static class UdevLibraryLoader {
         }
     }
 
-    public static NativeString GetDeviceInfo(IntPtr handle) {
+    public static NativeString ListEntryGetName(IntPtr handle) {
         switch (activeBackend) {
             case UdevBackendKind.Primary:
-                return PrimaryUdevBackend.GetDeviceInfo(handle);
+                return PrimaryUdevBackend.ListEntryGetName(handle);
             case UdevBackendKind.Secondary:
-                return SecondaryUdevBackend.GetDeviceInfo(handle);
+                return SecondaryUdevBackend.ListEntryGetName(handle);
             case UdevBackendKind.Fallback:
-                return FallbackUdevBackend.GetDeviceInfo(handle);
+                return FallbackUdevBackend.ListEntryGetName(handle);
             default:
                 return default(NativeString);
         }
@@ -987,14 +987,14 @@ internal static class UdevLibraryLoader {
         }
     }
 
-    public static IntPtr OpenDeviceByName(IntPtr handle, string name) {
+    public static IntPtr MonitorNewFromNetlink(IntPtr handle, string name) {
         switch (activeBackend) {
             case UdevBackendKind.Primary:
-                return PrimaryUdevBackend.OpenDeviceByName(handle, name);
+                return PrimaryUdevBackend.MonitorNewFromNetlink(handle, name);
             case UdevBackendKind.Secondary:
-                return SecondaryUdevBackend.OpenDeviceByName(handle, name);
+                return SecondaryUdevBackend.MonitorNewFromNetlink(handle, name);
             case UdevBackendKind.Fallback:
-                return FallbackUdevBackend.OpenDeviceByName(handle, name);
+                return FallbackUdevBackend.MonitorNewFromNetlink(handle, name);
             default:
                 return IntPtr.Zero;
         }
@@ -1013,14 +1013,14 @@ internal static class UdevLibraryLoader {
         }
     }
 
-    public static int GetDeviceInitialized(IntPtr handle) {
+    public static int MonitorEnableReceiving(IntPtr handle) {
         switch (activeBackend) {
             case UdevBackendKind.Primary:
-                return PrimaryUdevBackend.GetDeviceInitialized(handle);
+                return PrimaryUdevBackend.MonitorEnableReceiving(handle);
             case UdevBackendKind.Secondary:
-                return SecondaryUdevBackend.GetDeviceInitialized(handle);
+                return SecondaryUdevBackend.MonitorEnableReceiving(handle);
             case UdevBackendKind.Fallback:
-                return FallbackUdevBackend.GetDeviceInitialized(handle);
+                return FallbackUdevBackend.MonitorEnableReceiving(handle);
             default:
                 return -1;
         }
@@ -1039,40 +1039,40 @@ internal static class UdevLibraryLoader {
         }
     }
 
-    public static int GetDeviceTimeout(IntPtr handle) {
+    public static int MonitorGetFd(IntPtr handle) {
         switch (activeBackend) {
             case UdevBackendKind.Primary:
-                return PrimaryUdevBackend.GetDeviceTimeout(handle);
+                return PrimaryUdevBackend.MonitorGetFd(handle);
             case UdevBackendKind.Secondary:
-                return SecondaryUdevBackend.GetDeviceTimeout(handle);
+                return SecondaryUdevBackend.MonitorGetFd(handle);
             case UdevBackendKind.Fallback:
-                return FallbackUdevBackend.GetDeviceTimeout(handle);
+                return FallbackUdevBackend.MonitorGetFd(handle);
             default:
                 return -1;
         }
     }
 
-    public static IntPtr GetDeviceMountpoint(IntPtr handle) {
+    public static IntPtr MonitorReceiveDevice(IntPtr handle) {
         switch (activeBackend) {
             case UdevBackendKind.Primary:
-                return PrimaryUdevBackend.GetDeviceMountpoint(handle);
+                return PrimaryUdevBackend.MonitorReceiveDevice(handle);
             case UdevBackendKind.Secondary:
-                return SecondaryUdevBackend.GetDeviceMountpoint(handle);
+                return SecondaryUdevBackend.MonitorReceiveDevice(handle);
             case UdevBackendKind.Fallback:
-                return FallbackUdevBackend.GetDeviceMountpoint(handle);
+                return FallbackUdevBackend.MonitorReceiveDevice(handle);
             default:
                 return IntPtr.Zero;
         }
     }
 
-    public static int SetDeviceEnvironment(IntPtr handle, string name, string value) {
+    public static int MonitorFilterAddMatchSubsystemDevtype(IntPtr handle, string name, string value) {
         switch (activeBackend) {
             case UdevBackendKind.Primary:
-                return PrimaryUdevBackend.SetDeviceEnvironment(handle, name, value);
+                return PrimaryUdevBackend.MonitorFilterAddMatchSubsystemDevtype(handle, name, value);
             case UdevBackendKind.Secondary:
-                return SecondaryUdevBackend.SetDeviceEnvironment(handle, name, value);
+                return SecondaryUdevBackend.MonitorFilterAddMatchSubsystemDevtype(handle, name, value);
             case UdevBackendKind.Fallback:
-                return FallbackUdevBackend.SetDeviceEnvironment(handle, name, value);
+                return FallbackUdevBackend.MonitorFilterAddMatchSubsystemDevtype(handle, name, value);
             default:
                 return -1;
         }
