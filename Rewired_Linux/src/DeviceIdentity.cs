@@ -3,32 +3,32 @@
 /// refreshed on their own.
 /// </summary>
 internal class DeviceIdentity {
-	public string Label;
+	public string ParentSyspath;
 	public readonly DeviceIdentity.ExtraInfo Extra;
-	public readonly InputFlags Bindings;
-	public string Tag;
-	public string Suffix;
-	public string Comment;
-	public string Description;
+	public readonly InputFlags EffectSupport;
+	public string Syspath;
+	public string Sysname;
+	public string Devpath;
+	public string Devnode;
 	public string BaseName;
-	public string Category;
-	public string Subcategory;
-	public bool IsHidden;
-	public bool IsEditable;
-	public string Keyword;
-	public string Alias;
-	public string Path;
+	public string DevType;
+	public string Name;
+	public bool IsInitialized;
+	public bool IsBluetooth;
+	public string BusType;
+	public string BluetoothAddress;
+	public string Version;
 	public int ProductId;
 	public int VendorId;
 	public string Manufacturer;
-	public string Revision;
+	public string Product;
 	public string SerialNumber;
 	public Rewired.PidVid HardwareId;
 	public System.Guid InstanceGuid;
 
 	public DeviceIdentity() {
 		this.Extra = new DeviceIdentity.ExtraInfo();
-		this.Bindings = new InputFlags();
+		this.EffectSupport = new InputFlags();
 	}
 
 	public void ComputeIdentity() {
@@ -41,8 +41,8 @@ internal class DeviceIdentity {
 	}
 
 	/// <summary>
-	/// Same device means matching product, vendor, revision, IsEditable and BaseName. Label, Path,
-	/// SerialNumber and the Extra fields are ignored, and a null argument is never a match.
+	/// Same device means matching product, vendor, Product, IsBluetooth and BaseName. ParentSyspath,
+	/// Version, SerialNumber and the Extra fields are ignored, and a null argument is never a match.
 	/// </summary>
 	public bool IsSameDevice(DeviceIdentity other) {
 		if(other == null) {
@@ -57,12 +57,12 @@ internal class DeviceIdentity {
 			return false;
 		}
 
-		// String inequality compares by value, and two null revisions count as equal.
-		if(this.Revision != other.Revision) {
+		// String inequality compares by value, and two null Product strings count as equal.
+		if(this.Product != other.Product) {
 			return false;
 		}
 
-		if(this.IsEditable != other.IsEditable) {
+		if(this.IsBluetooth != other.IsBluetooth) {
 			return false;
 		}
 

@@ -258,9 +258,9 @@ internal class InputDeviceMonitor
 	IntPtr bluetooth = UdevLibraryLoader.FindDeviceBySubsystem ( device, "bluetooth", "link" );
 	// A bluetooth link ancestor decides which identity fields are filled next: the bluetooth
 	// address for a bluetooth device, or USB strings for other devices.
-	identity.IsEditable = bluetooth != IntPtr.Zero;
-	identity.Label = (string)UdevLibraryLoader.DeviceGetSyspath ( parent );
-	identity.Subcategory = StringTools.SanitizeDeviceString ( (string)UdevLibraryLoader.DeviceGetSysattrValue ( parent, "name" ) );
+	identity.IsBluetooth = bluetooth != IntPtr.Zero;
+	identity.ParentSyspath = (string)UdevLibraryLoader.DeviceGetSyspath ( parent );
+	identity.Name = StringTools.SanitizeDeviceString ( (string)UdevLibraryLoader.DeviceGetSysattrValue ( parent, "name" ) );
 
 	try
 	{
@@ -292,13 +292,13 @@ internal class InputDeviceMonitor
 	// partly filled identity stays in the list.
 	identities.Add ( identity );
 
-	identity.Keyword = (string)UdevLibraryLoader.DeviceGetSysattrValue ( parent, "id/bustype" );
-	identity.Path = (string)UdevLibraryLoader.DeviceGetSysattrValue ( parent, "id/version" );
+	identity.BusType = (string)UdevLibraryLoader.DeviceGetSysattrValue ( parent, "id/bustype" );
+	identity.Version = (string)UdevLibraryLoader.DeviceGetSysattrValue ( parent, "id/version" );
 
-	if ( identity.IsEditable )
+	if ( identity.IsBluetooth )
 	{
-		identity.Alias = (string)UdevLibraryLoader.DeviceGetSysattrValue ( bluetooth, "address" );
-		identity.Revision = identity.Subcategory;
+		identity.BluetoothAddress = (string)UdevLibraryLoader.DeviceGetSysattrValue ( bluetooth, "address" );
+		identity.Product = identity.Name;
 	}
 	else
 	{
@@ -307,12 +307,12 @@ internal class InputDeviceMonitor
 		if ( usb != IntPtr.Zero )
 		{
 			identity.Manufacturer = StringTools.SanitizeDeviceString ( (string)UdevLibraryLoader.DeviceGetSysattrValue ( usb, "manufacturer" ) );
-			identity.Revision = StringTools.SanitizeDeviceString ( (string)UdevLibraryLoader.DeviceGetSysattrValue ( usb, "product" ) );
+			identity.Product = StringTools.SanitizeDeviceString ( (string)UdevLibraryLoader.DeviceGetSysattrValue ( usb, "product" ) );
 			identity.SerialNumber = StringTools.SanitizeDeviceString ( (string)UdevLibraryLoader.DeviceGetSysattrValue ( usb, "serial" ) );
 		}
 		else
 		{
-			identity.Revision = identity.Subcategory;
+			identity.Product = identity.Name;
 		}
 	}
 
@@ -326,13 +326,13 @@ internal class InputDeviceMonitor
 	identity.Extra.SndCapabilities = (string)UdevLibraryLoader.DeviceGetSysattrValue ( parent, "capabilities/snd" );
 	identity.Extra.SwCapabilities = (string)UdevLibraryLoader.DeviceGetSysattrValue ( parent, "capabilities/sw" );
 
-	identity.Tag = (string)UdevLibraryLoader.DeviceGetSyspath ( device );
-	identity.Suffix = (string)UdevLibraryLoader.DeviceGetSysname ( device );
-	identity.Comment = (string)UdevLibraryLoader.DeviceGetDevpath ( device );
-	identity.Description = (string)UdevLibraryLoader.DeviceGetDevnode ( device );
+	identity.Syspath = (string)UdevLibraryLoader.DeviceGetSyspath ( device );
+	identity.Sysname = (string)UdevLibraryLoader.DeviceGetSysname ( device );
+	identity.Devpath = (string)UdevLibraryLoader.DeviceGetDevpath ( device );
+	identity.Devnode = (string)UdevLibraryLoader.DeviceGetDevnode ( device );
 	identity.BaseName = (string)UdevLibraryLoader.DeviceGetDevnode ( device );
-	identity.Category = (string)UdevLibraryLoader.DeviceGetDevtype ( device );
-	identity.IsHidden = UdevLibraryLoader.DeviceGetIsInitialized ( device ) == 1;
+	identity.DevType = (string)UdevLibraryLoader.DeviceGetDevtype ( device );
+	identity.IsInitialized = UdevLibraryLoader.DeviceGetIsInitialized ( device ) == 1;
 	identity.ComputeIdentity ();
   }
 

@@ -32,7 +32,7 @@ internal abstract class MatchableDevice : IDisposable, InputDevice {
 	protected bool HasHandle { get { return this.handle >= 0; } }
 	protected int Handle { get { return this.handle; } }
 	protected bool IsLocked { get { return this.HasHandle && (this.handleState == HandleState.Pending || this.handleState == HandleState.Active); } }
-	public string Name => this.deviceInfo.Subcategory;
+	public string Name => this.deviceInfo.Name;
 	
 	public MatchableDevice(DeviceIdentity deviceInfo) {
 		if(deviceInfo == null) throw new ArgumentNullException("deviceInfo");
@@ -43,17 +43,17 @@ internal abstract class MatchableDevice : IDisposable, InputDevice {
 	}
 
 	public DeviceIdentity DeviceInfo => this.deviceInfo;
-	public string ProductName => this.deviceInfo.Subcategory;
-	public string Manufacturer => this.deviceInfo.Revision;
+	public string ProductName => this.deviceInfo.Name;
+	public string Manufacturer => this.deviceInfo.Product;
 	public string UniqueId => this.deviceInfo.Manufacturer;
 	public int VendorId => this.deviceInfo.VendorId;
 	public int ProductId => this.deviceInfo.ProductId;
 	public PidVid HardwareId => this.deviceInfo.HardwareId;
 	public Guid InstanceGuid => this.deviceInfo.InstanceGuid;
-	public bool IsPolled => this.deviceInfo.IsEditable;
+	public bool IsPolled => this.deviceInfo.IsBluetooth;
 	public HIDDeviceDriver HidDriver => null;
 	public Controller.Extension Extension => null;
-	public bool HasVibrationSupport => this.deviceInfo.Bindings.IsSelected;
+	public bool HasVibrationSupport => this.deviceInfo.EffectSupport.IsSelected;
 	public int MotorCount => ( HasVibrationSupport ? 2 : 0 );
 
 	public void RefreshIdentity(InputDevice c) { throw new NotSupportedException(); }
@@ -84,7 +84,7 @@ internal abstract class MatchableDevice : IDisposable, InputDevice {
 		// The first open uses mode 0 to read capabilities. Only if that read succeeds is the
 		// device reopened as Pending, falling back to Idle. Initialize runs whenever the first
 		// open succeeded.
-		if(ReadEffectSupport(deviceInfo.Bindings)) {
+		if(ReadEffectSupport(deviceInfo.EffectSupport)) {
 			if(!TrySetState(HandleState.Pending)) TrySetState(HandleState.Idle);
 		}
 		Initialize();
