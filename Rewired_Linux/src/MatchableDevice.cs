@@ -53,7 +53,7 @@ internal abstract class MatchableDevice : IDisposable, InputDevice {
 	public bool IsPolled => this.deviceInfo.IsBluetooth;
 	public HIDDeviceDriver HidDriver => null;
 	public Controller.Extension Extension => null;
-	public bool HasVibrationSupport => this.deviceInfo.EffectSupport.IsSelected;
+	public bool HasVibrationSupport => this.deviceInfo.EffectSupport.HasRumble;
 	public int MotorCount => ( HasVibrationSupport ? 2 : 0 );
 
 	public void RefreshIdentity(InputDevice c) { throw new NotSupportedException(); }
@@ -97,25 +97,25 @@ internal abstract class MatchableDevice : IDisposable, InputDevice {
 		var buffer = new NativeBuffer(wordCount * (SystemInfo.is64Bit ? 8 : 4));
 		// On failure the flags keep their previous values and OpenDevice stays on the Idle handle.
 		if(NativeRead.Ioctl( Handle, (ulong)NativeQuery.GetBitsRequest( 21, buffer.Length ), (IntPtr)buffer ) < 0) return false;
-		flags.IsPressed = NativeMemory.TestBit( 90, (IntPtr)buffer );
-		flags.IsHeld = NativeMemory.TestBit( 82, (IntPtr)buffer );
-		flags.IsReleased = NativeMemory.TestBit( 88, (IntPtr)buffer );
-		flags.IsRepeating = NativeMemory.TestBit( 89, (IntPtr)buffer );
-		flags.IsAxisActive = NativeMemory.TestBit( 91, (IntPtr)buffer );
-		flags.IsInverted = NativeMemory.TestBit( 92, (IntPtr)buffer );
-		flags.IsDirty = NativeMemory.TestBit( 87, (IntPtr)buffer );
-		flags.IsLocked = NativeMemory.TestBit( 83, (IntPtr)buffer );
-		flags.IsVisible = NativeMemory.TestBit( 84, (IntPtr)buffer );
-		flags.IsEnabled = NativeMemory.TestBit( 85, (IntPtr)buffer );
-		flags.IsConnected = NativeMemory.TestBit( 86, (IntPtr)buffer );
-		flags.IsDefault = NativeMemory.TestBit( 93, (IntPtr)buffer );
-		flags.IsCalibrated = NativeMemory.TestBit( 96, (IntPtr)buffer );
-		flags.IsRequired = NativeMemory.TestBit( 97, (IntPtr)buffer );
+		flags.HasSine = NativeMemory.TestBit( 90, (IntPtr)buffer );
+		flags.HasConstant = NativeMemory.TestBit( 82, (IntPtr)buffer );
+		flags.HasSquare = NativeMemory.TestBit( 88, (IntPtr)buffer );
+		flags.HasTriangle = NativeMemory.TestBit( 89, (IntPtr)buffer );
+		flags.HasSawUp = NativeMemory.TestBit( 91, (IntPtr)buffer );
+		flags.HasSawDown = NativeMemory.TestBit( 92, (IntPtr)buffer );
+		flags.HasRamp = NativeMemory.TestBit( 87, (IntPtr)buffer );
+		flags.HasSpring = NativeMemory.TestBit( 83, (IntPtr)buffer );
+		flags.HasFriction = NativeMemory.TestBit( 84, (IntPtr)buffer );
+		flags.HasDamper = NativeMemory.TestBit( 85, (IntPtr)buffer );
+		flags.HasInertia = NativeMemory.TestBit( 86, (IntPtr)buffer );
+		flags.HasCustom = NativeMemory.TestBit( 93, (IntPtr)buffer );
+		flags.HasGain = NativeMemory.TestBit( 96, (IntPtr)buffer );
+		flags.HasAutocenter = NativeMemory.TestBit( 97, (IntPtr)buffer );
 		// HasVibrationSupport and MotorCount read this flag.
-		flags.IsSelected = NativeMemory.TestBit( 80, (IntPtr)buffer );
+		flags.HasRumble = NativeMemory.TestBit( 80, (IntPtr)buffer );
 		long effectCount;
 		NativeRead.Ioctl( Handle, (ulong)NativeQuery.GetEffectCountRequest(), out effectCount );
-		flags.Code = (int)effectCount;
+		flags.EffectCount = (int)effectCount;
 		return true;
 	}
 	private int GetOpenMode(HandleState state) { switch(state) { case HandleState.Idle: break; case HandleState.Active: return 1; case HandleState.Pending: return 2; default: throw new ArgumentOutOfRangeException("state"); } return 0; }

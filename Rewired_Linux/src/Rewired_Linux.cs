@@ -461,41 +461,41 @@ internal class ExtendedReportBuffer : ReportBuffer
 internal class InputFlags
 {
     /// <summary>
-    /// Code is a 4-byte integer followed by single-byte booleans, so each flag maps to exactly one
-    /// native byte in this order.
+    /// EffectCount is a 4-byte integer followed by single-byte booleans, so each flag maps to exactly
+    /// one native byte in this order.
     /// </summary>
     [MarshalAs(UnmanagedType.I4)]
-    public System.Int32 Code;
+    public System.Int32 EffectCount;
     [MarshalAs(UnmanagedType.U1)]
-    public System.Boolean IsPressed;
+    public System.Boolean HasSine;
     [MarshalAs(UnmanagedType.U1)]
-    public System.Boolean IsHeld;
+    public System.Boolean HasConstant;
     [MarshalAs(UnmanagedType.U1)]
-    public System.Boolean IsReleased;
+    public System.Boolean HasSquare;
     [MarshalAs(UnmanagedType.U1)]
-    public System.Boolean IsRepeating;
+    public System.Boolean HasTriangle;
     [MarshalAs(UnmanagedType.U1)]
-    public System.Boolean IsAxisActive;
+    public System.Boolean HasSawUp;
     [MarshalAs(UnmanagedType.U1)]
-    public System.Boolean IsInverted;
+    public System.Boolean HasSawDown;
     [MarshalAs(UnmanagedType.U1)]
-    public System.Boolean IsDirty;
+    public System.Boolean HasRamp;
     [MarshalAs(UnmanagedType.U1)]
-    public System.Boolean IsLocked;
+    public System.Boolean HasSpring;
     [MarshalAs(UnmanagedType.U1)]
-    public System.Boolean IsVisible;
+    public System.Boolean HasFriction;
     [MarshalAs(UnmanagedType.U1)]
-    public System.Boolean IsEnabled;
+    public System.Boolean HasDamper;
     [MarshalAs(UnmanagedType.U1)]
-    public System.Boolean IsConnected;
+    public System.Boolean HasInertia;
     [MarshalAs(UnmanagedType.U1)]
-    public System.Boolean IsDefault;
+    public System.Boolean HasCustom;
     [MarshalAs(UnmanagedType.U1)]
-    public System.Boolean IsCalibrated;
+    public System.Boolean HasGain;
     [MarshalAs(UnmanagedType.U1)]
-    public System.Boolean IsRequired;
+    public System.Boolean HasAutocenter;
     [MarshalAs(UnmanagedType.U1)]
-    public System.Boolean IsSelected;
+    public System.Boolean HasRumble;
 }
 
 /// <summary>Wrapper for a pointer to a null-terminated UTF-8 native string.</summary>
