@@ -197,8 +197,8 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 		// Both motors are zeroed first, so only the motor named below keeps a level.
 		if (stopOtherMotors)
 		{
-			vibrationReport.SecondExtra = 0;
-			vibrationReport.FirstExtra = 0;
+			vibrationReport.WeakMagnitude = 0;
+			vibrationReport.StrongMagnitude = 0;
 		}
 		// The level is clamped to 0..1 and scaled to 16 bits: 0.5 gives 32767, and 1.5 gives
 		// 65535.
@@ -206,26 +206,26 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 		switch (motorIndex)
 		{
 		case 0:
-			vibrationReport.FirstExtra = num;
+			vibrationReport.StrongMagnitude = num;
 			break;
 		case 1:
-			vibrationReport.SecondExtra = num;
+			vibrationReport.WeakMagnitude = num;
 			break;
 		}
 		isReady = true;
 	}
 
 	/// <summary>
-	/// The first argument drives SecondExtra and the second drives FirstExtra.
+	/// The first argument drives WeakMagnitude and the second drives StrongMagnitude.
 	/// </summary>
-	public void SetVibrationLevels(float secondMotorLevel, float firstMotorLevel)
+	public void SetVibrationLevels(float weakMotorLevel, float strongMotorLevel)
 	{
 		if (!HasVibrationSupport)
 		{
 			return;
 		}
-		vibrationReport.FirstExtra = (ushort)(Rewired.Utils.MathTools.Clamp01(firstMotorLevel) * 65535f);
-		vibrationReport.SecondExtra = (ushort)(Rewired.Utils.MathTools.Clamp01(secondMotorLevel) * 65535f);
+		vibrationReport.StrongMagnitude = (ushort)(Rewired.Utils.MathTools.Clamp01(strongMotorLevel) * 65535f);
+		vibrationReport.WeakMagnitude = (ushort)(Rewired.Utils.MathTools.Clamp01(weakMotorLevel) * 65535f);
 		isReady = true;
 	}
 

@@ -289,26 +289,26 @@ internal class ReportBuffer : NativeBuffer
     /// Fields are 16-bit values at 2-byte steps; these offsets define the native layout and must
     /// not overlap.
     /// </summary>
-    public const int SizeOffset = 0;
+    public const int TypeOffset = 0;
     public const int IndexOffset = 2;
-    public const int TypeOffset = 4;
-    public const int ReservedOffset = 6;
-    public const int XOffset = 8;
-    public const int YOffset = 10;
-    public const int ZOffset = 12;
-    public const int WOffset = 14;
+    public const int DirectionOffset = 4;
+    public const int TriggerButtonOffset = 6;
+    public const int TriggerIntervalOffset = 8;
+    public const int ReplayLengthOffset = 10;
+    public const int ReplayDelayOffset = 12;
+    public const int PaddingOffset = 14;
 
     /// <summary>Gets or sets UInt16 object.</summary>
     /// <value>UInt16 value.</value>
-    public System.UInt16 Size
+    public System.UInt16 Type
     {
         get
         {
-            return ReadUShort(SizeOffset);
+            return ReadUShort(TypeOffset);
         }
         set
         {
-            Write(value, SizeOffset);
+            Write(value, TypeOffset);
         }
     }
 
@@ -328,71 +328,71 @@ internal class ReportBuffer : NativeBuffer
 
     /// <summary>Gets or sets UInt16 object.</summary>
     /// <value>UInt16 value.</value>
-    public System.UInt16 Type
+    public System.UInt16 Direction
     {
         get
         {
-            return ReadUShort(TypeOffset);
+            return ReadUShort(DirectionOffset);
         }
         set
         {
-            Write(value, TypeOffset);
+            Write(value, DirectionOffset);
         }
     }
 
     /// <summary>Gets or sets UInt16 object.</summary>
     /// <value>UInt16 value.</value>
-    public System.UInt16 Reserved
+    public System.UInt16 TriggerButton
     {
         get
         {
-            return ReadUShort(ReservedOffset);
+            return ReadUShort(TriggerButtonOffset);
         }
         set
         {
-            Write(value, ReservedOffset);
+            Write(value, TriggerButtonOffset);
         }
     }
 
     /// <summary>Gets or sets UInt16 object.</summary>
     /// <value>UInt16 value.</value>
-    public System.UInt16 ValueX
+    public System.UInt16 TriggerInterval
     {
         get
         {
-            return ReadUShort(XOffset);
+            return ReadUShort(TriggerIntervalOffset);
         }
         set
         {
-            Write(value, XOffset);
+            Write(value, TriggerIntervalOffset);
         }
     }
 
     /// <summary>Gets or sets UInt16 object.</summary>
     /// <value>UInt16 value.</value>
-    public System.UInt16 ValueY
+    public System.UInt16 ReplayLength
     {
         get
         {
-            return ReadUShort(YOffset);
+            return ReadUShort(ReplayLengthOffset);
         }
         set
         {
-            Write(value, YOffset);
+            Write(value, ReplayLengthOffset);
         }
     }
 
     /// <summary>Gets or sets UInt16 object.</summary>
     /// <value>UInt16 value.</value>
-    public System.UInt16 ValueZ
+    public System.UInt16 ReplayDelay
     {
         get
         {
-            return ReadUShort(ZOffset);
+            return ReadUShort(ReplayDelayOffset);
         }
         set
         {
-            Write(value, ZOffset);
+            Write(value, ReplayDelayOffset);
         }
     }
 
@@ -405,55 +405,55 @@ internal class ReportBuffer : NativeBuffer
 internal class ExtendedReportBuffer : ReportBuffer
 {
     /// <summary>
-    /// Extra fields continue the 2-byte layout right after WOffset (14), at 16 and 18.
+    /// Extra fields continue the 2-byte layout right after PaddingOffset (14), at 16 and 18.
     /// </summary>
-    public const int FirstExtraOffset = 16;
-    public const int SecondExtraOffset = 18;
+    public const int StrongMagnitudeOffset = 16;
+    public const int WeakMagnitudeOffset = 18;
 
     /// <summary>Gets or sets UInt16 object.</summary>
     /// <value>UInt16 value.</value>
-    public System.UInt16 SecondExtra
+    public System.UInt16 WeakMagnitude
     {
         get
         {
-            return ReadUShort(SecondExtraOffset);
+            return ReadUShort(WeakMagnitudeOffset);
         }
         set
         {
-            Write(value, SecondExtraOffset);
+            Write(value, WeakMagnitudeOffset);
         }
     }
 
     /// <summary>Gets or sets UInt16 object.</summary>
     /// <value>UInt16 value.</value>
-    public System.UInt16 FirstExtra
+    public System.UInt16 StrongMagnitude
     {
         get
         {
-            return ReadUShort(FirstExtraOffset);
+            return ReadUShort(StrongMagnitudeOffset);
         }
         set
         {
-            Write(value, FirstExtraOffset);
+            Write(value, StrongMagnitudeOffset);
         }
     }
 
     public ExtendedReportBuffer()
     {
-        // Size and Index are written into the native block through the base buffer, so the base
+        // Type and Index are written into the native block through the base buffer, so the base
         // constructor must have allocated it first.
-        Size = 80;
+        Type = 80;
         Index = -1;
     }
 
     /// <summary>
-    /// Both extras are written in one call so a reader sees them updated together from the caller's
-    /// side.
+    /// Both magnitudes are written in one call so a reader sees them updated together from the
+    /// caller's side.
     /// </summary>
-    public void SetExtraValues(System.UInt16 second, System.UInt16 first)
+    public void SetMagnitudes(System.UInt16 weak, System.UInt16 strong)
     {
-        SecondExtra = second;
-        FirstExtra = first;
+        WeakMagnitude = weak;
+        StrongMagnitude = strong;
     }
 }
 /// <summary>Unmanaged C-style structure representing information about an input device.</summary>
