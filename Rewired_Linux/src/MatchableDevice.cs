@@ -24,9 +24,9 @@ internal abstract class MatchableDevice : IDisposable, InputDevice {
 	public abstract ControllerKind Capabilities { get; }
 	
 	protected abstract void Initialize();
-	public abstract void Update(UpdateLoopType p0);
+	public abstract void Update(UpdateLoopType updateLoop);
 	public abstract void UpdateFinished();
-	public abstract void SetVibration(int p0, float p1, bool p2);
+	public abstract void SetVibration(int motorIndex, float motorLevel, bool stopOtherMotors);
 	public abstract void StopVibration();
 	
 	protected bool HasHandle { get { return this.handle >= 0; } }
@@ -56,11 +56,11 @@ internal abstract class MatchableDevice : IDisposable, InputDevice {
 	public bool HasVibrationSupport => this.deviceInfo.EffectSupport.HasRumble;
 	public int MotorCount => ( HasVibrationSupport ? 2 : 0 );
 
-	public void RefreshIdentity(InputDevice c) { throw new NotSupportedException(); }
+	public void RefreshIdentity(InputDevice device) { throw new NotSupportedException(); }
 	public void Acquire() { }
 	public void Unacquire() { }
 	public bool IsAttached() { return this.HasHandle; }
-	public bool Matches(DeviceIdentity c) { if(c == null) return false; return this.deviceInfo.IsSameDevice(c); }
+	public bool Matches(DeviceIdentity identity) { if(identity == null) return false; return this.deviceInfo.IsSameDevice(identity); }
 	
 	/// <summary>
 	/// Asking for the current state reuses the handle. Otherwise the old handle is closed first. If
@@ -126,5 +126,5 @@ internal abstract class MatchableDevice : IDisposable, InputDevice {
 	/// Both Dispose and the finalizer come here, and the disposed flag makes later calls return at
 	/// once.
 	/// </summary>
-	protected virtual void Dispose(bool c) { if(this.disposed) return; this.TryReleaseHandle(); this.disposed = true; }
+	protected virtual void Dispose(bool disposing) { if(this.disposed) return; this.TryReleaseHandle(); this.disposed = true; }
 }
