@@ -12,7 +12,7 @@ internal interface InputDevice : IDisposable {
     PidVid HardwareId { get; }
     int ProductId { get; }
     ControllerKind Capabilities { get; }
-    bool IsPolled { get; }
+    bool IsBluetooth { get; }
     bool HasVibrationSupport { get; }
     int MotorCount { get; }
     Controller.Extension Extension { get; }
@@ -25,7 +25,7 @@ internal interface InputDevice : IDisposable {
     /// <summary>No product version is read from the device.</summary>
     int productVersion => 0;
     ControllerKind kind => Capabilities;
-    bool isBluetoothDevice => IsPolled;
+    bool isBluetoothDevice => IsBluetooth;
     bool supportsVibration => HasVibrationSupport;
     int vibrationMotorCount => MotorCount;
     Controller.Extension extension => Extension;

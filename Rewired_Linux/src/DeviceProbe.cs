@@ -169,10 +169,10 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 		ReadEvents();
 		// Vibration changes are batched: setters only raise the flag, and at most one upload and
 		// play happens per Update.
-		if (isReady)
+		if (vibrationChanged)
 		{
 			SendVibration();
-			isReady = false;
+			vibrationChanged = false;
 		}
 	}
 
@@ -212,7 +212,7 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 			vibrationReport.WeakMagnitude = num;
 			break;
 		}
-		isReady = true;
+		vibrationChanged = true;
 	}
 
 	/// <summary>
@@ -226,7 +226,7 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 		}
 		vibrationReport.StrongMagnitude = (ushort)(Rewired.Utils.MathTools.Clamp01(strongMotorLevel) * 65535f);
 		vibrationReport.WeakMagnitude = (ushort)(Rewired.Utils.MathTools.Clamp01(weakMotorLevel) * 65535f);
-		isReady = true;
+		vibrationChanged = true;
 	}
 
 	public override void StopVibration()
@@ -236,7 +236,7 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 
 	private void SendVibration()
 	{
-		if (IsLocked)
+		if (IsWritable)
 		{
 			UploadVibration(vibrationReport);
 			PlayVibration(vibrationReport);

@@ -6,9 +6,9 @@ using Rewired.Utils.Classes.Data;
 
 internal abstract class MatchableDevice : IDisposable, InputDevice {
 	protected enum HandleState {
-		Idle,
-		Active,
-		Pending,
+		ReadOnly,
+		WriteOnly,
+		ReadWrite,
 	}
 	
 	private const int EffectBitCount = 0x7f;
@@ -17,7 +17,7 @@ internal abstract class MatchableDevice : IDisposable, InputDevice {
 	private HandleState handleState;
 	private int handle = -1;
 
-	protected bool isReady;
+	protected bool vibrationChanged;
 	
 	private bool disposed;
 	
@@ -31,7 +31,7 @@ internal abstract class MatchableDevice : IDisposable, InputDevice {
 	
 	protected bool HasHandle { get { return this.handle >= 0; } }
 	protected int Handle { get { return this.handle; } }
-	protected bool IsLocked { get { return this.HasHandle && (this.handleState == HandleState.Pending || this.handleState == HandleState.Active); } }
+	protected bool IsWritable { get { return this.HasHandle && (this.handleState == HandleState.ReadWrite || this.handleState == HandleState.WriteOnly); } }
 	public string Name => this.deviceInfo.Name;
 	
 	public MatchableDevice(DeviceIdentity deviceInfo) {
@@ -50,7 +50,7 @@ internal abstract class MatchableDevice : IDisposable, InputDevice {
 	public int ProductId => this.deviceInfo.ProductId;
 	public PidVid HardwareId => this.deviceInfo.HardwareId;
 	public Guid InstanceGuid => this.deviceInfo.InstanceGuid;
-	public bool IsPolled => this.deviceInfo.IsBluetooth;
+	public bool IsBluetooth => this.deviceInfo.IsBluetooth;
 	public HIDDeviceDriver HidDriver => null;
 	public Controller.Extension Extension => null;
 	public bool HasVibrationSupport => this.deviceInfo.EffectSupport.HasRumble;
@@ -78,14 +78,14 @@ internal abstract class MatchableDevice : IDisposable, InputDevice {
 		this.handleState = state;
 		return true;
 	}
-	protected bool TryReleaseHandle() { if(!this.HasHandle) return true; if(NativeDeviceApi.Close( this.handle ) < 0) return false; this.handle = -1; this.handleState = HandleState.Idle; return true; }
+	protected bool TryReleaseHandle() { if(!this.HasHandle) return true; if(NativeDeviceApi.Close( this.handle ) < 0) return false; this.handle = -1; this.handleState = HandleState.ReadOnly; return true; }
 	private void OpenDevice() {
-		if(!TrySetState(HandleState.Idle)) return;
+		if(!TrySetState(HandleState.ReadOnly)) return;
 		// The first open uses mode 0 to read capabilities. Only if that read succeeds is the
-		// device reopened as Pending, falling back to Idle. Initialize runs whenever the first
+		// device reopened as ReadWrite, falling back to ReadOnly. Initialize runs whenever the first
 		// open succeeded.
 		if(ReadEffectSupport(deviceInfo.EffectSupport)) {
-			if(!TrySetState(HandleState.Pending)) TrySetState(HandleState.Idle);
+			if(!TrySetState(HandleState.ReadWrite)) TrySetState(HandleState.ReadOnly);
 		}
 		Initialize();
 	}
@@ -95,7 +95,7 @@ internal abstract class MatchableDevice : IDisposable, InputDevice {
 		// 1 + 127/64 = 2 words, 16 bytes. With 32-bit words: 1 + 3 = 4 words, 16 bytes.
 		var wordCount = 1 + EffectBitCount / NativeMemory.BitsPerWord;
 		var buffer = new NativeBuffer(wordCount * (SystemInfo.is64Bit ? 8 : 4));
-		// On failure the flags keep their previous values and OpenDevice stays on the Idle handle.
+		// On failure the flags keep their previous values and OpenDevice stays on the ReadOnly handle.
 		if(NativeRead.Ioctl( Handle, (ulong)NativeQuery.GetBitsRequest( 21, buffer.Length ), (IntPtr)buffer ) < 0) return false;
 		flags.HasSine = NativeMemory.TestBit( 90, (IntPtr)buffer );
 		flags.HasConstant = NativeMemory.TestBit( 82, (IntPtr)buffer );
@@ -118,7 +118,7 @@ internal abstract class MatchableDevice : IDisposable, InputDevice {
 		flags.EffectCount = (int)effectCount;
 		return true;
 	}
-	private int GetOpenMode(HandleState state) { switch(state) { case HandleState.Idle: break; case HandleState.Active: return 1; case HandleState.Pending: return 2; default: throw new ArgumentOutOfRangeException("state"); } return 0; }
+	private int GetOpenMode(HandleState state) { switch(state) { case HandleState.ReadOnly: break; case HandleState.WriteOnly: return 1; case HandleState.ReadWrite: return 2; default: throw new ArgumentOutOfRangeException("state"); } return 0; }
 	
 	public void Dispose() { this.Dispose(true); GC.SuppressFinalize(this); }
 	~MatchableDevice() { this.Dispose(false); }
