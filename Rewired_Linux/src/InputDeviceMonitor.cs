@@ -22,7 +22,7 @@ internal class InputDeviceMonitor
 	private Thread _thread = null;
 
     // Set to true to stop the monitoring thread.
-    private volatile bool _limit = false;
+    private volatile bool _stop = false;
 
 	// Native handle to udev.
 	private volatile IntPtr _udev = IntPtr.Zero;
@@ -33,17 +33,17 @@ internal class InputDeviceMonitor
 	// Native handle to udev monitor.
 	private volatile IntPtr _udev_mon = IntPtr.Zero;
 
-    private volatile Queue<DeviceEventId> _add_events;
+    private volatile Queue<DeviceEventId> _received_events;
 
-    private volatile Queue<DeviceEventId> _remove_events;
+    private volatile Queue<DeviceEventId> _pending_events;
 
     private volatile List<InputDevice> _joystick_devices;
 
 	// Descriptor set used to wait on the udev monitor.
-	private NativeBuffer _udev_uevent;
+	private NativeBuffer _fd_set;
 
 	// Timeout passed to select.
-  private NativeBuffer _evdev_uevent;
+  private NativeBuffer _timeout;
 
 	public event Action DevicesChanged;
 
@@ -56,8 +56,8 @@ internal class InputDeviceMonitor
 
   public InputDeviceMonitor() {
 
-	_add_events = new Queue<DeviceEventId>();
-        _remove_events = new Queue<DeviceEventId>();
+	_received_events = new Queue<DeviceEventId>();
+        _pending_events = new Queue<DeviceEventId>();
 	_joystick_devices = new List<InputDevice>();
 
 	try
@@ -97,22 +97,22 @@ internal class InputDeviceMonitor
 
   public void ProcessPendingEvents ()
   {
-	lock ( _add_events )
+	lock ( _received_events )
 	{
-		while ( _add_events.Count > 0 )
+		while ( _received_events.Count > 0 )
 		{
-			// Events are moved from the worker's queue into _remove_events under the lock, so the
+			// Events are moved from the worker's queue into _pending_events under the lock, so the
 			// worker is blocked only for the move. Draining happens outside the lock, and the
 			// queued records are only counted, never read.
-			_remove_events.Enqueue ( _add_events.Dequeue ( ) );
+			_pending_events.Enqueue ( _received_events.Dequeue ( ) );
 		}
 	}
 
 	bool changes = false;
 
-	while ( _remove_events.Count > 0 )
+	while ( _pending_events.Count > 0 )
 	{
-		_remove_events.Dequeue ();
+		_pending_events.Dequeue ();
 		changes = true;
   	}
 
@@ -185,8 +185,8 @@ internal class InputDeviceMonitor
 
   private void init_monitor_library ( IntPtr udev )
   {
-	_udev_uevent = EvdevNative.CreateFdSet ();
-	_evdev_uevent = new NativeBuffer ( BufferConstants.Timeval.Size );
+	_fd_set = EvdevNative.CreateFdSet ();
+	_timeout = new NativeBuffer ( BufferConstants.Timeval.Size );
 
 	_udev_mon = UdevLibraryLoader.MonitorNewFromNetlink ( udev, "udev" );
 	UdevLibraryLoader.MonitorFilterAddMatchSubsystemDevtype ( _udev_mon, "input", null );
@@ -451,11 +451,11 @@ internal class InputDeviceMonitor
 
   private void worker ()
   {
-	while ( !_limit )
+	while ( !_stop )
 	{
 		process_udev_event ( _udev_mon_fd, _udev_mon );
 
-		// Polls every 250 ms. _limit is checked only between polls, so stopping can take up to one
+		// Polls every 250 ms. _stop is checked only between polls, so stopping can take up to one
 		// interval plus one pass.
 		Thread.Sleep ( kMsTimeout );
 	}
@@ -463,16 +463,16 @@ internal class InputDeviceMonitor
 
   private void process_udev_event ( int fd, IntPtr mon )
   {
-	lock ( _add_events )
+	lock ( _received_events )
 	{
-		EvdevNative.FdZero ( _udev_uevent );
-		EvdevNative.FdSet ( fd, _udev_uevent );
+		EvdevNative.FdZero ( _fd_set );
+		EvdevNative.FdSet ( fd, _fd_set );
 
 		// Keeps reading while select reports the monitor descriptor readable, so every queued
-		// event is collected in one pass. The whole loop runs under the _add_events lock, so
+		// event is collected in one pass. The whole loop runs under the _received_events lock, so
 		// ProcessPendingEvents waits while the worker reads.
-		while ( EvdevNative.Select ( fd + 1, (IntPtr)_udev_uevent, IntPtr.Zero, IntPtr.Zero, (IntPtr)_evdev_uevent ) >= 0
-			&& EvdevNative.FdIsSet ( fd, _udev_uevent ) )
+		while ( EvdevNative.Select ( fd + 1, (IntPtr)_fd_set, IntPtr.Zero, IntPtr.Zero, (IntPtr)_timeout ) >= 0
+			&& EvdevNative.FdIsSet ( fd, _fd_set ) )
 		{
 			IntPtr dev = UdevLibraryLoader.MonitorReceiveDevice ( mon );
 			if ( dev == IntPtr.Zero )
@@ -488,7 +488,7 @@ internal class InputDeviceMonitor
 				(string)UdevLibraryLoader.DeviceGetDevtype ( dev ),
 				(string)UdevLibraryLoader.DeviceGetAction ( dev ) );
 
-			_add_events.Enqueue ( record );
+			_received_events.Enqueue ( record );
 
 			UdevLibraryLoader.ForgetDevice ( dev );
 		}
@@ -502,11 +502,11 @@ internal class InputDeviceMonitor
 		return;
 	}
 
-	_limit = true;
+	_stop = true;
 
 	if ( wait )
 	{
-		// Spins until the worker sees _limit and exits. A wait of up to about kMsTimeout is
+		// Spins until the worker sees _stop and exits. A wait of up to about kMsTimeout is
 		// expected here.
 		while ( _thread.IsAlive ) { }
 	}
@@ -556,8 +556,8 @@ internal class InputDeviceMonitor
 	if ( _udev != IntPtr.Zero )
 	{
 		UdevLibraryLoader.ReleaseDeviceMonitor ( _udev_mon );
-		_udev_uevent.Dispose ();
-		_evdev_uevent.Dispose ();
+		_fd_set.Dispose ();
+		_timeout.Dispose ();
 		UdevLibraryLoader.CloseLibrary ( _udev );
 	}
 
