@@ -202,14 +202,14 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 		}
 		// The level is clamped to 0..1 and scaled to 16 bits: 0.5 gives 32767, and 1.5 gives
 		// 65535.
-		ushort num = (ushort)(Rewired.Utils.MathTools.Clamp01(motorLevel) * 65535f);
+		ushort level = (ushort)(Rewired.Utils.MathTools.Clamp01(motorLevel) * 65535f);
 		switch (motorIndex)
 		{
 		case 0:
-			vibrationReport.StrongMagnitude = num;
+			vibrationReport.StrongMagnitude = level;
 			break;
 		case 1:
-			vibrationReport.WeakMagnitude = num;
+			vibrationReport.WeakMagnitude = level;
 			break;
 		}
 		vibrationChanged = true;
@@ -370,46 +370,46 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 
 	private void DetectElements()
 	{
-		int num = NativeMemory.GetLongCount(767);
-		int num2 = NativeMemory.GetLongCount(63);
-		int num3 = NativeMemory.GetLongCount(15);
-		int num4 = num * NativeMemory.LongSize;
-		int num5 = num2 * NativeMemory.LongSize;
-		int num6 = num3 * NativeMemory.LongSize;
-		IntPtr num7 = Marshal.AllocHGlobal(num4);
-		IntPtr num8 = Marshal.AllocHGlobal(num5);
-		IntPtr num9 = Marshal.AllocHGlobal(num6);
-		List<CalibratedAxis> list = new List<CalibratedAxis>();
-		List<ButtonElement> list2 = new List<ButtonElement>();
-		List<AxisElement> list3 = new List<AxisElement>();
+		int keyLongCount = NativeMemory.GetLongCount(767);
+		int absLongCount = NativeMemory.GetLongCount(63);
+		int relLongCount = NativeMemory.GetLongCount(15);
+		int keyBitsLength = keyLongCount * NativeMemory.LongSize;
+		int absBitsLength = absLongCount * NativeMemory.LongSize;
+		int relBitsLength = relLongCount * NativeMemory.LongSize;
+		IntPtr keyBits = Marshal.AllocHGlobal(keyBitsLength);
+		IntPtr absBits = Marshal.AllocHGlobal(absBitsLength);
+		IntPtr relBits = Marshal.AllocHGlobal(relBitsLength);
+		List<CalibratedAxis> axisList = new List<CalibratedAxis>();
+		List<ButtonElement> buttonList = new List<ButtonElement>();
+		List<AxisElement> hatList = new List<AxisElement>();
 		ReadKeyState(keyStateBuffer);
 		try
 		{
 			// Elements are collected only if all three capability bitmaps are read; otherwise
 			// initialized stays false and every count ends at zero.
-			if (NativeRead.Ioctl(Handle, (ulong)NativeQuery.GetBitsRequest(1, num4), num7) >= 0 && NativeRead.Ioctl(Handle, (ulong)NativeQuery.GetBitsRequest(3, num5), num8) >= 0 && NativeRead.Ioctl(Handle, (ulong)NativeQuery.GetBitsRequest(2, num6), num9) >= 0)
+			if (NativeRead.Ioctl(Handle, (ulong)NativeQuery.GetBitsRequest(1, keyBitsLength), keyBits) >= 0 && NativeRead.Ioctl(Handle, (ulong)NativeQuery.GetBitsRequest(3, absBitsLength), absBits) >= 0 && NativeRead.Ioctl(Handle, (ulong)NativeQuery.GetBitsRequest(2, relBitsLength), relBits) >= 0)
 			{
 				// Codes from 288 upward are added first, then 256 to 287, then 0 to 255, so button
 				// indices follow this order rather than code order.
 				for (int i = 288; i <= 767; i++)
 				{
-					if (NativeMemory.TestBit(i, num7))
+					if (NativeMemory.TestBit(i, keyBits))
 					{
-						list2.Add(new ButtonElement(i, GetBit(i, keyStateBuffer)));
+						buttonList.Add(new ButtonElement(i, GetBit(i, keyStateBuffer)));
 					}
 				}
 				for (int j = 256; j < 288; j++)
 				{
-					if (NativeMemory.TestBit(j, num7))
+					if (NativeMemory.TestBit(j, keyBits))
 					{
-						list2.Add(new ButtonElement(j, GetBit(j, keyStateBuffer)));
+						buttonList.Add(new ButtonElement(j, GetBit(j, keyStateBuffer)));
 					}
 				}
 				for (int k = 0; k < 256; k++)
 				{
-					if (NativeMemory.TestBit(k, num7))
+					if (NativeMemory.TestBit(k, keyBits))
 					{
-						list2.Add(new ButtonElement(k, GetBit(k, keyStateBuffer)));
+						buttonList.Add(new ButtonElement(k, GetBit(k, keyStateBuffer)));
 					}
 				}
 				for (int code = FirstAxisCode; code <= LastAxisCode; code++)
@@ -419,22 +419,22 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 					{
 						continue;
 					}
-					if (!NativeMemory.TestBit(code, num8) || !ReadAxisInfo(code, calibration))
+					if (!NativeMemory.TestBit(code, absBits) || !ReadAxisInfo(code, calibration))
 					{
 						continue;
 					}
-					list.Add(CalibratedAxis.CreateAbsolute(code, (AxisCalibration2)calibration));
+					axisList.Add(CalibratedAxis.CreateAbsolute(code, (AxisCalibration2)calibration));
 				}
 				for (int rel = 0; rel <= 15; rel++)
 				{
-					if (NativeMemory.TestBit(rel, num9))
+					if (NativeMemory.TestBit(rel, relBits))
 					{
-						list.Add(CreateRelativeAxis(rel));
+						axisList.Add(CreateRelativeAxis(rel));
 					}
 				}
 				for (int hat = 16; hat <= 23; hat += 2)
 				{
-					if ((!NativeMemory.TestBit(hat, num8) && !NativeMemory.TestBit(hat + 1, num8)) || !ReadAxisInfo(hat, calibration))
+					if ((!NativeMemory.TestBit(hat, absBits) && !NativeMemory.TestBit(hat + 1, absBits)) || !ReadAxisInfo(hat, calibration))
 					{
 						continue;
 					}
@@ -443,12 +443,12 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 					AxisCalibration2 calibrationX = new AxisCalibration2((IntPtr)calibration);
 					if (ReadAxisInfo(hat + 1, calibration))
 					{
-						list3.Add(new AxisElement(hat, hat + 1, calibrationX, (AxisCalibration2)calibration));
+						hatList.Add(new AxisElement(hat, hat + 1, calibrationX, (AxisCalibration2)calibration));
 					}
 				}
 				// Relative codes 0 and 1 together yield at most one relative element, so
 				// relativeAxisCount is 0 or 1.
-				if (NativeMemory.TestBit(0, num9) || NativeMemory.TestBit(1, num9))
+				if (NativeMemory.TestBit(0, relBits) || NativeMemory.TestBit(1, relBits))
 				{
 					relativeElement = new NullElement();
 				}
@@ -458,22 +458,22 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 		finally
 		{
 			// Runs even if an ioctl throws, so the three native bitmaps are always freed.
-			if (num7 != IntPtr.Zero)
+			if (keyBits != IntPtr.Zero)
 			{
-				Marshal.FreeHGlobal(num7);
+				Marshal.FreeHGlobal(keyBits);
 			}
-			if (num8 != IntPtr.Zero)
+			if (absBits != IntPtr.Zero)
 			{
-				Marshal.FreeHGlobal(num8);
+				Marshal.FreeHGlobal(absBits);
 			}
-			if (num9 != IntPtr.Zero)
+			if (relBits != IntPtr.Zero)
 			{
-				Marshal.FreeHGlobal(num9);
+				Marshal.FreeHGlobal(relBits);
 			}
 		}
-		buttons = list2.ToArray();
-		axes = list.ToArray();
-		hats = list3.ToArray();
+		buttons = buttonList.ToArray();
+		axes = axisList.ToArray();
+		hats = hatList.ToArray();
 		buttonCount = buttons.Length;
 		axisCount = axes.Length;
 		hatCount = hats.Length;
@@ -513,17 +513,17 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 
 	private bool ReadAxisInfo(int code, NativeAxisCalibration axisCalibration)
 	{
-		int num = NativeRead.Ioctl(Handle, (ulong)NativeQuery.GetAbsInfoRequest(code), axisCalibration);
+		int result = NativeRead.Ioctl(Handle, (ulong)NativeQuery.GetAbsInfoRequest(code), axisCalibration);
 		// Refresh runs even when the ioctl fails, so callers must check the result before using
 		// the values.
 		axisCalibration.Refresh();
-		return num >= 0;
+		return result >= 0;
 	}
 
 	private bool ReadKeyState(NativeBuffer buffer)
 	{
-		int num = NativeRead.Ioctl(Handle, (ulong)NativeQuery.GetKeyStateRequest(buffer.Length), buffer);
-		if (num < 0)
+		int result = NativeRead.Ioctl(Handle, (ulong)NativeQuery.GetKeyStateRequest(buffer.Length), buffer);
+		if (result < 0)
 		{
 			return false;
 		}
@@ -533,9 +533,9 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 	private int GetBit(int bit, NativeBuffer buffer)
 	{
 		// Bit 290 is in byte 36 at bit 2.
-		int num = bit / 8;
-		int num2 = bit % 8;
-		if ((buffer[num] & (1 << num2)) > 0)
+		int byteIndex = bit / 8;
+		int bitIndex = bit % 8;
+		if ((buffer[byteIndex] & (1 << bitIndex)) > 0)
 		{
 			return 1;
 		}
