@@ -387,7 +387,7 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 		{
 			// Elements are collected only if all three capability bitmaps are read; otherwise
 			// initialized stays false and every count ends at zero.
-			if (NativeRead.Ioctl(Handle, (ulong)NativeQuery.GetBitsRequest(1, keyBitsLength), keyBits) >= 0 && NativeRead.Ioctl(Handle, (ulong)NativeQuery.GetBitsRequest(3, absBitsLength), absBits) >= 0 && NativeRead.Ioctl(Handle, (ulong)NativeQuery.GetBitsRequest(2, relBitsLength), relBits) >= 0)
+			if (NativeRead.Ioctl(Handle, (ulong)NativeQuery.GetBitsRequest(EV_KEY, keyBitsLength), keyBits) >= 0 && NativeRead.Ioctl(Handle, (ulong)NativeQuery.GetBitsRequest(EV_ABS, absBitsLength), absBits) >= 0 && NativeRead.Ioctl(Handle, (ulong)NativeQuery.GetBitsRequest(EV_REL, relBitsLength), relBits) >= 0)
 			{
 				// Codes from 288 upward are added first, then 256 to 287, then 0 to 255, so button
 				// indices follow this order rather than code order.
