@@ -50,7 +50,7 @@ internal class AxisElement :
         // These calls run before isStartingUp is set, so both axes are stored as zero.
         UpdateAxisValue(0, 0, time);
         UpdateAxisValue(0, 1, time);
-        startupEndTime = ReInput.time.unscaledTime + 1.0;
+        startupEndTime = ReInput.time.unscaledTime + StartupDelay;
         isStartingUp = true;
     }
 
