@@ -249,7 +249,7 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 		{
 			return;
 		}
-		NativeRead.Ioctl(Handle, (ulong)NativeQuery.UploadEffectRequest(), report);
+		NativeRead.Ioctl(Handle, NativeQuery.UploadEffectRequest(), report);
 	}
 
 	private void PlayVibration(ReportBuffer report)
@@ -387,7 +387,7 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 		{
 			// Elements are collected only if all three capability bitmaps are read; otherwise
 			// initialized stays false and every count ends at zero.
-			if (NativeRead.Ioctl(Handle, (ulong)NativeQuery.GetBitsRequest(EV_KEY, keyBitsLength), keyBits) >= 0 && NativeRead.Ioctl(Handle, (ulong)NativeQuery.GetBitsRequest(EV_ABS, absBitsLength), absBits) >= 0 && NativeRead.Ioctl(Handle, (ulong)NativeQuery.GetBitsRequest(EV_REL, relBitsLength), relBits) >= 0)
+			if (NativeRead.Ioctl(Handle, NativeQuery.GetBitsRequest(EV_KEY, keyBitsLength), keyBits) >= 0 && NativeRead.Ioctl(Handle, NativeQuery.GetBitsRequest(EV_ABS, absBitsLength), absBits) >= 0 && NativeRead.Ioctl(Handle, NativeQuery.GetBitsRequest(EV_REL, relBitsLength), relBits) >= 0)
 			{
 				// Codes from 288 upward are added first, then 256 to 287, then 0 to 255, so button
 				// indices follow this order rather than code order.
@@ -513,7 +513,7 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 
 	private bool ReadAxisInfo(int code, NativeAxisCalibration axisCalibration)
 	{
-		int result = NativeRead.Ioctl(Handle, (ulong)NativeQuery.GetAbsInfoRequest(code), axisCalibration);
+		int result = NativeRead.Ioctl(Handle, NativeQuery.GetAbsInfoRequest(code), axisCalibration);
 		// Refresh runs even when the ioctl fails, so callers must check the result before using
 		// the values.
 		axisCalibration.Refresh();
@@ -522,7 +522,7 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 
 	private bool ReadKeyState(NativeBuffer buffer)
 	{
-		int result = NativeRead.Ioctl(Handle, (ulong)NativeQuery.GetKeyStateRequest(buffer.Length), buffer);
+		int result = NativeRead.Ioctl(Handle, NativeQuery.GetKeyStateRequest(buffer.Length), buffer);
 		if (result < 0)
 		{
 			return false;

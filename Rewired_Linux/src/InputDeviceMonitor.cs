@@ -356,14 +356,14 @@ internal class InputDeviceMonitor
 			MatchableDevice existing = find_matching_device ( _joystick_devices, identity );
 			if ( existing != null )
 			{
-				devices.Add ( (InputDevice)existing );
+				devices.Add ( existing );
 				continue;
 			}
 
 			DeviceProbe probe = new DeviceProbe ( identity );
 			if ( probe.IsValid )
 			{
-				devices.Add ( (InputDevice)probe );
+				devices.Add ( probe );
 			}
 			else
 			{

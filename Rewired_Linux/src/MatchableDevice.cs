@@ -96,7 +96,7 @@ internal abstract class MatchableDevice : IDisposable, InputDevice {
 		var wordCount = 1 + EffectBitCount / NativeMemory.BitsPerWord;
 		var buffer = new NativeBuffer(wordCount * (SystemInfo.is64Bit ? 8 : 4));
 		// On failure the flags keep their previous values and OpenDevice stays on the ReadOnly handle.
-		if(NativeRead.Ioctl( Handle, (ulong)NativeQuery.GetBitsRequest( 21, buffer.Length ), (IntPtr)buffer ) < 0) return false;
+		if(NativeRead.Ioctl( Handle, NativeQuery.GetBitsRequest( 21, buffer.Length ), (IntPtr)buffer ) < 0) return false;
 		flags.HasSine = NativeMemory.TestBit( 90, (IntPtr)buffer );
 		flags.HasConstant = NativeMemory.TestBit( 82, (IntPtr)buffer );
 		flags.HasSquare = NativeMemory.TestBit( 88, (IntPtr)buffer );
@@ -114,7 +114,7 @@ internal abstract class MatchableDevice : IDisposable, InputDevice {
 		// HasVibrationSupport and MotorCount read this flag.
 		flags.HasRumble = NativeMemory.TestBit( 80, (IntPtr)buffer );
 		long effectCount;
-		NativeRead.Ioctl( Handle, (ulong)NativeQuery.GetEffectCountRequest(), out effectCount );
+		NativeRead.Ioctl( Handle, NativeQuery.GetEffectCountRequest(), out effectCount );
 		flags.EffectCount = (int)effectCount;
 		return true;
 	}

@@ -100,7 +100,7 @@ internal class AxisCalibration2
 
     public static AxisCalibration2 FromPointer(IntPtr ptr)
     {
-        return (new AxisCalibration2((System.IntPtr)ptr));
+        return new AxisCalibration2(ptr);
     }
 
     /// <summary>
@@ -108,7 +108,7 @@ internal class AxisCalibration2
     /// </summary>
     public static implicit operator AxisCalibration2(EvdevStructs.InputAbsInfo absInfo)
     {
-        return new AxisCalibration2((System.Int32)absInfo.Value, (System.Int32)absInfo.Minimum, (System.Int32)absInfo.Maximum, (System.Int32)absInfo.Fuzz, (System.Int32)absInfo.Flat, (System.Int32)absInfo.Resolution);
+        return new AxisCalibration2(absInfo.Value, absInfo.Minimum, absInfo.Maximum, absInfo.Fuzz, absInfo.Flat, absInfo.Resolution);
     }
 }
 /// <summary>A wrapper for AxisCalibration2 backed by unmanaged memory whose address can be passed to native code.</summary>

@@ -58,7 +58,7 @@ internal static class UdevLibraryLoader {
                     }
                     activeBackend = UdevBackendKind.Secondary;
                 } catch {
-                    Rewired.Logger.Log((object)"Libudev was not found! This is a required dependency.");
+                    Rewired.Logger.Log("Libudev was not found! This is a required dependency.");
                 }
             }
         }
