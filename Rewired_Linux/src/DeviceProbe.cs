@@ -262,7 +262,7 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 		vibrationBuffer.Write((ushort)report.Index, offset);
 		offset += 2;
 		vibrationBuffer.Write(1, offset);
-		int num = NativeWrite.Write(Handle, vibrationBuffer, vibrationBuffer.Length);
+		NativeWrite.Write(Handle, vibrationBuffer, vibrationBuffer.Length);
 	}
 
 	public int JoystickId => joystickId;
