@@ -34,24 +34,24 @@ internal class RewiredInputSource : IDisposable, IInputSource {
     /// </summary>
     private event Action DeviceChangedInternal {
         add {
-            Action action = this.deviceChangedHandler;
-            Action action2;
+            Action current = this.deviceChangedHandler;
+            Action expected;
             do {
-                action2 = action;
-                Action value2 = (Action)Delegate.Combine(action2, value);
-                action = Interlocked.CompareExchange<Action>(ref this.deviceChangedHandler, value2, action2);
+                expected = current;
+                Action updated = (Action)Delegate.Combine(expected, value);
+                current = Interlocked.CompareExchange<Action>(ref this.deviceChangedHandler, updated, expected);
             }
-            while (action != action2);
+            while (current != expected);
         }
         remove {
-            Action action = this.deviceChangedHandler;
-            Action action2;
+            Action current = this.deviceChangedHandler;
+            Action expected;
             do {
-                action2 = action;
-                Action value2 = (Action)Delegate.Remove(action2, value);
-                action = Interlocked.CompareExchange<Action>(ref this.deviceChangedHandler, value2, action2);
+                expected = current;
+                Action updated = (Action)Delegate.Remove(expected, value);
+                current = Interlocked.CompareExchange<Action>(ref this.deviceChangedHandler, updated, expected);
             }
-            while (action != action2);
+            while (current != expected);
         }
     }
 
