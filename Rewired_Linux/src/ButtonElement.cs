@@ -12,7 +12,7 @@ internal class ButtonElement :
 
     public ButtonElement(int keyCode, int initialValue) : base(keyCode) {
         loopSet = new ButtonLoopSet(ReInput.configVars.updateLoop, 1);
-        Initialize(initialValue, ReInput.realTime);
+        SetValue(initialValue, ReInput.realTime);
     }
 
     public void ChangeUpdateLoop(UpdateLoopType updateLoop) {
@@ -23,7 +23,7 @@ internal class ButtonElement :
         loopSet.Current.ClearWasTrueThisFrame();
     }
 
-    public void Initialize(int value, double time) {
+    public void SetValue(int value, double time) {
         RawValue = value;
         // Started becomes true on the first positive value and nothing here resets it.
         if (!Started && value > 0) Started = true;

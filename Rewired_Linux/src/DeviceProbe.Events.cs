@@ -45,7 +45,7 @@ internal partial class DeviceProbe
 				case EV_KEY:
 					if (buttonsByCode != null && buttonsByCode.TryGetValue(e.Code, out button))
 					{
-						button.Initialize(e.Value, time);
+						button.SetValue(e.Value, time);
 					}
 					break;
 				case EV_ABS:

@@ -46,7 +46,7 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 
 	private Dictionary<int, AxisElement> hatsByCode;
 
-	private bool anyButtonActive;
+	private bool anyElementActive;
 
 	private NativeAxisCalibration calibration;
 
@@ -89,7 +89,7 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 
 	public int HatCount => hatCount;
 
-	public int RelativeAxisState => relativeAxisCount;
+	public int RelativeAxisCount => relativeAxisCount;
 
 	public CalibratedAxis[] Axes => axes;
 
@@ -97,7 +97,7 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 
 	public AxisElement[] Hats => hats;
 
-	public NullElement RelativeCalibration => relativeElement;
+	public NullElement RelativeElement => relativeElement;
 
 	public override ControllerKind Capabilities => ControllerKind.Joystick;
 
@@ -289,12 +289,12 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 
 	public InputSource InputSource => InputSource.Joystick;
 
-	public bool AnyButtonActive
+	public bool AnyElementActive
 	{
 		get
 		{
 			// Once set, this flag stays true and later calls skip the scan.
-			if (anyButtonActive)
+			if (anyElementActive)
 			{
 				return true;
 			}
@@ -302,7 +302,7 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 			{
 				if (buttons[i].WasActive)
 				{
-					anyButtonActive = true;
+					anyElementActive = true;
 					return true;
 				}
 			}
@@ -310,7 +310,7 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 			{
 				if (axes[j].WasActive)
 				{
-					anyButtonActive = true;
+					anyElementActive = true;
 					return true;
 				}
 			}
@@ -318,7 +318,7 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 			{
 				if (hats[k].WasActive)
 				{
-					anyButtonActive = true;
+					anyElementActive = true;
 					return true;
 				}
 			}
@@ -507,7 +507,7 @@ internal partial class DeviceProbe : MatchableDevice, IDisposable, InputDevice, 
 		ReadKeyState(keyStateBuffer);
 		for (int k = 0; k < buttonCount; k++)
 		{
-			buttons[k].Initialize(GetBit(buttons[k].Code, keyStateBuffer), realTime);
+			buttons[k].SetValue(GetBit(buttons[k].Code, keyStateBuffer), realTime);
 		}
 	}
 
