@@ -450,16 +450,16 @@ internal class JoystickInputManager : PlatformInputManager {
         for(int i = 0; i < count; i++) {
             var a = listA[i];
             if(a == null) continue;
-            bool match1 = false;
+            bool found = false;
             if(listB != null) {
                 for(int j = 0; j < count2; j++) {
                     var b = listB[j];
                     if(b == null || a.InstanceGuid != b.InstanceGuid) continue;
-                    match1 = true;
+                    found = true;
                     break;
                 }
             }
-            if(!match1) SendControllerConnectedDisconnectedEvent(listA[i], connection);
+            if(!found) SendControllerConnectedDisconnectedEvent(listA[i], connection);
         }
     }
 
@@ -840,18 +840,18 @@ internal class JoystickInputManager : PlatformInputManager {
 
         // Angle is in hundredths of degrees measured clockwise from up.
         // Vertical returns 1.0 for the upper half and -1.0 for the lower half, horizontal returns 1.0 for the right half and -1.0 for the left half.
-        private float GetValueForAngle(int angle_deg, AxisDirection direction) {
-            if(angle_deg < 0) return 0.0f; // null
+        private float GetValueForAngle(int angle, AxisDirection direction) {
+            if(angle < 0) return 0.0f; // null
             if(direction == AxisDirection.Vertical) {
                 // Exactly 9000 or 27000, a pure side direction, gives 0 for the vertical value.
                 // Likewise, 0 and 18000 give 0 for the horizontal value.
-                if(angle_deg > 27000) return 1.0f;
-                if(angle_deg < 9000) return 1.0f;
-                if(angle_deg < 27000 && angle_deg > 9000) return -1.0f;
+                if(angle > 27000) return 1.0f;
+                if(angle < 9000) return 1.0f;
+                if(angle < 27000 && angle > 9000) return -1.0f;
                 return 0.0f;
             }
-            if(angle_deg > 0 && angle_deg < 18000) return 1.0f;
-            if(angle_deg > 18000) return -1.0f;
+            if(angle > 0 && angle < 18000) return 1.0f;
+            if(angle > 18000) return -1.0f;
             return 0.0f;
         }
 
