@@ -33,11 +33,11 @@ internal class AxisElement :
 
             // The Y axis is negated, so up (negative Y) is 0 and right is 90. The angle is cut to
             // whole degrees before scaling, so x=1, y=0 gives 9000.
-            int num = (int)(System.Math.Atan2(RawValue, valueY * -1.0f) *
-                            180.0 / System.Math.PI);
-            if (num < 0) num += 360;
+            int degrees = (int)(System.Math.Atan2(RawValue, valueY * -1.0f) *
+                                180.0 / System.Math.PI);
+            if (degrees < 0) degrees += 360;
 
-            return num * 100;
+            return degrees * 100;
         }
     }
 
