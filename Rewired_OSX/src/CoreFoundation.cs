@@ -17,12 +17,9 @@ internal static class CoreFoundation
 
     public static readonly IntPtr kCFAllocatorDefault = Marshal.ReadIntPtr(GetSymbol("kCFAllocatorDefault"));
     public static readonly IntPtr kCFRunLoopDefaultMode = Marshal.ReadIntPtr(GetSymbol("kCFRunLoopDefaultMode"));
-    public static readonly IntPtr hztPbrEfVctHWJAEvZLpsMIYDsw = GetSymbol("kCFTypeArrayCallBacks");
-    public static readonly IntPtr fThmhWlzbqUCyviQKdzMSoTmnRr = GetSymbol("kCFTypeDictionaryKeyCallBacks");
-    public static readonly IntPtr SZRqnbXlKwilAwRbeyxlbSispRO = GetSymbol("kCFTypeDictionaryValueCallBacks");
-
-    public static IntPtr AHAHAzeaxndANzCpOopsjwDXJvP { get { return kCFAllocatorDefault; } }
-    public static IntPtr itIMoGhOnTiDfmfIJgWpthWZLqr { get { return kCFRunLoopDefaultMode; } }
+    public static readonly IntPtr kCFTypeArrayCallBacks = GetSymbol("kCFTypeArrayCallBacks");
+    public static readonly IntPtr kCFTypeDictionaryKeyCallBacks = GetSymbol("kCFTypeDictionaryKeyCallBacks");
+    public static readonly IntPtr kCFTypeDictionaryValueCallBacks = GetSymbol("kCFTypeDictionaryValueCallBacks");
 
     /// <summary>
     /// Loads the library the way the DllImports below do, so a resolver registered for this

@@ -108,10 +108,10 @@ internal sealed class HidDeviceMonitor : IDisposable {
         // Repeated calls do nothing, so the manager and callbacks are registered only once.
         if(initialized) return; // already initialized
 
-        hidManager = IOHidNative.IOHIDManagerCreate(CoreFoundation.AHAHAzeaxndANzCpOopsjwDXJvP, kIOHIDOptionsTypeNone);
+        hidManager = IOHidNative.IOHIDManagerCreate(CoreFoundation.kCFAllocatorDefault, kIOHIDOptionsTypeNone);
 
         // Create device matching dictionary for joysticks
-        nint deviceMatching = CoreFoundation.CFArrayCreateMutable(CoreFoundation.AHAHAzeaxndANzCpOopsjwDXJvP, (CfIndex)0, CoreFoundation.hztPbrEfVctHWJAEvZLpsMIYDsw);
+        nint deviceMatching = CoreFoundation.CFArrayCreateMutable(CoreFoundation.kCFAllocatorDefault, (CfIndex)0, CoreFoundation.kCFTypeArrayCallBacks);
         if(deviceMatching != IntPtr.Zero) {
             nint dict0 = CreateMatchingDictionary(kHIDPage_GenericDesktop, kHIDUsage_GD_Joystick);
             if(dict0 != IntPtr.Zero) {
@@ -165,7 +165,7 @@ internal sealed class HidDeviceMonitor : IDisposable {
         // releases it. Whichever thread runs Initialize is the one whose run loop delivers the
         // callbacks.
         runLoop = CoreFoundation.CFRetain(CoreFoundation.CFRunLoopGetCurrent());
-        IOHidNative.IOHIDManagerScheduleWithRunLoop(hidManager, runLoop, CoreFoundation.itIMoGhOnTiDfmfIJgWpthWZLqr);
+        IOHidNative.IOHIDManagerScheduleWithRunLoop(hidManager, runLoop, CoreFoundation.kCFRunLoopDefaultMode);
         IOHidNative.IOHIDManagerOpen(hidManager, kIOHIDOptionsTypeNone);
 
         initialized = true;
@@ -185,7 +185,7 @@ internal sealed class HidDeviceMonitor : IDisposable {
         IOHidNative.IOHIDManagerRegisterDeviceMatchingCallback(hidManager, IntPtr.Zero, IntPtr.Zero);
         IOHidNative.IOHIDManagerRegisterDeviceRemovalCallback(hidManager, IntPtr.Zero, IntPtr.Zero);
 
-        IOHidNative.IOHIDManagerUnscheduleFromRunLoop(hidManager, runLoop, CoreFoundation.itIMoGhOnTiDfmfIJgWpthWZLqr);
+        IOHidNative.IOHIDManagerUnscheduleFromRunLoop(hidManager, runLoop, CoreFoundation.kCFRunLoopDefaultMode);
         CoreFoundation.CFRelease(runLoop);
         CoreFoundation.CFRelease(hidManager);
         hidManager = IntPtr.Zero;
@@ -211,7 +211,7 @@ internal sealed class HidDeviceMonitor : IDisposable {
     }
 
     private nint CreateMatchingDictionary(uint inUsagePage, uint inUsage) {
-        nint dict = CoreFoundation.CFDictionaryCreateMutable(CoreFoundation.AHAHAzeaxndANzCpOopsjwDXJvP, (CfIndex)0, CoreFoundation.fThmhWlzbqUCyviQKdzMSoTmnRr, CoreFoundation.SZRqnbXlKwilAwRbeyxlbSispRO);
+        nint dict = CoreFoundation.CFDictionaryCreateMutable(CoreFoundation.kCFAllocatorDefault, (CfIndex)0, CoreFoundation.kCFTypeDictionaryKeyCallBacks, CoreFoundation.kCFTypeDictionaryValueCallBacks);
         // The usage values are pinned so CFNumberCreate can read them through a stable address as
         // 32-bit signed integers. All usage constants here fit well inside that range.
         GCHandle upg = GCHandle.Alloc(inUsagePage, GCHandleType.Pinned);
@@ -226,14 +226,14 @@ internal sealed class HidDeviceMonitor : IDisposable {
             // A zero usage page adds neither key, which leaves an empty dictionary. The usage key
             // is only added when the usage page was stored.
             if(inUsagePage > 0) {
-                nint num = CoreFoundation.CFNumberCreate(CoreFoundation.AHAHAzeaxndANzCpOopsjwDXJvP, kCFNumberSInt32Type, ugPtr);
+                nint num = CoreFoundation.CFNumberCreate(CoreFoundation.kCFAllocatorDefault, kCFNumberSInt32Type, ugPtr);
 
                 if(num != IntPtr.Zero) {
                     CoreFoundation.CFDictionarySetValue(dict, (nint)HidDictionaryKey.UsagePageKey, num);
                     CoreFoundation.CFRelease(num);
 
                     if(inUsage > 0) {
-                        nint numUsage = CoreFoundation.CFNumberCreate(CoreFoundation.AHAHAzeaxndANzCpOopsjwDXJvP, kCFNumberSInt32Type, upPtr);
+                        nint numUsage = CoreFoundation.CFNumberCreate(CoreFoundation.kCFAllocatorDefault, kCFNumberSInt32Type, upPtr);
 
                         if(numUsage != IntPtr.Zero) {
                             CoreFoundation.CFDictionarySetValue(dict, (nint)HidDictionaryKey.UsageKey, numUsage);
