@@ -2,7 +2,6 @@ global using CfIndex = NativeIndex;
 global using MotorReport = _DWI;
 global using ElementChangedHandler2 = IElementChangedListener;
 global using IControllerDetector = IElementChangedListener;
-global using RVJEQLrqcPyXselfpKktUxliUIL = HidDeviceType;
 
 using System;
 using System.Runtime.InteropServices;

@@ -102,7 +102,6 @@ internal abstract class HidDevice2 : System.IDisposable, IHidDevice, JoystickSou
     public System.Guid RlaohJOmeLBnGHbJReRSjxRABsu { get { return this.InstanceGuid; } }
     public Rewired.Controller.Extension BtlMNANCgyWdVPwJxKTLteepUrJ { get { return this.Extension; } }
     public bool ZRbnqrMmFluryFMGrwetNMtHCvJ { get { return this.IsConnected; } }
-    public HidDeviceType QTfSYfUcVxbFkQPJsyXNUERJRvB { get { return this.deviceType; } }
     public int LoiELJgcsESFFhbJziOYXfgexxus { get { return this.ButtonCount; } }
     public int YVfBcAhPVULzJVEtHQhcCpcDQHT { get { return this.StickCount; } }
     public int eHrxGfGbKEtRGQcWDUAtBPCsyMS { get { return this.HatCount; } }

@@ -558,7 +558,7 @@ internal class JoystickInputManager : PlatformInputManager {
             RawJoystick = joystick;
             _getHardwareJoystickMap = getHardwareJoystickMap_InputManager;
             _wakeSystem = wakeSystemDelegate;
-            StickCount = joystick.QTfSYfUcVxbFkQPJsyXNUERJRvB == RVJEQLrqcPyXselfpKktUxliUIL.tlttLuZZZFHuDVqiPfMAmPHzvCZ ? ((JoystickWithSticks)joystick).lkqdsvHbcLSpToVzllpAAjNfyReA : 0;
+            StickCount = joystick.deviceType == HidDeviceType.Joystick ? ((JoystickWithSticks)joystick).lkqdsvHbcLSpToVzllpAAjNfyReA : 0;
             AxisCount = joystick.LoiELJgcsESFFhbJziOYXfgexxus;
             ButtonCount = joystick.YVfBcAhPVULzJVEtHQhcCpcDQHT;
             HardwareAxisCount = AxisCount;
@@ -579,8 +579,8 @@ internal class JoystickInputManager : PlatformInputManager {
             // Stick-type devices are fed by queued element events and keep empty raw arrays. The
             // other type is polled through ReadRawValues in Update and needs arrays sized to the
             // hardware.
-            switch (joystick.QTfSYfUcVxbFkQPJsyXNUERJRvB) {
-                case RVJEQLrqcPyXselfpKktUxliUIL.tlttLuZZZFHuDVqiPfMAmPHzvCZ:
+            switch (joystick.deviceType) {
+                case HidDeviceType.Joystick:
                     JoystickWithSticks stickJoystick = ((JoystickWithSticks)joystick);
                     for (int i = 0; i < StickCount; i++) {
                         Sticks[i] = new Stick(stickJoystick.kEBjliGVKKTqWVzLMFADlVsoMuzi(i));
@@ -589,7 +589,7 @@ internal class JoystickInputManager : PlatformInputManager {
                     HatValues = new int[0];
                     ArrayTools.Fill(CalibratedAxisValues, -1f);
                     break;
-                case RVJEQLrqcPyXselfpKktUxliUIL.lMDFSWfzWOvrdFpfaVvgIXPNzMhp:
+                case HidDeviceType.CustomDriver:
                     CalibratedAxisValues = new float[HardwareAxisCount];
                     HatValues = new int[HardwareHatCount];
                     break;
@@ -706,7 +706,7 @@ internal class JoystickInputManager : PlatformInputManager {
         public void Update() {
             if (!IsConnected) return;
             RawJoystick.Update();
-            if (RawJoystick.QTfSYfUcVxbFkQPJsyXNUERJRvB == RVJEQLrqcPyXselfpKktUxliUIL.lMDFSWfzWOvrdFpfaVvgIXPNzMhp) {
+            if (RawJoystick.deviceType == HidDeviceType.CustomDriver) {
                 ReadRawValues();
             }
             UpdateAxes();

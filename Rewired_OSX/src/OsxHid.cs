@@ -88,7 +88,5 @@ internal sealed class HidOutputReportHandler : IDisposable
 internal enum HidDeviceType
 {
     Joystick = 0,
-    CustomDriver = 1,
-    tlttLuZZZFHuDVqiPfMAmPHzvCZ = Joystick,
-    lMDFSWfzWOvrdFpfaVvgIXPNzMhp = CustomDriver
+    CustomDriver = 1
 }
