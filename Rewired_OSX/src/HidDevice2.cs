@@ -98,26 +98,6 @@ internal abstract class HidDevice2 : System.IDisposable, IHidDevice, JoystickSou
     public int HatCount { get { return this.AxisCount; } }
     public HidDeviceType deviceType { get { return this is JoystickValues ? HidDeviceType.CustomDriver : HidDeviceType.Joystick; } }
 
-    public string pRBpAXQoleJuuuJLmJjDIuYrCPJ { get { return this.ProductName; } }
-    public System.Guid RlaohJOmeLBnGHbJReRSjxRABsu { get { return this.InstanceGuid; } }
-    public Rewired.Controller.Extension BtlMNANCgyWdVPwJxKTLteepUrJ { get { return this.Extension; } }
-    public bool ZRbnqrMmFluryFMGrwetNMtHCvJ { get { return this.IsConnected; } }
-    public int LoiELJgcsESFFhbJziOYXfgexxus { get { return this.ButtonCount; } }
-    public int YVfBcAhPVULzJVEtHQhcCpcDQHT { get { return this.StickCount; } }
-    public int eHrxGfGbKEtRGQcWDUAtBPCsyMS { get { return this.HatCount; } }
-    public int YEIdEqYEaNhmWOLBUnKAdvbeuRN { get { return this.ElementCount; } }
-    public bool CEuVeYcqanGMpAlZSfPoBSvSgYy { get { return this.IsAvailable; } }
-    public Rewired.InputSource FuxBPZnuGpDpiMbTkeaHoKGSOVM { get { return this.Source; } }
-    public string avFeHPopNuCcicgewEWFzsiBbBG { get { return this.Name; } }
-    public int yTSlvyPYrRFJbKCDjPdXXHZSBDu { get { return this.ProductId; } }
-    public int eHuCzFBfyyZOmERiLqKLKTBtaOD { get { return this.VendorId; } }
-    public string qGyKgkFInbHiLenXxDOdPtROrIn { get { return this.Manufacturer; } }
-    public string ssZOGxYXMOfRihOEICAdijgcSQb { get { return this.SerialNumber; } }
-    public long OiCGiTbDNXoRDCFJwpMXGjkSFJmj { get { return this.DeviceKey; } }
-    public int fKmadeFdtueokbFGNohCTSCwNyGc { get { return this.Revision2; } }
-    public long kxgzOcvYFqtpfXxKvsTHxBfLdSRb { get { return this.TicksSinceStart; } }
-    public int SIFaDgBUAiAFHjBckNQiufjWmyAO { get { return this.PrimaryUsage; } }
-
     public virtual void Update() { Update(Rewired.ReInput.currentUpdateLoop); }
     public virtual void Update(Rewired.UpdateLoopType updateLoop) { this.Device.Update(updateLoop); }
     public virtual void UpdateFinished() { this.Device.UpdateFinished(); }

@@ -528,21 +528,21 @@ internal class JoystickInputManager : PlatformInputManager {
         /// When the map reports "Unknown Controller", the name falls back to the raw device's own
         /// product name.
         /// </summary>
-        [Rewired.CustomObfuscation(rename = false)] public string name { get { return ControllerName != "Unknown Controller" ? ControllerName : RawJoystick.pRBpAXQoleJuuuJLmJjDIuYrCPJ; } }
+        [Rewired.CustomObfuscation(rename = false)] public string name { get { return ControllerName != "Unknown Controller" ? ControllerName : RawJoystick.ProductName; } }
         [Rewired.CustomObfuscation(rename = false)] public long? systemId { get { return _systemId; } }
         [Rewired.CustomObfuscation(rename = false)] public int unityId { get { return 0; } }
         /// <summary>
         /// Empty GUID while disconnected. The persistent GUID is the same value.
         /// </summary>
-        [Rewired.CustomObfuscation(rename = false)] public Guid instanceGuid { get { return IsConnected ? RawJoystick.RlaohJOmeLBnGHbJReRSjxRABsu : Guid.Empty; } }
+        [Rewired.CustomObfuscation(rename = false)] public Guid instanceGuid { get { return IsConnected ? RawJoystick.InstanceGuid : Guid.Empty; } }
         [Rewired.CustomObfuscation(rename = false)] public Guid persistentGuid { get { return instanceGuid; } }
-        [Rewired.CustomObfuscation(rename = false)] public Rewired.Controller.Extension extension { get { return IsConnected ? RawJoystick.BtlMNANCgyWdVPwJxKTLteepUrJ : null; } }
+        [Rewired.CustomObfuscation(rename = false)] public Rewired.Controller.Extension extension { get { return IsConnected ? RawJoystick.Extension : null; } }
 
         [Rewired.CustomObfuscation(rename = false)]
         public void SetVibration(float amount, int motorIndex) {
             if (!IsConnected) return;
             if (RawJoystick == null) return;
-            if (!RawJoystick.ZRbnqrMmFluryFMGrwetNMtHCvJ) return;
+            if (!RawJoystick.IsConnected) return;
             RawJoystick.SetVibration(motorIndex, amount, false);
         }
 
@@ -550,7 +550,7 @@ internal class JoystickInputManager : PlatformInputManager {
         public void StopVibration() {
             if (!IsConnected) return;
             if (RawJoystick == null) return;
-            if (!RawJoystick.ZRbnqrMmFluryFMGrwetNMtHCvJ) return;
+            if (!RawJoystick.IsConnected) return;
             RawJoystick.StopVibration();
         }
 
@@ -558,15 +558,15 @@ internal class JoystickInputManager : PlatformInputManager {
             RawJoystick = joystick;
             _getHardwareJoystickMap = getHardwareJoystickMap_InputManager;
             _wakeSystem = wakeSystemDelegate;
-            StickCount = joystick.deviceType == HidDeviceType.Joystick ? ((JoystickWithSticks)joystick).lkqdsvHbcLSpToVzllpAAjNfyReA : 0;
-            AxisCount = joystick.LoiELJgcsESFFhbJziOYXfgexxus;
-            ButtonCount = joystick.YVfBcAhPVULzJVEtHQhcCpcDQHT;
+            StickCount = joystick.deviceType == HidDeviceType.Joystick ? ((JoystickWithSticks)joystick).StickCount2 : 0;
+            AxisCount = joystick.ButtonCount;
+            ButtonCount = joystick.StickCount;
             HardwareAxisCount = AxisCount;
             HardwareButtonCount = ButtonCount;
-            HardwareHatCount = joystick.eHrxGfGbKEtRGQcWDUAtBPCsyMS;
+            HardwareHatCount = joystick.HatCount;
             _inputManagerId = -1;
             _rewiredId = -1;
-            _systemId = joystick.YEIdEqYEaNhmWOLBUnKAdvbeuRN;
+            _systemId = joystick.ElementCount;
             HardwareIndex = hardwareIndex;
             LoadHardwareMap();
             HardwareGuid = _hardwareMap.hardwareMapIdentifier.guid;
@@ -583,7 +583,7 @@ internal class JoystickInputManager : PlatformInputManager {
                 case HidDeviceType.Joystick:
                     JoystickWithSticks stickJoystick = ((JoystickWithSticks)joystick);
                     for (int i = 0; i < StickCount; i++) {
-                        Sticks[i] = new Stick(stickJoystick.kEBjliGVKKTqWVzLMFADlVsoMuzi(i));
+                        Sticks[i] = new Stick(stickJoystick.GetStick(i));
                     }
                     CalibratedAxisValues = new float[0];
                     HatValues = new int[0];
@@ -611,7 +611,7 @@ internal class JoystickInputManager : PlatformInputManager {
         /// </summary>
         public bool IsConnected {
             get {
-                return !_disposed && RawJoystick != null && RawJoystick.CEuVeYcqanGMpAlZSfPoBSvSgYy;
+                return !_disposed && RawJoystick != null && RawJoystick.IsAvailable;
             }
         }
 
@@ -1159,29 +1159,29 @@ internal class JoystickInputManager : PlatformInputManager {
         }
 
         private void FillHardwareInfo(Rewired.BridgedControllerHWInfo hardwareInfo) {
-            hardwareInfo.inputManagerSource = RawJoystick.FuxBPZnuGpDpiMbTkeaHoKGSOVM;
+            hardwareInfo.inputManagerSource = RawJoystick.Source;
             hardwareInfo.inputSource = hardwareInfo.inputManagerSource;
             hardwareInfo.deviceType = Rewired.ControlDeviceType.Joystick;
-            hardwareInfo.hardwareIdentifier = RawJoystick.avFeHPopNuCcicgewEWFzsiBbBG;
+            hardwareInfo.hardwareIdentifier = RawJoystick.Name;
             hardwareInfo.hardwareAxisCount = this.HardwareAxisCount;
             hardwareInfo.hardwareButtonCount = this.HardwareButtonCount;
             hardwareInfo.hardwareHatCount = this.HardwareHatCount;
-            hardwareInfo.hw_productName = RawJoystick.pRBpAXQoleJuuuJLmJjDIuYrCPJ;
-            hardwareInfo.hw_productId = RawJoystick.yTSlvyPYrRFJbKCDjPdXXHZSBDu;
-            hardwareInfo.hw_manufacturer = RawJoystick.qGyKgkFInbHiLenXxDOdPtROrIn;
-            hardwareInfo.hw_serialNumber = RawJoystick.ssZOGxYXMOfRihOEICAdijgcSQb;
-            hardwareInfo.hw_vendorId = RawJoystick.eHuCzFBfyyZOmERiLqKLKTBtaOD;
-            hardwareInfo.hw_version = (int)RawJoystick.OiCGiTbDNXoRDCFJwpMXGjkSFJmj;
-            hardwareInfo.hw_supportsVibration = RawJoystick.ZRbnqrMmFluryFMGrwetNMtHCvJ;
-            hardwareInfo.hw_localVibrationMotorCount = RawJoystick != null ? RawJoystick.fKmadeFdtueokbFGNohCTSCwNyGc : 0;
+            hardwareInfo.hw_productName = RawJoystick.ProductName;
+            hardwareInfo.hw_productId = RawJoystick.ProductId;
+            hardwareInfo.hw_manufacturer = RawJoystick.Manufacturer;
+            hardwareInfo.hw_serialNumber = RawJoystick.SerialNumber;
+            hardwareInfo.hw_vendorId = RawJoystick.VendorId;
+            hardwareInfo.hw_version = (int)RawJoystick.DeviceKey;
+            hardwareInfo.hw_supportsVibration = RawJoystick.IsConnected;
+            hardwareInfo.hw_localVibrationMotorCount = RawJoystick != null ? RawJoystick.Revision2 : 0;
         }
 
         private void FillHardwareInfo(Rewired.BridgedController bridgedController) {
             FillHardwareInfo((Rewired.BridgedControllerHWInfo)bridgedController);
             bridgedController.sourceJoystick = this;
             bridgedController.gameHardwareMap = _hardwareMap.ToGameHardwareControllerMap();
-            bridgedController.instanceName = RawJoystick.pRBpAXQoleJuuuJLmJjDIuYrCPJ;
-            bridgedController.productName = RawJoystick.pRBpAXQoleJuuuJLmJjDIuYrCPJ;
+            bridgedController.instanceName = RawJoystick.ProductName;
+            bridgedController.productName = RawJoystick.ProductName;
             bridgedController.isXInputDevice = false;
             bridgedController.axisCount = this.AxisCount;
             bridgedController.buttonCount = this.ButtonCount;
@@ -1223,9 +1223,9 @@ internal class JoystickInputManager : PlatformInputManager {
             // into the current loop.
             JoystickValues values = RawJoystick as JoystickValues;
             if (values == null) return;
-            for (int i = 0; i < HardwareAxisCount; i++) { CalibratedAxisValues[i] = values.pBSPxcOugvpejNoTDiVhUOsxnpY(i); }
-            for (int i = 0; i < HardwareButtonCount; i++) { Buttons[i].SetState(values.FIBFKLaUcUqYhRiEflpcztsLbDT(i) ? 1 : 0, 0.0, false); }
-            for (int i = 0; i < HatValues.Length; i++) { HatValues[i] = values.unabOfZlnUJluHvpBKyZAmduaVW(i); }
+            for (int i = 0; i < HardwareAxisCount; i++) { CalibratedAxisValues[i] = values.GetAxisValue(i); }
+            for (int i = 0; i < HardwareButtonCount; i++) { Buttons[i].SetState(values.IsButtonPressed(i) ? 1 : 0, 0.0, false); }
+            for (int i = 0; i < HatValues.Length; i++) { HatValues[i] = values.GetHatValue(i); }
         }
 
         private void SetInternalDriverAxis(Rewired.Data.Mapping.HardwareJoystickMap.Platform_InternalDriver_Base.Axis axis, int axisIndex) {
@@ -1578,14 +1578,14 @@ internal class JoystickInputManager : PlatformInputManager {
                 JoystickRecords[i].HardwareButtonCount = joystick.HardwareButtonCount;
                 JoystickRecords[i].HardwareHatCount = joystick.HardwareHatCount;
 
-                JoystickRecords[i].ProductName = joystick.RawJoystick.pRBpAXQoleJuuuJLmJjDIuYrCPJ;
-                JoystickRecords[i].Manufacturer = joystick.RawJoystick.qGyKgkFInbHiLenXxDOdPtROrIn;
-                JoystickRecords[i].SerialNumber = joystick.RawJoystick.ssZOGxYXMOfRihOEICAdijgcSQb;
-                JoystickRecords[i].VendorId = joystick.RawJoystick.eHuCzFBfyyZOmERiLqKLKTBtaOD;
-                JoystickRecords[i].ProductId = joystick.RawJoystick.yTSlvyPYrRFJbKCDjPdXXHZSBDu;
-                JoystickRecords[i].Version = joystick.RawJoystick.OiCGiTbDNXoRDCFJwpMXGjkSFJmj;
-                JoystickRecords[i].SystemId = joystick.RawJoystick.kxgzOcvYFqtpfXxKvsTHxBfLdSRb;
-                JoystickRecords[i].ProductFlags = joystick.RawJoystick.SIFaDgBUAiAFHjBckNQiufjWmyAO;
+                JoystickRecords[i].ProductName = joystick.RawJoystick.ProductName;
+                JoystickRecords[i].Manufacturer = joystick.RawJoystick.Manufacturer;
+                JoystickRecords[i].SerialNumber = joystick.RawJoystick.SerialNumber;
+                JoystickRecords[i].VendorId = joystick.RawJoystick.VendorId;
+                JoystickRecords[i].ProductId = joystick.RawJoystick.ProductId;
+                JoystickRecords[i].Version = joystick.RawJoystick.DeviceKey;
+                JoystickRecords[i].SystemId = joystick.RawJoystick.TicksSinceStart;
+                JoystickRecords[i].ProductFlags = joystick.RawJoystick.PrimaryUsage;
                 RemoveDuplicates(joystick.rewiredId, i);
                 return;
             }
@@ -1601,14 +1601,14 @@ internal class JoystickInputManager : PlatformInputManager {
             record.HardwareAxisCount = joystick.HardwareAxisCount;
             record.HardwareButtonCount = joystick.HardwareButtonCount;
             record.HardwareHatCount = joystick.HardwareHatCount;
-            record.ProductName = joystick.RawJoystick.pRBpAXQoleJuuuJLmJjDIuYrCPJ;
-            record.Manufacturer = joystick.RawJoystick.qGyKgkFInbHiLenXxDOdPtROrIn;
-            record.SerialNumber = joystick.RawJoystick.ssZOGxYXMOfRihOEICAdijgcSQb;
-            record.VendorId = joystick.RawJoystick.eHuCzFBfyyZOmERiLqKLKTBtaOD;
-            record.ProductId = joystick.RawJoystick.yTSlvyPYrRFJbKCDjPdXXHZSBDu;
-            record.Version = joystick.RawJoystick.OiCGiTbDNXoRDCFJwpMXGjkSFJmj;
-            record.SystemId = joystick.RawJoystick.kxgzOcvYFqtpfXxKvsTHxBfLdSRb;
-            record.ProductFlags = joystick.RawJoystick.SIFaDgBUAiAFHjBckNQiufjWmyAO;
+            record.ProductName = joystick.RawJoystick.ProductName;
+            record.Manufacturer = joystick.RawJoystick.Manufacturer;
+            record.SerialNumber = joystick.RawJoystick.SerialNumber;
+            record.VendorId = joystick.RawJoystick.VendorId;
+            record.ProductId = joystick.RawJoystick.ProductId;
+            record.Version = joystick.RawJoystick.DeviceKey;
+            record.SystemId = joystick.RawJoystick.TicksSinceStart;
+            record.ProductFlags = joystick.RawJoystick.PrimaryUsage;
             records.Add(record);
             RemoveDuplicates(joystick.rewiredId, JoystickRecords.Count - 1);
         }
@@ -1671,24 +1671,24 @@ internal class JoystickInputManager : PlatformInputManager {
                 if (HardwareButtonCount != joystick.HardwareButtonCount) return false;
                 if (HardwareAxisCount != joystick.HardwareAxisCount) return false;
                 if (HardwareHatCount != joystick.HardwareHatCount) return false;
-                if (ProductFlags != joystick.RawJoystick.SIFaDgBUAiAFHjBckNQiufjWmyAO) return false;
+                if (ProductFlags != joystick.RawJoystick.PrimaryUsage) return false;
                 if (mode == MatchMode.Exact) 
                 {
-                    if (VendorId != joystick.RawJoystick.eHuCzFBfyyZOmERiLqKLKTBtaOD) return false;
-                    if (ProductId != joystick.RawJoystick.yTSlvyPYrRFJbKCDjPdXXHZSBDu) return false;
-                    if (Version != joystick.RawJoystick.OiCGiTbDNXoRDCFJwpMXGjkSFJmj) return false;
-                    if (SerialNumber != joystick.RawJoystick.ssZOGxYXMOfRihOEICAdijgcSQb) return false;
-                    if (ProductName != joystick.RawJoystick.pRBpAXQoleJuuuJLmJjDIuYrCPJ) return false;
-                    if (Manufacturer != joystick.RawJoystick.qGyKgkFInbHiLenXxDOdPtROrIn) return false;
+                    if (VendorId != joystick.RawJoystick.VendorId) return false;
+                    if (ProductId != joystick.RawJoystick.ProductId) return false;
+                    if (Version != joystick.RawJoystick.DeviceKey) return false;
+                    if (SerialNumber != joystick.RawJoystick.SerialNumber) return false;
+                    if (ProductName != joystick.RawJoystick.ProductName) return false;
+                    if (Manufacturer != joystick.RawJoystick.Manufacturer) return false;
                     return true;
                 } 
                 else if (mode == MatchMode.Loose)
                 {
-                    if (VendorId != joystick.RawJoystick.eHuCzFBfyyZOmERiLqKLKTBtaOD) return false;
-                    if (ProductId != joystick.RawJoystick.yTSlvyPYrRFJbKCDjPdXXHZSBDu) return false;
-                    if (Version != joystick.RawJoystick.OiCGiTbDNXoRDCFJwpMXGjkSFJmj) return false;
-                    if (ProductName != joystick.RawJoystick.pRBpAXQoleJuuuJLmJjDIuYrCPJ) return false;
-                    if (Manufacturer != joystick.RawJoystick.qGyKgkFInbHiLenXxDOdPtROrIn) return false;
+                    if (VendorId != joystick.RawJoystick.VendorId) return false;
+                    if (ProductId != joystick.RawJoystick.ProductId) return false;
+                    if (Version != joystick.RawJoystick.DeviceKey) return false;
+                    if (ProductName != joystick.RawJoystick.ProductName) return false;
+                    if (Manufacturer != joystick.RawJoystick.Manufacturer) return false;
                     return true;
                 }
                 else throw new System.NotImplementedException();

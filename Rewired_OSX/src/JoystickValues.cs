@@ -160,9 +160,6 @@ internal sealed class JoystickValues : HidDevice2, IDisposable, IHidDevice, Joys
         }
     }
 
-    public float pBSPxcOugvpejNoTDiVhUOsxnpY(int index) { return GetAxisValue(index); }
-    public bool FIBFKLaUcUqYhRiEflpcztsLbDT(int index) { return IsButtonPressed(index); }
-    public int unabOfZlnUJluHvpBKyZAmduaVW(int index) { return GetHatValue(index); }
     public bool GetButtonPressed(int index) { return IsButtonPressed(index); }
     public int GyroCount { get { return GyroscopeCount; } }
     public HIDGyroscope[] Gyros { get { return Gyroscopes; } }

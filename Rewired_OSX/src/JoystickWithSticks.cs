@@ -92,9 +92,6 @@ internal sealed class JoystickWithSticks : HidDevice2, IDisposable, IHidDevice, 
         return this.sticks[index];
     }
 
-    public int lkqdsvHbcLSpToVzllpAAjNfyReA { get { return this.StickCount2; } }
-    public HidElementCollection kEBjliGVKKTqWVzLMFADlVsoMuzi(int index) { return this.GetStick(index); }
-
     public void HandleInputReport(HidValueQueue device) {
     }
 
