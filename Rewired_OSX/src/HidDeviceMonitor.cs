@@ -207,7 +207,7 @@ internal sealed class HidDeviceMonitor : IDisposable {
     private static void OnDeviceRemoval(IntPtr inContext, int inResult, nint inSender, nint inIOHIDDeviceRef) {
         HidDeviceMonitor controllers;
         if(!ObjectInstanceTracker.Default.TryGetInstance((uint)inContext.ToInt32(), out controllers)) return;
-        controllers.joystickManager.SQFrRdNGentIanctcPUyZgUcrNG();
+        controllers.joystickManager.OnJoystickDetached();
     }
 
     private nint CreateMatchingDictionary(uint inUsagePage, uint inUsage) {

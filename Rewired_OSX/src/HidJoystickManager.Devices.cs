@@ -12,8 +12,4 @@ internal sealed partial class HidJoystickManager {
         if (matchingDictionary == IntPtr.Zero) return new List<HidDevice>();
         return FindCompatibleHIDJoystickServices(matchingDictionary, usagePage, usage, skipUnstarted);
     }
-
-    public void SQFrRdNGentIanctcPUyZgUcrNG() {
-        OnJoystickDetached();
-    }
 }
