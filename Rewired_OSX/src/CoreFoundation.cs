@@ -1,7 +1,5 @@
 global using CfIndex = NativeIndex;
 global using MotorReport = _DWI;
-global using ElementChangedHandler2 = IElementChangedListener;
-global using IControllerDetector = IElementChangedListener;
 
 using System;
 using System.Runtime.InteropServices;

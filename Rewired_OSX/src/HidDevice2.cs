@@ -6,7 +6,7 @@ internal abstract class HidDevice2 : System.IDisposable, IHidDevice, JoystickSou
     private bool isDisposed;
     private static int uniqueIdCounter;
 
-    public abstract void SetElementChangedDelegate(ElementChangedHandler2 handler);
+    public abstract void SetElementChangedDelegate(IElementChangedListener handler);
     public abstract void UpdateValueOfAllElements();
     public abstract bool IsButtonPressureSensitive(int buttonIndex);
     public abstract ElementPolarity Polarity { get; }

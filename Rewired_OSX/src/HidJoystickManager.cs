@@ -5,7 +5,7 @@ using Rewired;
 using Rewired.HID;
 using Rewired.HID.Drivers;
 
-internal sealed partial class HidJoystickManager : IDisposable, IControllerDetector {
+internal sealed partial class HidJoystickManager : IDisposable, IElementChangedListener {
 
     //////////////////
     //  Structures  //

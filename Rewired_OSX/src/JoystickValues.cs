@@ -5,7 +5,7 @@ using Rewired.Utils;
 
 internal sealed class JoystickValues : HidDevice2, IDisposable, IHidDevice, JoystickSource
 {
-    private ElementChangedHandler2 _elementChangedDelegate;
+    private IElementChangedListener _elementChangedDelegate;
 
     private ButtonLoopSet _buttons;
     private HidAxisElement[] _axisInfo;
@@ -186,7 +186,7 @@ internal sealed class JoystickValues : HidDevice2, IDisposable, IHidDevice, Joys
         return true;
     }
 
-    public override void SetElementChangedDelegate(ElementChangedHandler2 d)
+    public override void SetElementChangedDelegate(IElementChangedListener d)
     {
         _elementChangedDelegate = d;
     }

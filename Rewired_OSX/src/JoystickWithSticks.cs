@@ -10,7 +10,7 @@ internal sealed class JoystickWithSticks : HidDevice2, IDisposable, IHidDevice, 
     private List<HidElementCollection> sticks;
     private List<HidElement> elements;
     private List<List<HidElement>> logicalDevices;
-    private ElementChangedHandler2 elementChangedHandler;
+    private IElementChangedListener elementChangedHandler;
     private IEffect forceFeedback;
     private bool isDisposed;
 
@@ -406,7 +406,7 @@ internal sealed class JoystickWithSticks : HidDevice2, IDisposable, IHidDevice, 
         if(this.StickCount2 != j.StickCount2) return false;
         return true;
     }
-    public override void SetElementChangedDelegate(ElementChangedHandler2 d) {
+    public override void SetElementChangedDelegate(IElementChangedListener d) {
         this.elementChangedHandler = d;
     }
 
