@@ -1,5 +1,4 @@
 global using CfIndex = NativeIndex;
-global using MotorReport = _DWI;
 
 using System;
 using System.Runtime.InteropServices;

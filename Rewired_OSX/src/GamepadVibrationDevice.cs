@@ -28,11 +28,11 @@ internal class GamepadVibrationDevice : ForceFeedbackDeviceBase, IForceFeedbackD
         try {
             syncLock = new object();
             inBuffer = new NativeBuffer(2);
-            reportBuffer = new NativeBuffer(Marshal.SizeOf(typeof(MotorReport)));
+            reportBuffer = new NativeBuffer(Marshal.SizeOf(typeof(FFEFFESCAPE)));
             // The report keeps a pointer to inBuffer, set only here, so inBuffer must stay
             // allocated for as long as any command can be sent.
-            MotorReport* report = (MotorReport*)(void*)(IntPtr)reportBuffer.Pointer;
-            (*report).DwSize = (uint)Marshal.SizeOf(typeof(MotorReport));
+            FFEFFESCAPE* report = (FFEFFESCAPE*)(void*)(IntPtr)reportBuffer.Pointer;
+            (*report).DwSize = (uint)Marshal.SizeOf(typeof(FFEFFESCAPE));
             (*report).LpvInBuffer = (IntPtr)inBuffer;
             SendInitializeCommand();
             // Reinitialisation is timed on realTime and keep-alive on unscaledTime, so the two
@@ -215,7 +215,7 @@ internal class GamepadVibrationDevice : ForceFeedbackDeviceBase, IForceFeedbackD
             return;
         }
         lock (syncLock) {
-            MotorReport* report = (MotorReport*)(void*)(IntPtr)reportBuffer.Pointer;
+            FFEFFESCAPE* report = (FFEFFESCAPE*)(void*)(IntPtr)reportBuffer.Pointer;
             (*report).CbInBuffer = GetInBufferSize(a);
             (*report).DwCommand = (uint)a;
             try {

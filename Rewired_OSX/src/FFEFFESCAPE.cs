@@ -7,7 +7,7 @@ using System;
 /// fields changes the offsets native code reads.
 /// </summary>
 [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential)]
-struct _DWI {
+struct FFEFFESCAPE {
     public uint DwSize;
     public uint DwCommand;
     /// <summary>
