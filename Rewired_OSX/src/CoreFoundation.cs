@@ -1,5 +1,3 @@
-global using CfIndex = NativeIndex;
-
 using System;
 using System.Runtime.InteropServices;
 
@@ -33,26 +31,26 @@ internal static class CoreFoundation
     public static extern IntPtr CFRetain(IntPtr cf);
 
     [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
-    public static extern NativeIndex CFGetTypeID(IntPtr cf);
+    public static extern CFIndex CFGetTypeID(IntPtr cf);
 
     [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
-    public static extern NativeIndex CFNumberGetTypeID();
+    public static extern CFIndex CFNumberGetTypeID();
 
     [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
-    public static extern NativeIndex CFBooleanGetTypeID();
+    public static extern CFIndex CFBooleanGetTypeID();
 
     [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern bool CFBooleanGetValue(IntPtr boolean);
 
     [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
-    public static extern NativeIndex CFArrayGetTypeID();
+    public static extern CFIndex CFArrayGetTypeID();
 
     [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
-    public static extern NativeIndex CFStringGetTypeID();
+    public static extern CFIndex CFStringGetTypeID();
 
     [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
-    public static extern NativeIndex CFNumberGetByteSize(IntPtr number);
+    public static extern CFIndex CFNumberGetByteSize(IntPtr number);
 
     [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
     [return: MarshalAs(UnmanagedType.U1)]
@@ -69,37 +67,37 @@ internal static class CoreFoundation
     public static extern IntPtr CFDictionaryGetValue(IntPtr theDict, IntPtr key);
 
     [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
-    public static extern IntPtr CFDictionaryCreateMutable(IntPtr allocator, NativeIndex capacity, IntPtr keyCallBacks, IntPtr valueCallBacks);
+    public static extern IntPtr CFDictionaryCreateMutable(IntPtr allocator, CFIndex capacity, IntPtr keyCallBacks, IntPtr valueCallBacks);
 
     [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
     public static extern void CFDictionarySetValue(IntPtr theDict, IntPtr key, IntPtr value);
 
     [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
-    public static extern IntPtr CFArrayCreateMutable(IntPtr allocator, NativeIndex capacity, IntPtr callBacks);
+    public static extern IntPtr CFArrayCreateMutable(IntPtr allocator, CFIndex capacity, IntPtr callBacks);
 
     [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
     public static extern void CFArrayAppendValue(IntPtr theArray, IntPtr value);
 
     [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
-    public static extern NativeIndex CFArrayGetCount(IntPtr theArray);
+    public static extern CFIndex CFArrayGetCount(IntPtr theArray);
 
     [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
-    public static extern IntPtr CFArrayGetValueAtIndex(IntPtr theArray, NativeIndex idx);
+    public static extern IntPtr CFArrayGetValueAtIndex(IntPtr theArray, CFIndex idx);
 
     [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
     public static extern IntPtr CFRunLoopGetCurrent();
 
     [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
-    public static extern IntPtr CFStringCreateWithCharacters(IntPtr alloc, [MarshalAs(UnmanagedType.LPWStr)] string chars, NativeIndex numChars);
+    public static extern IntPtr CFStringCreateWithCharacters(IntPtr alloc, [MarshalAs(UnmanagedType.LPWStr)] string chars, CFIndex numChars);
 
     [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl)]
-    public static extern NativeIndex CFStringGetLength(IntPtr theString);
+    public static extern CFIndex CFStringGetLength(IntPtr theString);
 
     /// <summary>
     /// The two indexes are the CFRange (location, length) that the native function takes by value.
     /// </summary>
     [DllImport(CoreFoundationLibrary, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-    public static extern void CFStringGetCharacters(IntPtr theString, NativeIndex location, NativeIndex length, [Out] char[] buffer);
+    public static extern void CFStringGetCharacters(IntPtr theString, CFIndex location, CFIndex length, [Out] char[] buffer);
 
     /// <summary>
     /// Reads any CFNumber as a signed 64-bit value (kCFNumberSInt64Type); the narrower readers

@@ -192,10 +192,10 @@ internal sealed class HidDevice : IDisposable, IHidDevice {
             if(!( Open() )) return 0;
             openedHere = true;
         }
-        CfIndex length = (CfIndex)bufferLength;
+        CFIndex length = (CFIndex)bufferLength;
         // length goes in as the buffer capacity and comes back as the size actually read, which is
         // why it is passed by ref.
-        try { int result = IOHidNative.IOHIDDeviceGetReport(deviceRef, reportType, (CfIndex)reportId, buffer, ref length); return ( result == 0 ) ? length.Int32Value : 0; } catch { return 0; } finally { if(( openedHere )) Close(); }
+        try { int result = IOHidNative.IOHIDDeviceGetReport(deviceRef, reportType, (CFIndex)reportId, buffer, ref length); return ( result == 0 ) ? length.Int32Value : 0; } catch { return 0; } finally { if(( openedHere )) Close(); }
     }
 
     public Boolean WriteOutputReport(Rewired.HID.OutputReport report) {
@@ -293,10 +293,10 @@ internal sealed class HidDevice : IDisposable, IHidDevice {
             // values passed to CollectElements.
             if(( elementArray == IntPtr.Zero ) || ( (int)CoreFoundation.CFGetTypeID(elementArray) != CfTypeIds.ArrayTypeId() ))
                 throw new Exception("Error creating all device elements array!");
-            CfIndex count = CoreFoundation.CFArrayGetCount(elementArray);
+            CFIndex count = CoreFoundation.CFArrayGetCount(elementArray);
             elementRefs = new IntPtr[(int)count];
             for(int index = 0; index < (int)count; index++)
-                elementRefs[index] = CoreFoundation.CFArrayGetValueAtIndex(elementArray, (CfIndex)index);
+                elementRefs[index] = CoreFoundation.CFArrayGetValueAtIndex(elementArray, (CFIndex)index);
             CoreFoundation.CFRelease(elementArray);
             List<object> collected = HidDeviceInfoReader.CollectElements(elementRefs, true);
             if(( collected == null )) throw new Exception("No elements found in device.");
@@ -404,7 +404,7 @@ internal sealed class HidDevice : IDisposable, IHidDevice {
         }
 
         try {
-            int result = IOHidNative.IOHIDDeviceSetReport(deviceRef, HidDictionaryKey.HidReportType.Output, (CfIndex)reportId, data, (CfIndex)length);
+            int result = IOHidNative.IOHIDDeviceSetReport(deviceRef, HidDictionaryKey.HidReportType.Output, (CFIndex)reportId, data, (CFIndex)length);
             return ( result == 0 );
         } catch {
             return false;
@@ -416,7 +416,7 @@ internal sealed class HidDevice : IDisposable, IHidDevice {
     /// </summary>
     private void ReadConnectionType() { string transport = DevicePath; if(transport.Equals("USB", StringComparison.OrdinalIgnoreCase)) connectionType = DeviceConnectionType.USB; else if(transport.Equals("Bluetooth", StringComparison.OrdinalIgnoreCase) || transport.Equals("BluetoothLowEnergy", StringComparison.OrdinalIgnoreCase)) connectionType = DeviceConnectionType.Bluetooth; else connectionType = DeviceConnectionType.Unknown; }
 
-    private void LogElements() { if(( deviceRef == IntPtr.Zero )) return; IntPtr elementArray = IOHidNative.IOHIDDeviceCopyMatchingElements(deviceRef, IntPtr.Zero, 0); if(( elementArray == IntPtr.Zero )) throw new Exception("Cannot get elements from device!"); CfIndex count = CoreFoundation.CFArrayGetCount(elementArray); for(int index = 0; index < (int)count; index++) { IntPtr element = CoreFoundation.CFArrayGetValueAtIndex(elementArray, (CfIndex)index); object[] parts = new object[] { "Element ", index, " usagePage = ", IOHidNative.IOHIDElementGetUsagePage(element), " usage = ", IOHidNative.IOHIDElementGetUsage(element), " isArray = ", IOHidNative.IOHIDElementIsArray(element), " elementType = ", IOHidNative.IOHIDElementGetType(element), " collectionType = ", IOHidNative.IOHIDElementGetCollectionType(element), "cookie = ", IOHidNative.IOHIDElementGetCookie(element) }; Logger.Log(string.Concat(parts)); } CoreFoundation.CFRelease(elementArray); }
+    private void LogElements() { if(( deviceRef == IntPtr.Zero )) return; IntPtr elementArray = IOHidNative.IOHIDDeviceCopyMatchingElements(deviceRef, IntPtr.Zero, 0); if(( elementArray == IntPtr.Zero )) throw new Exception("Cannot get elements from device!"); CFIndex count = CoreFoundation.CFArrayGetCount(elementArray); for(int index = 0; index < (int)count; index++) { IntPtr element = CoreFoundation.CFArrayGetValueAtIndex(elementArray, (CFIndex)index); object[] parts = new object[] { "Element ", index, " usagePage = ", IOHidNative.IOHIDElementGetUsagePage(element), " usage = ", IOHidNative.IOHIDElementGetUsage(element), " isArray = ", IOHidNative.IOHIDElementIsArray(element), " elementType = ", IOHidNative.IOHIDElementGetType(element), " collectionType = ", IOHidNative.IOHIDElementGetCollectionType(element), "cookie = ", IOHidNative.IOHIDElementGetCookie(element) }; Logger.Log(string.Concat(parts)); } CoreFoundation.CFRelease(elementArray); }
 
     private bool Open() { return Open(0u); }
 

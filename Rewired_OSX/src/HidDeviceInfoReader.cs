@@ -43,7 +43,7 @@ internal static class HidDeviceInfoReader {
 			}
 			// Non-element references are skipped rather than rejected, so mixed arrays are
 			// tolerated.
-			NativeIndex currType = CoreFoundation.CFGetTypeID(currentRef);
+			CFIndex currType = CoreFoundation.CFGetTypeID(currentRef);
 
 			// the element -MUST- be an IOHIDElementRef.
 			if((int)currType != (int)IOHidNative.IOHIDElementGetTypeID()) {

@@ -111,7 +111,7 @@ internal sealed class HidDeviceMonitor : IDisposable {
         hidManager = IOHidNative.IOHIDManagerCreate(CoreFoundation.kCFAllocatorDefault, kIOHIDOptionsTypeNone);
 
         // Create device matching dictionary for joysticks
-        nint deviceMatching = CoreFoundation.CFArrayCreateMutable(CoreFoundation.kCFAllocatorDefault, (CfIndex)0, CoreFoundation.kCFTypeArrayCallBacks);
+        nint deviceMatching = CoreFoundation.CFArrayCreateMutable(CoreFoundation.kCFAllocatorDefault, (CFIndex)0, CoreFoundation.kCFTypeArrayCallBacks);
         if(deviceMatching != IntPtr.Zero) {
             nint dict0 = CreateMatchingDictionary(kHIDPage_GenericDesktop, kHIDUsage_GD_Joystick);
             if(dict0 != IntPtr.Zero) {
@@ -211,7 +211,7 @@ internal sealed class HidDeviceMonitor : IDisposable {
     }
 
     private nint CreateMatchingDictionary(uint inUsagePage, uint inUsage) {
-        nint dict = CoreFoundation.CFDictionaryCreateMutable(CoreFoundation.kCFAllocatorDefault, (CfIndex)0, CoreFoundation.kCFTypeDictionaryKeyCallBacks, CoreFoundation.kCFTypeDictionaryValueCallBacks);
+        nint dict = CoreFoundation.CFDictionaryCreateMutable(CoreFoundation.kCFAllocatorDefault, (CFIndex)0, CoreFoundation.kCFTypeDictionaryKeyCallBacks, CoreFoundation.kCFTypeDictionaryValueCallBacks);
         // The usage values are pinned so CFNumberCreate can read them through a stable address as
         // 32-bit signed integers. All usage constants here fit well inside that range.
         GCHandle upg = GCHandle.Alloc(inUsagePage, GCHandleType.Pinned);

@@ -171,7 +171,7 @@ internal sealed class HidInputDevice : IDisposable
         {
             // The tracker id is passed as the context pointer; OnInputReport turns it back into an
             // int to find this instance.
-            IOHidNative.IOHIDDeviceRegisterInputReportCallback(_deviceRef, (IntPtr)_buffer, (CfIndex)_buffer.Length, _callback, new IntPtr((int)_instanceId));
+            IOHidNative.IOHIDDeviceRegisterInputReportCallback(_deviceRef, (IntPtr)_buffer, (CFIndex)_buffer.Length, _callback, new IntPtr((int)_instanceId));
             return true;
         }
         catch
@@ -186,7 +186,7 @@ internal sealed class HidInputDevice : IDisposable
         {
             // Registering with a null callback and zero length replaces the earlier registration,
             // so no further reports arrive.
-            IOHidNative.IOHIDDeviceRegisterInputReportCallback(_deviceRef, IntPtr.Zero, (CfIndex)0, null, IntPtr.Zero);
+            IOHidNative.IOHIDDeviceRegisterInputReportCallback(_deviceRef, IntPtr.Zero, (CFIndex)0, null, IntPtr.Zero);
             return true;
         }
         catch
@@ -275,7 +275,7 @@ internal sealed class HidInputDevice : IDisposable
 
     [MonoPInvokeCallback(typeof(IOHidNative.InputReportNativeCallback))]
     private static void OnInputReport(IntPtr context, int result, IntPtr sender,
-        HidDictionaryKey.HidReportType type, uint reportId, IntPtr report, CfIndex reportLength)
+        HidDictionaryKey.HidReportType type, uint reportId, IntPtr report, CFIndex reportLength)
     {
         // Drops failed reads, empty or null reports, and any report whose type value is not zero
         // before looking up the owning instance.

@@ -48,7 +48,7 @@ internal sealed class HidValueQueue : IDisposable {
             if(hidDeviceRef == System.IntPtr.Zero) throw new System.ArgumentNullException("hidDeviceRef");
 
             // Create the queue
-            m_queueRef = IOHidNative.IOHIDQueueCreate(CoreFoundation.kCFAllocatorDefault, hidDeviceRef, (CfIndex)(int)size, 0u); // IOOptionBits = UInt32
+            m_queueRef = IOHidNative.IOHIDQueueCreate(CoreFoundation.kCFAllocatorDefault, hidDeviceRef, (CFIndex)(int)size, 0u); // IOOptionBits = UInt32
             // A zero queue ref fails the construction, so Create returns null.
             if(m_queueRef == System.IntPtr.Zero) throw new System.Exception("IOHIDQueueCreate failed");
             IOHidNative.RegisterQueueWithDevice(hidDeviceRef, m_queueRef);

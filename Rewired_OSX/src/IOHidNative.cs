@@ -21,7 +21,7 @@ internal static class IOHidNative
     /// </summary>
     [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", CallingConvention = CallingConvention.Cdecl, EntryPoint = "IOHIDDeviceGetTypeID")]
     [CustomObfuscation(rename = false)]
-    public static extern NativeIndex IOHIDDeviceGetTypeID();
+    public static extern CFIndex IOHIDDeviceGetTypeID();
 
     /// <summary>
     /// Create rule: the caller owns the returned device and must CFRelease it. The result is null
@@ -91,7 +91,7 @@ internal static class IOHidNative
     /// </summary>
     [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", CallingConvention = CallingConvention.Cdecl, EntryPoint = "IOHIDDeviceRegisterInputReportCallback")]
     [CustomObfuscation(rename = false)]
-    public static extern void IOHIDDeviceRegisterInputReportCallback(IntPtr device, IntPtr report, CfIndex reportLength, InputReportNativeCallback callback, IntPtr context);
+    public static extern void IOHIDDeviceRegisterInputReportCallback(IntPtr device, IntPtr report, CFIndex reportLength, InputReportNativeCallback callback, IntPtr context);
 
     [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", CallingConvention = CallingConvention.Cdecl, EntryPoint = "IOHIDDeviceSetInputValueMatching")]
     [CustomObfuscation(rename = false)]
@@ -141,11 +141,11 @@ internal static class IOHidNative
 
     [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", CallingConvention = CallingConvention.Cdecl, EntryPoint = "IOHIDDeviceSetReport")]
     [CustomObfuscation(rename = false)]
-    public static extern int IOHIDDeviceSetReport(IntPtr device, HidDictionaryKey.HidReportType reportType, CfIndex reportID, IntPtr report, CfIndex reportLength);
+    public static extern int IOHIDDeviceSetReport(IntPtr device, HidDictionaryKey.HidReportType reportType, CFIndex reportID, IntPtr report, CFIndex reportLength);
 
     [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", CallingConvention = CallingConvention.Cdecl, EntryPoint = "IOHIDDeviceSetReportWithCallback")]
     [CustomObfuscation(rename = false)]
-    public static extern int IOHIDDeviceSetReportWithCallback(IntPtr device, HidDictionaryKey.HidReportType reportType, CfIndex reportID, IntPtr report, CfIndex reportLength, double timeout, InputReportNativeCallback callback, IntPtr context);
+    public static extern int IOHIDDeviceSetReportWithCallback(IntPtr device, HidDictionaryKey.HidReportType reportType, CFIndex reportID, IntPtr report, CFIndex reportLength, double timeout, InputReportNativeCallback callback, IntPtr context);
 
     /// <summary>
     /// On entry pReportLength holds the buffer capacity in bytes, and on return it holds the number
@@ -153,15 +153,15 @@ internal static class IOHidNative
     /// </summary>
     [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", CallingConvention = CallingConvention.Cdecl, EntryPoint = "IOHIDDeviceGetReport")]
     [CustomObfuscation(rename = false)]
-    public static extern int IOHIDDeviceGetReport(IntPtr device, HidDictionaryKey.HidReportType reportType, CfIndex reportID, IntPtr report, ref CfIndex pReportLength);
+    public static extern int IOHIDDeviceGetReport(IntPtr device, HidDictionaryKey.HidReportType reportType, CFIndex reportID, IntPtr report, ref CFIndex pReportLength);
 
     [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", CallingConvention = CallingConvention.Cdecl, EntryPoint = "IOHIDDeviceGetReportWithCallback")]
     [CustomObfuscation(rename = false)]
-    public static extern int IOHIDDeviceGetReportWithCallback(IntPtr device, HidDictionaryKey.HidReportType reportType, CfIndex reportID, IntPtr report, out CfIndex pReportLength, double timeout, InputReportNativeCallback callback, IntPtr context);
+    public static extern int IOHIDDeviceGetReportWithCallback(IntPtr device, HidDictionaryKey.HidReportType reportType, CFIndex reportID, IntPtr report, out CFIndex pReportLength, double timeout, InputReportNativeCallback callback, IntPtr context);
 
     [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", CallingConvention = CallingConvention.Cdecl, EntryPoint = "IOHIDElementGetTypeID")]
     [CustomObfuscation(rename = false)]
-    public static extern NativeIndex IOHIDElementGetTypeID();
+    public static extern CFIndex IOHIDElementGetTypeID();
 
     [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", CallingConvention = CallingConvention.Cdecl, EntryPoint = "IOHIDElementCreateWithDictionary")]
     [CustomObfuscation(rename = false)]
@@ -271,19 +271,19 @@ internal static class IOHidNative
 
     [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", CallingConvention = CallingConvention.Cdecl, EntryPoint = "IOHIDElementGetLogicalMin")]
     [CustomObfuscation(rename = false)]
-    public static extern CfIndex IOHIDElementGetLogicalMin(IntPtr element);
+    public static extern CFIndex IOHIDElementGetLogicalMin(IntPtr element);
 
     [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", CallingConvention = CallingConvention.Cdecl, EntryPoint = "IOHIDElementGetLogicalMax")]
     [CustomObfuscation(rename = false)]
-    public static extern CfIndex IOHIDElementGetLogicalMax(IntPtr element);
+    public static extern CFIndex IOHIDElementGetLogicalMax(IntPtr element);
 
     [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", CallingConvention = CallingConvention.Cdecl, EntryPoint = "IOHIDElementGetPhysicalMin")]
     [CustomObfuscation(rename = false)]
-    public static extern CfIndex IOHIDElementGetPhysicalMin(IntPtr element);
+    public static extern CFIndex IOHIDElementGetPhysicalMin(IntPtr element);
 
     [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", CallingConvention = CallingConvention.Cdecl, EntryPoint = "IOHIDElementGetPhysicalMax")]
     [CustomObfuscation(rename = false)]
-    public static extern CfIndex IOHIDElementGetPhysicalMax(IntPtr element);
+    public static extern CFIndex IOHIDElementGetPhysicalMax(IntPtr element);
 
     [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", CallingConvention = CallingConvention.Cdecl, EntryPoint = "IOHIDElementGetProperty")]
     [CustomObfuscation(rename = false)]
@@ -295,7 +295,7 @@ internal static class IOHidNative
 
     [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", CallingConvention = CallingConvention.Cdecl, EntryPoint = "IOHIDManagerGetTypeID")]
     [CustomObfuscation(rename = false)]
-    public static extern NativeIndex IOHIDManagerGetTypeID();
+    public static extern CFIndex IOHIDManagerGetTypeID();
 
     [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", CallingConvention = CallingConvention.Cdecl, EntryPoint = "IOHIDManagerCreate")]
     [CustomObfuscation(rename = false)]
@@ -352,7 +352,7 @@ internal static class IOHidNative
 
     [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", CallingConvention = CallingConvention.Cdecl, EntryPoint = "IOHIDQueueGetTypeID")]
     [CustomObfuscation(rename = false)]
-    public static extern NativeIndex IOHIDQueueGetTypeID();
+    public static extern CFIndex IOHIDQueueGetTypeID();
 
     /// <summary>
     /// depth is the maximum number of values the queue holds. The returned queue is owned by the
@@ -360,7 +360,7 @@ internal static class IOHidNative
     /// </summary>
     [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", CallingConvention = CallingConvention.Cdecl, EntryPoint = "IOHIDQueueCreate")]
     [CustomObfuscation(rename = false)]
-    public static extern IntPtr IOHIDQueueCreate(IntPtr allocator, IntPtr device, CfIndex depth, uint options);
+    public static extern IntPtr IOHIDQueueCreate(IntPtr allocator, IntPtr device, CFIndex depth, uint options);
 
     /// <summary>
     /// The callback parameter is a raw function pointer, and the delegate it came from must outlive
@@ -407,7 +407,7 @@ internal static class IOHidNative
 
     [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", CallingConvention = CallingConvention.Cdecl, EntryPoint = "IOHIDValueGetIntegerValue")]
     [CustomObfuscation(rename = false)]
-    public static extern CfIndex IOHIDValueGetIntegerValue(IntPtr value);
+    public static extern CFIndex IOHIDValueGetIntegerValue(IntPtr value);
 
     [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", CallingConvention = CallingConvention.Cdecl, EntryPoint = "IOHIDValueGetElement")]
     [CustomObfuscation(rename = false)]
@@ -415,7 +415,7 @@ internal static class IOHidNative
 
     [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", CallingConvention = CallingConvention.Cdecl, EntryPoint = "IOHIDValueGetLength")]
     [CustomObfuscation(rename = false)]
-    public static extern CfIndex IOHIDValueGetLength(IntPtr value);
+    public static extern CFIndex IOHIDValueGetLength(IntPtr value);
 
     /// <summary>
     /// The pointer refers to storage inside the value, so it is valid only while that value is
@@ -617,7 +617,7 @@ internal static class IOHidNative
     /// filled for this report.
     /// </summary>
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    public delegate void InputReportNativeCallback(IntPtr context, int result, IntPtr sender, HidDictionaryKey.HidReportType type, uint reportID, IntPtr report, CfIndex reportLength);
+    public delegate void InputReportNativeCallback(IntPtr context, int result, IntPtr sender, HidDictionaryKey.HidReportType type, uint reportID, IntPtr report, CFIndex reportLength);
 
     public enum QueueOptions : uint
     {

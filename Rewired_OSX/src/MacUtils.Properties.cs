@@ -297,7 +297,7 @@ internal static class CfDictionaryConverter
         // The count is cast to int to size the managed array.
         var array = new IntPtr[(int)CoreFoundation.CFArrayGetCount(arrayPtr)];
         for (int i = 0; i < array.Length; i++) {
-            array[i] = CoreFoundation.CFArrayGetValueAtIndex(arrayPtr, (CfIndex)i);
+            array[i] = CoreFoundation.CFArrayGetValueAtIndex(arrayPtr, (CFIndex)i);
         }
         return array;
     }

@@ -4,7 +4,7 @@ using System;
 /// Holds an index as a pointer-sized value, matching native index types whose width follows the
 /// platform.
 /// </summary>
-internal struct NativeIndex
+internal struct CFIndex
 {
     private IntPtr _value;
 
@@ -25,22 +25,22 @@ internal struct NativeIndex
         }
     }
 
-    private NativeIndex(IntPtr value)
+    private CFIndex(IntPtr value)
     {
         _value = value;
     }
 
-    public static implicit operator int(NativeIndex index)
+    public static implicit operator int(CFIndex index)
     {
         return index._value.ToInt32();
     }
 
-    public static implicit operator NativeIndex(int value)
+    public static implicit operator CFIndex(int value)
     {
-        return new NativeIndex(new IntPtr(value));
+        return new CFIndex(new IntPtr(value));
     }
 
-    public static implicit operator long(NativeIndex index)
+    public static implicit operator long(CFIndex index)
     {
         return index._value.ToInt64();
     }
@@ -52,17 +52,17 @@ internal struct NativeIndex
             return false;
         }
 
-        if (!(obj is NativeIndex))
+        if (!(obj is CFIndex))
         {
             return false;
         }
 
-        NativeIndex nativeIndex = (NativeIndex)obj;
-        // Equal only to another NativeIndex with the same value; a boxed int never compares equal.
+        CFIndex nativeIndex = (CFIndex)obj;
+        // Equal only to another CFIndex with the same value; a boxed int never compares equal.
         return _value == nativeIndex._value;
     }
 
-    public bool IsSameAs(NativeIndex other)
+    public bool IsSameAs(CFIndex other)
     {
         return _value == other._value;
     }
