@@ -91,7 +91,7 @@ internal sealed class HidDeviceMonitor : IDisposable {
     /// <summary>
     /// This returns an empty array rather than null when no joystick list exists.
     /// </summary>
-    public HidDevice2[] GetDevices() { return joystickManager.Joysticks ?? new HidDevice2[0]; }
+    public HidJoystick[] GetDevices() { return joystickManager.Joysticks ?? new HidJoystick[0]; }
 
     /// <summary>
     /// In asynchronous mode the element values are updated elsewhere, so this skips the update.

@@ -24,7 +24,7 @@ internal sealed partial class HidJoystickManager : IDisposable, IElementChangedL
     //  Variables  //
     /////////////////
 
-    private HidDevice2[] _joysticks;
+    private HidJoystick[] _joysticks;
     private int _count;
 
     private readonly bool _useCustomDrivers;
@@ -42,7 +42,7 @@ internal sealed partial class HidJoystickManager : IDisposable, IElementChangedL
     //  Properties     //
     /////////////////////
 
-    public HidDevice2[] Joysticks { get { return _joysticks; } }
+    public HidJoystick[] Joysticks { get { return _joysticks; } }
     public int JoystickCount { get { return _count; } }
 
     /////////////////////
@@ -60,11 +60,11 @@ internal sealed partial class HidJoystickManager : IDisposable, IElementChangedL
         try {
 
             // Get the current list
-            List<HidDevice2> currentList = GetCurrentJoystickList();
+            List<HidJoystick> currentList = GetCurrentJoystickList();
 
             // Make a new list
-            HidDevice2[] currentJoysticks = _joysticks != null ? _joysticks : new HidDevice2[0];
-            var newList = new List<HidDevice2>();
+            HidJoystick[] currentJoysticks = _joysticks != null ? _joysticks : new HidJoystick[0];
+            var newList = new List<HidJoystick>();
 
             // Add all the joysticks to newList and start listening to the ones that didn't already exist
             bool belongs = false;
@@ -101,7 +101,7 @@ internal sealed partial class HidJoystickManager : IDisposable, IElementChangedL
             }
 
             // Sort
-            newList.Sort(HidDevice2.Compare);
+            newList.Sort(HidJoystick.Compare);
 
             SetJoystickArray(newList.ToArray());
 
@@ -151,12 +151,12 @@ internal sealed partial class HidJoystickManager : IDisposable, IElementChangedL
     //  Misc  //
     ////////////
 
-    private List<HidDevice2> GetCurrentJoystickList() {
+    private List<HidJoystick> GetCurrentJoystickList() {
 
         // Fetch all devices
         List<HidDevice> devices = GetDevices();
 
-        var deviceJoysticks = new List<HidDevice2>();
+        var deviceJoysticks = new List<HidJoystick>();
         // Walks backwards so that RemoveAt leaves the unvisited indices unchanged.
         for (var i = devices.Count - 1; i >= 0; i--) {
             HidDevice device = devices[i];
@@ -172,7 +172,7 @@ internal sealed partial class HidJoystickManager : IDisposable, IElementChangedL
             }
 
             // Create the joystick
-            HidDevice2 joystick = CreateJoystick(device);
+            HidJoystick joystick = CreateJoystick(device);
             if (joystick == null) {
                 device.Dispose();
                 devices.RemoveAt(i);
@@ -181,7 +181,7 @@ internal sealed partial class HidJoystickManager : IDisposable, IElementChangedL
             deviceJoysticks.Add(joystick);
         }
 
-        deviceJoysticks.Sort(HidDevice2.Compare);
+        deviceJoysticks.Sort(HidJoystick.Compare);
 
         return deviceJoysticks;
     }
@@ -319,7 +319,7 @@ internal sealed partial class HidJoystickManager : IDisposable, IElementChangedL
         }
     }
 
-    private HidDevice2 CreateJoystick(HidDevice device) {
+    private HidJoystick CreateJoystick(HidDevice device) {
         if (device == null) return null;
         bool notJoystick = device.PrimaryUsagePage != 1 || !HidUsageMapper.GenericDesktop.IsJoystick(device.PrimaryUsage);
         if (notJoystick && !_useCustomDrivers) return null;
@@ -399,7 +399,7 @@ internal sealed partial class HidJoystickManager : IDisposable, IElementChangedL
         return -1;
     }
 
-    private int FindIndexOfJoystick(HidDevice2[] array, Guid productGuid, long ticksSinceStart) {
+    private int FindIndexOfJoystick(HidJoystick[] array, Guid productGuid, long ticksSinceStart) {
         if (array == null) return -1;
         for (int i = 0; i < array.Length; i++) {
             if (array[i] == null || array[i].TicksSinceStart != ticksSinceStart) continue;
@@ -408,7 +408,7 @@ internal sealed partial class HidJoystickManager : IDisposable, IElementChangedL
         return -1;
     }
 
-    private void SetJoystickArray(HidDevice2[] array) {
+    private void SetJoystickArray(HidJoystick[] array) {
         // Passing the same array again leaves the count untouched.
         if (_joysticks == array) return;
         _joysticks = array;

@@ -146,7 +146,7 @@ internal class JoystickInputManager : PlatformInputManager {
     /// taken out before matching, so their state cannot be copied, and they are always reported as
     /// removed.
     /// </summary>
-    private void RefreshJoysticks(List<HidDevice2> devices)
+    private void RefreshJoysticks(List<HidJoystick> devices)
     {
         List<JoystickDevice> previousJoysticks = _joysticks;
         int previousCount = _joystickCount;
@@ -248,9 +248,9 @@ internal class JoystickInputManager : PlatformInputManager {
             if (_joysticks[i] != null) _joysticks[i].Update();
         }
     }
-    private List<HidDevice2> GetCurrentDevices() {
+    private List<HidJoystick> GetCurrentDevices() {
         _deviceMonitor.RefreshDeviceCount();
-        return new List<HidDevice2>(_deviceMonitor.GetDevices());
+        return new List<HidJoystick>(_deviceMonitor.GetDevices());
     }
 
     /// <summary>
@@ -399,7 +399,7 @@ internal class JoystickInputManager : PlatformInputManager {
     /// device scan.
     /// </summary>
     private void RefreshDevicesIfChanged() {
-        List<HidDevice2> devices = GetCurrentDevices();
+        List<HidJoystick> devices = GetCurrentDevices();
         if (HaveDevicesChanged(devices)) RefreshJoysticks(devices);
         _devicesChanged = false;
         _inputEnabled = true;
@@ -410,7 +410,7 @@ internal class JoystickInputManager : PlatformInputManager {
     /// has no exact match among the tracked devices, or any tracked device has no exact match among
     /// the system devices. Equal counts alone do not prove that nothing changed.
     /// </summary>
-    private bool HaveDevicesChanged(List<HidDevice2> devices) {
+    private bool HaveDevicesChanged(List<HidJoystick> devices) {
         int deviceCount = devices.Count;
         bool found;
         for (int i = 0; i < _joystickCount; i++) {
@@ -500,7 +500,7 @@ internal class JoystickInputManager : PlatformInputManager {
         public readonly int HardwareIndex;
         public Guid HardwareGuid;
         public string ControllerName;
-        public readonly HidDevice2 RawJoystick;
+        public readonly HidJoystick RawJoystick;
         public readonly int StickCount;
         public int AxisCount;
         public int ButtonCount;
@@ -554,7 +554,7 @@ internal class JoystickInputManager : PlatformInputManager {
             RawJoystick.StopVibration();
         }
 
-        public JoystickDevice(HidDevice2 joystick, int hardwareIndex, Func<BridgedControllerHWInfo, Rewired.HardwareJoystickMap_InputManager> getHardwareJoystickMap_InputManager, Action wakeSystemDelegate) {
+        public JoystickDevice(HidJoystick joystick, int hardwareIndex, Func<BridgedControllerHWInfo, Rewired.HardwareJoystickMap_InputManager> getHardwareJoystickMap_InputManager, Action wakeSystemDelegate) {
             RawJoystick = joystick;
             _getHardwareJoystickMap = getHardwareJoystickMap_InputManager;
             _wakeSystem = wakeSystemDelegate;

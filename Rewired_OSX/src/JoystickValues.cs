@@ -3,7 +3,7 @@ using Rewired;
 using Rewired.HID;
 using Rewired.Utils;
 
-internal sealed class JoystickValues : HidDevice2, IDisposable, IHidDevice, JoystickSource
+internal sealed class JoystickValues : HidJoystick, IDisposable, IHidDevice, JoystickSource
 {
     private IElementChangedListener _elementChangedDelegate;
 
@@ -177,7 +177,7 @@ internal sealed class JoystickValues : HidDevice2, IDisposable, IHidDevice, Joys
         }
     }
 
-    public override bool Matches(HidDevice2 possibleMatch, bool comparePollingInfo)
+    public override bool Matches(HidJoystick possibleMatch, bool comparePollingInfo)
     {
         if (!base.Matches(possibleMatch, comparePollingInfo)) return false;
         // Beyond the base checks, a match must also be a JoystickValues.

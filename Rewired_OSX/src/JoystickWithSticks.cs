@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 /// <summary>
 /// Macintosh implementation of IOKit for HID gamepads and joysticks.
 /// </summary>
-internal sealed class JoystickWithSticks : HidDevice2, IDisposable, IHidDevice, JoystickSource {
+internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice, JoystickSource {
 
     private List<HidElementCollection> sticks;
     private List<HidElement> elements;
@@ -397,7 +397,7 @@ internal sealed class JoystickWithSticks : HidDevice2, IDisposable, IHidDevice, 
         }
     }
 
-    public override bool Matches(HidDevice2 other, bool matchDeviceLists) {
+    public override bool Matches(HidJoystick other, bool matchDeviceLists) {
         if(!base.Matches(other, matchDeviceLists)) return false;
         JoystickWithSticks j = other as JoystickWithSticks;
         if(j == null) return false;

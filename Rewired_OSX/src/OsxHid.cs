@@ -83,7 +83,7 @@ internal sealed class HidOutputReportHandler : IDisposable
 }
 
 /// <summary>
-/// The two kinds of HidDevice2: JoystickWithSticks and JoystickValues (a custom driver).
+/// The two kinds of HidJoystick: JoystickWithSticks and JoystickValues (a custom driver).
 /// </summary>
 internal enum HidDeviceType
 {

@@ -121,7 +121,7 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool {
             _PackagePropInfo("Stick Count", currentJoy.StickCount2);
 	    }
 		
-		// HidDevice2 names its counts shifted: ButtonCount is the axes, StickCount the buttons and
+		// HidJoystick names its counts shifted: ButtonCount is the axes, StickCount the buttons and
 		// AxisCount (HatCount) the hats.
 		_PackagePropInfo("Axis Count", currJoy.Device.ButtonCount);
 		_PackagePropInfo("Button Count", currJoy.Device.StickCount);
@@ -307,7 +307,7 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool {
     /// Replaces the whole list with new entries, so all element state held by the old entries is
     /// dropped. Each device found is also logged.
     /// </summary>
-    void _RefreshJoystickList(List<HidDevice2> joySourceList)
+    void _RefreshJoystickList(List<HidJoystick> joySourceList)
     {
         _devices = new List<JoystickEntry>();
         for(int i = 0; i < joySourceList.Count; i++)
@@ -321,12 +321,12 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool {
         }
     }
 
-    List<HidDevice2> _AquireUnpackagedDevices()
+    List<HidJoystick> _AquireUnpackagedDevices()
     {
         // The device count is refreshed before the devices are read, so the list matches the
         // current set. The result is copied into a new list.
         _lastPollingInfo.RefreshDeviceCount();
-        return new List<HidDevice2>(_lastPollingInfo.GetDevices());
+        return new List<HidJoystick>(_lastPollingInfo.GetDevices());
     }
 
     public void HandleDeviceAdded()
@@ -370,7 +370,7 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool {
     {
         public int LastButtonIndex;
         public int LastHatIndex;
-        public readonly HidDevice2 Device;
+        public readonly HidJoystick Device;
         public readonly int StickCount;
         public int AxisCount;
         public int HatCount;
@@ -384,7 +384,7 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool {
 
         public readonly Stick[] Sticks;
 
-        public JoystickEntry(HidDevice2 joy)
+        public JoystickEntry(HidJoystick joy)
         {
             Device = joy;
             StickCount = joy.deviceType == HidDeviceType.Joystick ? (joy as JoystickWithSticks).StickCount2 : 0;

@@ -1,4 +1,4 @@
-internal abstract class HidDevice2 : System.IDisposable, IHidDevice, JoystickSource
+internal abstract class HidJoystick : System.IDisposable, IHidDevice, JoystickSource
 {
     protected readonly int UniqueId;
     protected readonly HidDevice Device;
@@ -19,7 +19,7 @@ internal abstract class HidDevice2 : System.IDisposable, IHidDevice, JoystickSou
     public abstract void SetVibration(int motorIndex, float motorLevel, bool stopOtherMotors);
     public abstract void StopVibration();
 
-    protected HidDevice2(HidDevice hidDevice)
+    protected HidJoystick(HidDevice hidDevice)
     {
         this.Device = hidDevice;
         // A null device is thrown inside the try so the catch logs the warning, disposes this
@@ -49,7 +49,7 @@ internal abstract class HidDevice2 : System.IDisposable, IHidDevice, JoystickSou
         get { return !isDisposed && this.Device != null && this.Device.HasElements; }
     }
 
-    public virtual bool Matches(HidDevice2 other, bool compareTicks)
+    public virtual bool Matches(HidJoystick other, bool compareTicks)
     {
         if (other == null) return false;
         if (this.StickCount != other.StickCount) return false;
@@ -104,7 +104,7 @@ internal abstract class HidDevice2 : System.IDisposable, IHidDevice, JoystickSou
     public virtual void StartListening() { this.Device.StartListening(); }
     public virtual void StopListening() { this.Device.StopListening(); }
 
-    ~HidDevice2() { Dispose(false); }
+    ~HidJoystick() { Dispose(false); }
     public void Dispose() { Dispose(true); System.GC.SuppressFinalize(this); }
     /// <summary>
     /// The finalizer passes false, so only an explicit Dispose releases the device. The isDisposed
@@ -136,7 +136,7 @@ internal abstract class HidDevice2 : System.IDisposable, IHidDevice, JoystickSou
     }
 
     // Static comparison for sorts
-    public static int Compare(HidDevice2 first, HidDevice2 second)
+    public static int Compare(HidJoystick first, HidJoystick second)
     {
         // Sorts by TicksSinceStart ascending, then by Index. For example, ticks 5 comes before
         // ticks 9, and two devices at ticks 5 are ordered by Index. It returns 0 only when both
