@@ -82,24 +82,24 @@ internal enum FFCommandFlags : uint
 }
 internal enum ForceFeedbackFlags : uint
 {
-    Bit0 = 1 << 0,   // 0x00001
-    Bit1 = 1 << 1,   // 0x00002
-    Bit2 = 1 << 2,   // 0x00004
+    Empty = 1 << 0,   // 0x00001
+    Stopped = 1 << 1,   // 0x00002
+    Paused = 1 << 2,   // 0x00004
 
-    Bit4 = 1 << 4,   // 0x00010
-    Bit5 = 1 << 5,   // 0x00020
-    Bit6 = 1 << 6,   // 0x00040
-    Bit7 = 1 << 7,   // 0x00080
-    Bit8 = 1 << 8,   // 0x00100
-    Bit9 = 1 << 9,   // 0x00200
-    Bit10 = 1 << 10,  // 0x00400
-    Bit11 = 1 << 11,  // 0x00800
+    ActuatorsOn = 1 << 4,   // 0x00010
+    ActuatorsOff = 1 << 5,   // 0x00020
+    PowerOn = 1 << 6,   // 0x00040
+    PowerOff = 1 << 7,   // 0x00080
+    SafetySwitchOn = 1 << 8,   // 0x00100
+    SafetySwitchOff = 1 << 9,   // 0x00200
+    UserFFSwitchOn = 1 << 10,  // 0x00400
+    UserFFSwitchOff = 1 << 11,  // 0x00800
 
     /// <summary>
     /// 1U is required here. 1 &lt;&lt; 31 is an int constant with the sign bit set, which a uint
     /// enum member cannot take.
     /// </summary>
-    Bit31 = 1U << 31  // 0x80000000
+    DeviceLost = 1U << 31  // 0x80000000
 };
 internal enum EffectFlags : uint
 {
@@ -147,11 +147,11 @@ internal enum ResultCode : int {
 }
 internal enum EffectStartMode : uint
 {
-    Bit0 = 1 << 0,   // 0x000000001
+    Solo = 1 << 0,   // 0x000000001
     /// <summary>
-    /// Written with 1U for the same reason as ForceFeedbackFlags.Bit31.
+    /// Written with 1U for the same reason as ForceFeedbackFlags.DeviceLost.
     /// </summary>
-    Bit31 = 1U << 31   // 0x080000000
+    NoDownload = 1U << 31   // 0x080000000
 };
 
 // structs
@@ -326,11 +326,11 @@ internal static class NativeEffectApi
 
     [CustomObfuscation(rename = false)]
     [DllImport("/System/Library/Frameworks/ForceFeedback.framework/ForceFeedback", CallingConvention = CallingConvention.Cdecl, EntryPoint = "FFDeviceSetForceFeedbackProperty")]
-    public static extern ResultCode FFDeviceSetForceFeedbackProperty(IntPtr deviceReference, HidPrimaryFlags property, IntPtr pValue);
+    public static extern ResultCode FFDeviceSetForceFeedbackProperty(IntPtr deviceReference, ForceFeedbackProperty property, IntPtr pValue);
 
     [CustomObfuscation(rename = false)]
     [DllImport("/System/Library/Frameworks/ForceFeedback.framework/ForceFeedback", CallingConvention = CallingConvention.Cdecl, EntryPoint = "FFDeviceGetForceFeedbackProperty")]
-    public static extern ResultCode FFDeviceGetForceFeedbackProperty(IntPtr deviceReference, HidPrimaryFlags property, IntPtr pValue, IntPtr valueSize);
+    public static extern ResultCode FFDeviceGetForceFeedbackProperty(IntPtr deviceReference, ForceFeedbackProperty property, IntPtr pValue, IntPtr valueSize);
 
     [CustomObfuscation(rename = false)]
     [DllImport("/System/Library/Frameworks/ForceFeedback.framework/ForceFeedback", CallingConvention = CallingConvention.Cdecl, EntryPoint = "FFDeviceSetCooperativeLevel")]
@@ -358,11 +358,11 @@ internal static class NativeEffectApi
 
     [CustomObfuscation(rename = false)]
     [DllImport("/System/Library/Frameworks/ForceFeedback.framework/ForceFeedback", CallingConvention = CallingConvention.Cdecl, EntryPoint = "FFEffectGetParameters")]
-    public static extern ResultCode FFEffectGetParameters(IntPtr effectReference, IntPtr pFFEffect, HidFeatureFlags flags);
+    public static extern ResultCode FFEffectGetParameters(IntPtr effectReference, IntPtr pFFEffect, EffectParameterFlags flags);
 
     [CustomObfuscation(rename = false)]
     [DllImport("/System/Library/Frameworks/ForceFeedback.framework/ForceFeedback", CallingConvention = CallingConvention.Cdecl, EntryPoint = "FFEffectSetParameters")]
-    public static extern ResultCode FFEffectSetParameters(IntPtr effectReference, IntPtr pFFEffect, HidFeatureFlags flags);
+    public static extern ResultCode FFEffectSetParameters(IntPtr effectReference, IntPtr pFFEffect, EffectParameterFlags flags);
 
     /// <summary>
     /// iterations is how many times the effect plays, and flags is a bit set from EffectStartMode.
