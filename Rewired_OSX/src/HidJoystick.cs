@@ -14,8 +14,8 @@ internal abstract class HidJoystick : System.IDisposable, IHidDevice, JoystickSo
     public abstract int StickCount { get; }
     public abstract int ButtonCount { get; }
     public abstract int AxisCount { get; }
-    public abstract bool IsConnected { get; }
-    public abstract int Revision2 { get; }
+    public abstract bool SupportsVibration { get; }
+    public abstract int VibrationMotorCount { get; }
     public abstract void SetVibration(int motorIndex, float motorLevel, bool stopOtherMotors);
     public abstract void StopVibration();
 

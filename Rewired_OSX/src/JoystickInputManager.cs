@@ -542,7 +542,7 @@ internal class JoystickInputManager : PlatformInputManager {
         public void SetVibration(float amount, int motorIndex) {
             if (!IsConnected) return;
             if (RawJoystick == null) return;
-            if (!RawJoystick.IsConnected) return;
+            if (!RawJoystick.SupportsVibration) return;
             RawJoystick.SetVibration(motorIndex, amount, false);
         }
 
@@ -550,7 +550,7 @@ internal class JoystickInputManager : PlatformInputManager {
         public void StopVibration() {
             if (!IsConnected) return;
             if (RawJoystick == null) return;
-            if (!RawJoystick.IsConnected) return;
+            if (!RawJoystick.SupportsVibration) return;
             RawJoystick.StopVibration();
         }
 
@@ -1172,8 +1172,8 @@ internal class JoystickInputManager : PlatformInputManager {
             hardwareInfo.hw_serialNumber = RawJoystick.SerialNumber;
             hardwareInfo.hw_vendorId = RawJoystick.VendorId;
             hardwareInfo.hw_version = (int)RawJoystick.DeviceKey;
-            hardwareInfo.hw_supportsVibration = RawJoystick.IsConnected;
-            hardwareInfo.hw_localVibrationMotorCount = RawJoystick != null ? RawJoystick.Revision2 : 0;
+            hardwareInfo.hw_supportsVibration = RawJoystick.SupportsVibration;
+            hardwareInfo.hw_localVibrationMotorCount = RawJoystick != null ? RawJoystick.VibrationMotorCount : 0;
         }
 
         private void FillHardwareInfo(Rewired.BridgedController bridgedController) {

@@ -241,12 +241,12 @@ internal sealed class JoystickValues : HidJoystick, IDisposable, IHidDevice, Joy
     public override int ButtonCount { get { return _axisCount; } }
     public override int AxisCount { get { return _hatCount; } }
 
-    public override bool IsConnected
+    public override bool SupportsVibration
     {
         get { return Device.Driver.VibrationMotorCount > 0; }
     }
 
-    public override int Revision2
+    public override int VibrationMotorCount
     {
         get { return Device.Driver.VibrationMotorCount; }
     }

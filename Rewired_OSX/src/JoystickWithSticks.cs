@@ -496,14 +496,14 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
             return pov;
         }
     }
-    public override int Revision2 {
+    public override int VibrationMotorCount {
         get {
             // Without force feedback this reports 0.
             if(this.forceFeedback == null) return 0;
             return this.forceFeedback.Index;
         }
     }
-    public override bool IsConnected {
+    public override bool SupportsVibration {
         get {
             // This is true only when a vibration device was created. SetVibration and
             // StopVibration do nothing otherwise.
@@ -511,11 +511,11 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
         }
     }
     public override void SetVibration(int motorIndex, float motorLevel, bool stopOtherMotors) {
-        if(!this.IsConnected) return;
+        if(!this.SupportsVibration) return;
         (this.forceFeedback as IForceFeedbackDevice).SetVibration(motorIndex, motorLevel, stopOtherMotors);
     }
     public override void StopVibration() {
-        if(!this.IsConnected) return;
+        if(!this.SupportsVibration) return;
         (this.forceFeedback as IForceFeedbackDevice).StopVibration();
     }
 

@@ -252,8 +252,8 @@ internal interface JoystickSource : IHidDevice {
     ElementPolarity Polarity { get; }
     int ButtonCount { get; }
     int AxisCount { get; }
-    bool IsConnected { get; }
-    int Revision2 { get; }
+    bool SupportsVibration { get; }
+    int VibrationMotorCount { get; }
     string Name { get; }
     void SetVibration(int p0, float p1, bool p2);
     void StopVibration();
