@@ -60,7 +60,7 @@ internal class JoystickInputManager : PlatformInputManager {
         {
             JoystickDevice k = _joysticks[i];
             if (k == null) continue;
-            k.SetUpdateLoop2(currentUpdateLoop);
+            k.SetUpdateLoop(currentUpdateLoop);
         }
         ProcessEventQueue();
         UpdateJoysticks();
@@ -694,11 +694,11 @@ internal class JoystickInputManager : PlatformInputManager {
             _hasReceivedInput = other._hasReceivedInput;
         }
 
-        public void SetUpdateLoop2(Rewired.UpdateLoopType currentUpdateLoop) {
+        public void SetUpdateLoop(Rewired.UpdateLoopType currentUpdateLoop) {
             if (!IsConnected) return;
             for (int i = 0; i < HardwareButtonCount; i++) {
                 if (Buttons[i] == null) continue;
-                Buttons[i].SetUpdateLoop3(currentUpdateLoop);
+                Buttons[i].SetUpdateLoop(currentUpdateLoop);
             }
         }
 
@@ -722,7 +722,7 @@ internal class JoystickInputManager : PlatformInputManager {
             RawJoystick.UpdateFinished();
             for (int i = 0; i < HardwareButtonCount; i++) {
                 if (Buttons[i] == null) continue;
-                Buttons[i].ClearWasTrueThisFrame2();
+                Buttons[i].ClearWasTrueThisFrame();
             }
         }
 
@@ -1499,11 +1499,11 @@ internal class JoystickInputManager : PlatformInputManager {
                 _loopSet = other._loopSet;
             }
 
-            public void SetUpdateLoop3(Rewired.UpdateLoopType currentUpdateLoop) {
+            public void SetUpdateLoop(Rewired.UpdateLoopType currentUpdateLoop) {
                 _loopSet.SetUpdateLoop(currentUpdateLoop);
             }
 
-            public void ClearWasTrueThisFrame2() {
+            public void ClearWasTrueThisFrame() {
                 _loopSet.Current.ClearWasTrueThisFrame();
             }
 
