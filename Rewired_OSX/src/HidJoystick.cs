@@ -11,9 +11,9 @@ internal abstract class HidJoystick : System.IDisposable, IHidDevice, JoystickSo
     public abstract bool IsButtonPressureSensitive(int buttonIndex);
     public abstract ElementPolarity Polarity { get; }
     public abstract Rewired.InputSource Source { get; }
-    public abstract int StickCount { get; }
     public abstract int ButtonCount { get; }
     public abstract int AxisCount { get; }
+    public abstract int HatCount { get; }
     public abstract bool SupportsVibration { get; }
     public abstract int VibrationMotorCount { get; }
     public abstract void SetVibration(int motorIndex, float motorLevel, bool stopOtherMotors);
@@ -52,9 +52,9 @@ internal abstract class HidJoystick : System.IDisposable, IHidDevice, JoystickSo
     public virtual bool Matches(HidJoystick other, bool compareTicks)
     {
         if (other == null) return false;
-        if (this.StickCount != other.StickCount) return false;
         if (this.ButtonCount != other.ButtonCount) return false;
         if (this.AxisCount != other.AxisCount) return false;
+        if (this.HatCount != other.HatCount) return false;
         if (this.VendorId != other.VendorId) return false;
         if (this.ProductId != other.ProductId) return false;
         if (this.DeviceKey != other.DeviceKey) return false;
@@ -92,10 +92,6 @@ internal abstract class HidJoystick : System.IDisposable, IHidDevice, JoystickSo
     public long TicksSinceStart { get { return this.Device.TicksSinceStart; } }
     public int Index { get { return this.Device.LogicalDeviceIndex; } }
     public string Manufacturer { get { return this.Device.Manufacturer; } }
-    /// <summary>
-    /// Under the shifted count names, AxisCount is the number of hats.
-    /// </summary>
-    public int HatCount { get { return this.AxisCount; } }
     public HidDeviceType deviceType { get { return this is JoystickValues ? HidDeviceType.CustomDriver : HidDeviceType.Joystick; } }
 
     public virtual void Update() { Update(Rewired.ReInput.currentUpdateLoop); }

@@ -558,9 +558,9 @@ internal class JoystickInputManager : PlatformInputManager {
             RawJoystick = joystick;
             _getHardwareJoystickMap = getHardwareJoystickMap_InputManager;
             _wakeSystem = wakeSystemDelegate;
-            StickCount = joystick.deviceType == HidDeviceType.Joystick ? ((JoystickWithSticks)joystick).StickCount2 : 0;
-            AxisCount = joystick.ButtonCount;
-            ButtonCount = joystick.StickCount;
+            StickCount = joystick.deviceType == HidDeviceType.Joystick ? ((JoystickWithSticks)joystick).StickCount : 0;
+            AxisCount = joystick.AxisCount;
+            ButtonCount = joystick.ButtonCount;
             HardwareAxisCount = AxisCount;
             HardwareButtonCount = ButtonCount;
             HardwareHatCount = joystick.HatCount;

@@ -237,9 +237,9 @@ internal sealed class JoystickValues : HidJoystick, IDisposable, IHidDevice, Joy
         }
     }
 
-    public override int StickCount { get { return _buttonCount; } }
-    public override int ButtonCount { get { return _axisCount; } }
-    public override int AxisCount { get { return _hatCount; } }
+    public override int ButtonCount { get { return _buttonCount; } }
+    public override int AxisCount { get { return _axisCount; } }
+    public override int HatCount { get { return _hatCount; } }
 
     public override bool SupportsVibration
     {

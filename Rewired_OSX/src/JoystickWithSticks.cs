@@ -78,7 +78,7 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
     /// <summary>
     /// Gets the number of HID sticks/collections on this device.
     /// </summary>
-    public int StickCount2 {
+    public int StickCount {
         get {
             return this.sticks.Count;
         }
@@ -358,12 +358,12 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
 
     private string BuildDescription() {
         string label = (this.Device == null ? string.Empty : this.Device.DescribeDevice());
-        string str = label + "Stick Count = " + this.StickCount2 + "\n";
+        string str = label + "Stick Count = " + this.StickCount + "\n";
         for(int i = 0; i < sticks.Count; i++) {
             str += "Stick " + i + ":\n";
             str += sticks[i].BuildDescription();
         }
-        str += "Button Count = " + this.StickCount + "\n";
+        str += "Button Count = " + this.ButtonCount + "\n";
         for(int i = 0; i < this.Elements.Count; i++) {
             str += "Button " + i + "\n    usagePage = " + this.Elements[i].Usage.Page +
             " (0x" + this.Elements[i].Usage.Page.ToString("x") +
@@ -403,7 +403,7 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
         if(j == null) return false;
         // Two instances match only if the base check passes and both have the same number of
         // sticks.
-        if(this.StickCount2 != j.StickCount2) return false;
+        if(this.StickCount != j.StickCount) return false;
         return true;
     }
     public override void SetElementChangedDelegate(IElementChangedListener d) {
@@ -449,8 +449,8 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
     }
 
     public override bool IsButtonPressureSensitive(int index) {
-        // StickCount is the length of Elements, so this bound keeps the index inside that list.
-        if(index >= 0 && index < this.StickCount) return this.Elements[index].IsPressureSensitive;
+        // ButtonCount is the length of Elements, so this bound keeps the index inside that list.
+        if(index >= 0 && index < this.ButtonCount) return this.Elements[index].IsPressureSensitive;
         return false;
     }
 
@@ -471,12 +471,12 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
             return Rewired.InputSource.OSX;
         }
     }
-    public override int StickCount {
+    public override int ButtonCount {
         get {
             return this.elements.Count;
         }
     }
-    public override int ButtonCount {
+    public override int AxisCount {
         get {
             int count = 0;
             for(int i = 0; i < this.sticks.Count; i++) {
@@ -486,7 +486,7 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
             return count;
         }
     }
-    public override int AxisCount {
+    public override int HatCount {
         get {
             int pov = 0;
             for(int i = 0; i < this.sticks.Count; i++) {

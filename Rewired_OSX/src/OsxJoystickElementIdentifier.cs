@@ -118,20 +118,18 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool {
 	        // The stick count is only shown for joystick devices, because only those are cast to
 	        // JoystickWithSticks.
 	        JoystickWithSticks currentJoy = currJoy.Device as JoystickWithSticks;
-            _PackagePropInfo("Stick Count", currentJoy.StickCount2);
+            _PackagePropInfo("Stick Count", currentJoy.StickCount);
 	    }
 		
-		// HidJoystick names its counts shifted: ButtonCount is the axes, StickCount the buttons and
-		// AxisCount (HatCount) the hats.
-		_PackagePropInfo("Axis Count", currJoy.Device.ButtonCount);
-		_PackagePropInfo("Button Count", currJoy.Device.StickCount);
+		_PackagePropInfo("Axis Count", currJoy.Device.AxisCount);
+		_PackagePropInfo("Button Count", currJoy.Device.ButtonCount);
 		_PackagePropInfo("Hat Count", currJoy.Device.HatCount);
 
 		_infoText += "\n";
 
 		if (currJoy.Device.deviceType == HidDeviceType.Joystick)
 		{
-            int stickCount = (currJoy.Device as JoystickWithSticks).StickCount2;
+            int stickCount = (currJoy.Device as JoystickWithSticks).StickCount;
             for (int j = 0; j < stickCount; j++)
             {
                 JoystickEntry.Stick joyStick = currJoy.Sticks[j];
@@ -180,7 +178,7 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool {
 		{
 		    JoystickValues values = currJoy.Device as JoystickValues;
 
-            for (int j = 0; j < values.ButtonCount; j++)
+            for (int j = 0; j < values.AxisCount; j++)
             {
                 float axisValue = values.GetAxisValue(j);
                 string axisName = j.ToString();
@@ -256,7 +254,7 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool {
 		    }
 
 		    string buttonsPressedList = "";
-		    for (int i = 0; i < values.StickCount; i++) 
+		    for (int i = 0; i < values.ButtonCount; i++) 
 		    {
 		        bool pressed = values.GetButtonPressed(i);
                 if (!pressed) continue;
@@ -387,10 +385,10 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool {
         public JoystickEntry(HidJoystick joy)
         {
             Device = joy;
-            StickCount = joy.deviceType == HidDeviceType.Joystick ? (joy as JoystickWithSticks).StickCount2 : 0;
-            AxisCount = joy.ButtonCount;
+            StickCount = joy.deviceType == HidDeviceType.Joystick ? (joy as JoystickWithSticks).StickCount : 0;
+            AxisCount = joy.AxisCount;
             HatCount = joy.HatCount;
-            ButtonCount = joy.StickCount;
+            ButtonCount = joy.ButtonCount;
 
             AxisStateCount = AxisCount;
             ButtonStateCount = ButtonCount;

@@ -248,10 +248,10 @@ internal interface IEffect : IDisposable
 internal interface JoystickSource : IHidDevice {
     int ElementCount { get; }
     Rewired.InputSource Source { get; }
-    int StickCount { get; }
-    ElementPolarity Polarity { get; }
     int ButtonCount { get; }
+    ElementPolarity Polarity { get; }
     int AxisCount { get; }
+    int HatCount { get; }
     bool SupportsVibration { get; }
     int VibrationMotorCount { get; }
     string Name { get; }
