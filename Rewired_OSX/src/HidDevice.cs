@@ -94,9 +94,9 @@ internal sealed class HidDevice : IDisposable, IHidDevice {
 
         Int32 number;
         // All four checks must hold before the product prefix is examined. A nonzero
-        // TicksSinceStart or any other vendor, product or manufacturer leaves logicalNumber at -1
+        // LocationId or any other vendor, product or manufacturer leaves logicalNumber at -1
         // and controllerType at its default.
-        if(( TicksSinceStart == 0 ) && ( VendorId == 1118 ) && ( ProductId == 654 ) && ( string.Equals(Manufacturer, "Microsoft", StringComparison.OrdinalIgnoreCase) )) {
+        if(( LocationId == 0 ) && ( VendorId == 1118 ) && ( ProductId == 654 ) && ( string.Equals(Manufacturer, "Microsoft", StringComparison.OrdinalIgnoreCase) )) {
             SteamControllerType steamType = SteamControllerType.None;
             if(ProductName.StartsWith("GamePad-", StringComparison.OrdinalIgnoreCase))
                 steamType = SteamControllerType.GamePad;
@@ -128,7 +128,7 @@ internal sealed class HidDevice : IDisposable, IHidDevice {
         productGuid = MiscTools.CreateHIDProductGuid(VendorId, ProductId);
         // Null strings are replaced with empty ones so the concatenation stays stable.
         // logicalDeviceIndex is appended so two identical devices still hash to different GUIDs.
-        instanceGuid = MiscTools.CreateGuidHashSHA1((Manufacturer ?? string.Empty) + (SerialNumber ?? string.Empty) + VendorId + ProductId + (ManufacturerName ?? string.Empty) + DeviceKey  + (DevicePath ?? string.Empty) + logicalDeviceIndex);
+        instanceGuid = MiscTools.CreateGuidHashSHA1((Manufacturer ?? string.Empty) + (SerialNumber ?? string.Empty) + VendorId + ProductId + (ManufacturerName ?? string.Empty) + VersionNumber  + (Transport ?? string.Empty) + logicalDeviceIndex);
     }
 
     /// <summary>
@@ -223,7 +223,7 @@ internal sealed class HidDevice : IDisposable, IHidDevice {
         return text;
     }
 
-    public UInt32 Revision { get { return deviceService; } }
+    public UInt32 Service { get { return deviceService; } }
     public DeviceConnectionType ConnectionType { get { return connectionType; } }
 
     public String SerialNumber { get { return StringTools.SanitizeDeviceString(CollectionTools.GetDictionaryValueSafe<string>(properties, "SerialNumber")); } }
@@ -238,10 +238,10 @@ internal sealed class HidDevice : IDisposable, IHidDevice {
     public HIDDeviceDriver Driver { get { return driver; } set { driver = value; } }
     public Rewired.Controller.Extension Extension { get { return extension; } set { extension = value; } }
 
-    public Int64 TicksSinceStart { get { return CollectionTools.GetDictionaryValueSafe<long>(properties, "LocationID"); } }
+    public Int64 LocationId { get { return CollectionTools.GetDictionaryValueSafe<long>(properties, "LocationID"); } }
     public string ManufacturerName { get { return StringTools.SanitizeDeviceString(CollectionTools.GetDictionaryValueSafe<string>(properties, "Manufacturer")); } }
-    public string DevicePath { get { return StringTools.SanitizeDeviceString(CollectionTools.GetDictionaryValueSafe<string>(properties, "Transport")); } }
-    public Int64 DeviceKey { get { return CollectionTools.GetDictionaryValueSafe<long>(properties, "VersionNumber"); } }
+    public string Transport { get { return StringTools.SanitizeDeviceString(CollectionTools.GetDictionaryValueSafe<string>(properties, "Transport")); } }
+    public Int64 VersionNumber { get { return CollectionTools.GetDictionaryValueSafe<long>(properties, "VersionNumber"); } }
 
     public UInt16 PrimaryUsagePage { get { return (ushort)CollectionTools.GetDictionaryValueSafe<long>(properties, "PrimaryUsagePage"); } }
     public UInt16 PrimaryUsage { get { return (ushort)CollectionTools.GetDictionaryValueSafe<long>(properties, "PrimaryUsage"); } }
@@ -414,7 +414,7 @@ internal sealed class HidDevice : IDisposable, IHidDevice {
     /// <summary>
     /// Any transport string other than USB or the two Bluetooth names maps to Unknown.
     /// </summary>
-    private void ReadConnectionType() { string transport = DevicePath; if(transport.Equals("USB", StringComparison.OrdinalIgnoreCase)) connectionType = DeviceConnectionType.USB; else if(transport.Equals("Bluetooth", StringComparison.OrdinalIgnoreCase) || transport.Equals("BluetoothLowEnergy", StringComparison.OrdinalIgnoreCase)) connectionType = DeviceConnectionType.Bluetooth; else connectionType = DeviceConnectionType.Unknown; }
+    private void ReadConnectionType() { string transport = Transport; if(transport.Equals("USB", StringComparison.OrdinalIgnoreCase)) connectionType = DeviceConnectionType.USB; else if(transport.Equals("Bluetooth", StringComparison.OrdinalIgnoreCase) || transport.Equals("BluetoothLowEnergy", StringComparison.OrdinalIgnoreCase)) connectionType = DeviceConnectionType.Bluetooth; else connectionType = DeviceConnectionType.Unknown; }
 
     private void LogElements() { if(( deviceRef == IntPtr.Zero )) return; IntPtr elementArray = IOHidNative.IOHIDDeviceCopyMatchingElements(deviceRef, IntPtr.Zero, 0); if(( elementArray == IntPtr.Zero )) throw new Exception("Cannot get elements from device!"); CFIndex count = CoreFoundation.CFArrayGetCount(elementArray); for(int index = 0; index < (int)count; index++) { IntPtr element = CoreFoundation.CFArrayGetValueAtIndex(elementArray, (CFIndex)index); object[] parts = new object[] { "Element ", index, " usagePage = ", IOHidNative.IOHIDElementGetUsagePage(element), " usage = ", IOHidNative.IOHIDElementGetUsage(element), " isArray = ", IOHidNative.IOHIDElementIsArray(element), " elementType = ", IOHidNative.IOHIDElementGetType(element), " collectionType = ", IOHidNative.IOHIDElementGetCollectionType(element), "cookie = ", IOHidNative.IOHIDElementGetCookie(element) }; Logger.Log(string.Concat(parts)); } CoreFoundation.CFRelease(elementArray); }
 
@@ -473,13 +473,13 @@ internal sealed class HidDevice : IDisposable, IHidDevice {
     public static HidDevice Create(UInt32 deviceSvc, Int32 logicalDeviceIndex) { try { return new HidDevice(deviceSvc, logicalDeviceIndex); } catch { return null; } }
 
     /// <summary>
-    /// The comparison orders by TicksSinceStart, then by LogicalDeviceIndex. Only when both are
+    /// The comparison orders by LocationId, then by LogicalDeviceIndex. Only when both are
     /// equal do the controller type and logical number decide, and a device with a number (&gt;= 0)
     /// sorts before one without (-1).
     /// </summary>
     public static Int32 Compare(HidDevice first, HidDevice second) {
-        if(first.TicksSinceStart > second.TicksSinceStart) return 1;
-        if(first.TicksSinceStart < second.TicksSinceStart) return -1;
+        if(first.LocationId > second.LocationId) return 1;
+        if(first.LocationId < second.LocationId) return -1;
         if(first.LogicalDeviceIndex > second.LogicalDeviceIndex) return 1;
         if(first.LogicalDeviceIndex < second.LogicalDeviceIndex) return -1;
         // Two devices with no controller type count as equal here; two different types sort by

@@ -49,7 +49,7 @@ internal abstract class HidJoystick : System.IDisposable, IHidDevice, JoystickSo
         get { return !isDisposed && this.Device != null && this.Device.HasElements; }
     }
 
-    public virtual bool Matches(HidJoystick other, bool compareTicks)
+    public virtual bool Matches(HidJoystick other, bool compareLocation)
     {
         if (other == null) return false;
         if (this.ButtonCount != other.ButtonCount) return false;
@@ -57,23 +57,23 @@ internal abstract class HidJoystick : System.IDisposable, IHidDevice, JoystickSo
         if (this.HatCount != other.HatCount) return false;
         if (this.VendorId != other.VendorId) return false;
         if (this.ProductId != other.ProductId) return false;
-        if (this.DeviceKey != other.DeviceKey) return false;
+        if (this.VersionNumber != other.VersionNumber) return false;
         if (this.ManufacturerName != other.ManufacturerName) return false;
         if (this.SerialNumber != other.SerialNumber) return false;
         if (this.ProductName != other.ProductName) return false;
         if (this.Index != other.Index) return false;
-        // With compareTicks false, the tick count is ignored and every other field above must
+        // With compareLocation false, the location is ignored and every other field above must
         // still be equal.
-        if (!compareTicks) return true;
+        if (!compareLocation) return true;
 
-        if (this.TicksSinceStart != other.TicksSinceStart) return false;
+        if (this.LocationId != other.LocationId) return false;
 
         return true;
     }
 
     public int ElementCount { get { return this.UniqueId; } }
     public string Name { get { return Rewired.Utils.InputTools.FormatHardwareIdentifierString(string.Format("{0}{1}{2}{3}{4}", Rewired.ReInput.currentPlatform.ToString(), this.Source, this.SerialNumber, this.VendorId, this.ProductId)); } }
-    public uint Revision { get { return this.Device.Revision; } }
+    public uint Service { get { return this.Device.Service; } }
     public Rewired.HID.DeviceConnectionType ConnectionType { get { return this.Device.ConnectionType; } }
     public string SerialNumber { get { return this.Device.SerialNumber; } }
     public string ProductName { get { return this.Device.ProductName; } }
@@ -84,12 +84,12 @@ internal abstract class HidJoystick : System.IDisposable, IHidDevice, JoystickSo
     public Rewired.HID.Drivers.HIDDeviceDriver Driver { get { return this.Device.Driver; } }
     public Rewired.Controller.Extension Extension { get { return this.Device.Extension; } }
     public string ManufacturerName { get { return this.Device.ManufacturerName; } }
-    public string DevicePath { get { return this.Device.DevicePath; } }
-    public long DeviceKey { get { return this.Device.DeviceKey; } }
+    public string Transport { get { return this.Device.Transport; } }
+    public long VersionNumber { get { return this.Device.VersionNumber; } }
     public ushort PrimaryUsagePage { get { return this.Device.PrimaryUsagePage; } }
     public ushort PrimaryUsage { get { return this.Device.PrimaryUsage; } }
 
-    public long TicksSinceStart { get { return this.Device.TicksSinceStart; } }
+    public long LocationId { get { return this.Device.LocationId; } }
     public int Index { get { return this.Device.LogicalDeviceIndex; } }
     public string Manufacturer { get { return this.Device.Manufacturer; } }
     public HidDeviceType deviceType { get { return this is JoystickValues ? HidDeviceType.CustomDriver : HidDeviceType.Joystick; } }
@@ -134,11 +134,11 @@ internal abstract class HidJoystick : System.IDisposable, IHidDevice, JoystickSo
     // Static comparison for sorts
     public static int Compare(HidJoystick first, HidJoystick second)
     {
-        // Sorts by TicksSinceStart ascending, then by Index. For example, ticks 5 comes before
-        // ticks 9, and two devices at ticks 5 are ordered by Index. It returns 0 only when both
+        // Sorts by LocationId ascending, then by Index. For example, location 5 comes before
+        // location 9, and two devices at location 5 are ordered by Index. It returns 0 only when both
         // are equal.
-        if (first.TicksSinceStart > second.TicksSinceStart) return 1;
-        if (first.TicksSinceStart < second.TicksSinceStart) return -1;
+        if (first.LocationId > second.LocationId) return 1;
+        if (first.LocationId < second.LocationId) return -1;
         if (first.Index > second.Index) return 1;
         if (first.Index < second.Index) return -1;
         return 0;

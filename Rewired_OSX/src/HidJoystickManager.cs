@@ -163,7 +163,7 @@ internal sealed partial class HidJoystickManager : IDisposable, IElementChangedL
             if (device == null) continue;
 
             // If the device is already in our list, use the same object.
-            int index = FindIndexOfJoystick(_joysticks, device.InstanceGuid, device.TicksSinceStart);
+            int index = FindIndexOfJoystick(_joysticks, device.InstanceGuid, device.LocationId);
             if (index >= 0) {
                 device.Dispose();
                 devices.RemoveAt(i);
@@ -201,7 +201,7 @@ internal sealed partial class HidJoystickManager : IDisposable, IElementChangedL
         var keys = new List<DeviceKey>();
         // One key list is shared by all three calls, so the order matters. A collection already
         // kept from the joystick list is dropped from the gamepad list, and one kept from either
-        // is dropped from the multi-axis list. Keys are built from Revision and
+        // is dropped from the multi-axis list. Keys are built from Service and
         // LogicalDeviceIndex.
         RemoveDuplicates(joystickDevices, keys);
         RemoveDuplicates(gamepadDevices, keys);
@@ -233,9 +233,9 @@ internal sealed partial class HidJoystickManager : IDisposable, IElementChangedL
             // The predicate is built once but reads list[i] each time it runs, because the lambda
             // captures the loop variable itself. Each FindIndex call therefore tests against the
             // entry currently being visited.
-            if (action == null) action = (DeviceKey key) => key.DeviceService == list[i].Revision && key.LogicalIndex == list[i].LogicalDeviceIndex;
+            if (action == null) action = (DeviceKey key) => key.DeviceService == list[i].Service && key.LogicalIndex == list[i].LogicalDeviceIndex;
             if (keys.FindIndex(action) < 0) {
-                keys.Add(new DeviceKey(list[i].Revision, list[i].LogicalDeviceIndex));
+                keys.Add(new DeviceKey(list[i].Service, list[i].LogicalDeviceIndex));
                 continue;
             }
             list[i].Dispose();
@@ -276,7 +276,7 @@ internal sealed partial class HidJoystickManager : IDisposable, IElementChangedL
                 // The unstarted check and the ignore filter only apply to devices of Unknown
                 // controller type. Recognised types are kept even if they are listed in the
                 // filter.
-                if (skipUnstarted && device.TicksSinceStart == 0L) return;
+                if (skipUnstarted && device.LocationId == 0L) return;
                 if (DeviceIgnoreFilter.IsDeviceIgnored((ushort)device.VendorId, (ushort)device.ProductId)) return;
             }
 
@@ -399,11 +399,11 @@ internal sealed partial class HidJoystickManager : IDisposable, IElementChangedL
         return -1;
     }
 
-    private int FindIndexOfJoystick(HidJoystick[] array, Guid productGuid, long ticksSinceStart) {
+    private int FindIndexOfJoystick(HidJoystick[] array, Guid instanceGuid, long locationId) {
         if (array == null) return -1;
         for (int i = 0; i < array.Length; i++) {
-            if (array[i] == null || array[i].TicksSinceStart != ticksSinceStart) continue;
-            if (array[i].InstanceGuid == productGuid) return i;
+            if (array[i] == null || array[i].LocationId != locationId) continue;
+            if (array[i].InstanceGuid == instanceGuid) return i;
         }
         return -1;
     }

@@ -7,7 +7,7 @@ using Rewired.HID;
 /// Members a HID device exposes for identification, per-loop updates and input listening.
 /// </summary>
 internal interface IHidDevice {
-    UInt32 Revision { get; }
+    UInt32 Service { get; }
     DeviceConnectionType ConnectionType { get; }
     string SerialNumber { get; }
     string ProductName { get; }
@@ -18,11 +18,11 @@ internal interface IHidDevice {
     Rewired.HID.Drivers.HIDDeviceDriver Driver { get; }
     Rewired.Controller.Extension Extension { get; }
     string ManufacturerName { get; }
-    string DevicePath { get; }
-    Int64 DeviceKey { get; }
+    string Transport { get; }
+    Int64 VersionNumber { get; }
     UInt16 PrimaryUsagePage { get; }
     UInt16 PrimaryUsage { get; }
-    Int64 TicksSinceStart { get; }
+    Int64 LocationId { get; }
 
     void Update();
     /// <summary>

@@ -1171,7 +1171,7 @@ internal class JoystickInputManager : PlatformInputManager {
             hardwareInfo.hw_manufacturer = RawJoystick.Manufacturer;
             hardwareInfo.hw_serialNumber = RawJoystick.SerialNumber;
             hardwareInfo.hw_vendorId = RawJoystick.VendorId;
-            hardwareInfo.hw_version = (int)RawJoystick.DeviceKey;
+            hardwareInfo.hw_version = (int)RawJoystick.VersionNumber;
             hardwareInfo.hw_supportsVibration = RawJoystick.SupportsVibration;
             hardwareInfo.hw_localVibrationMotorCount = RawJoystick != null ? RawJoystick.VibrationMotorCount : 0;
         }
@@ -1583,8 +1583,8 @@ internal class JoystickInputManager : PlatformInputManager {
                 JoystickRecords[i].SerialNumber = joystick.RawJoystick.SerialNumber;
                 JoystickRecords[i].VendorId = joystick.RawJoystick.VendorId;
                 JoystickRecords[i].ProductId = joystick.RawJoystick.ProductId;
-                JoystickRecords[i].Version = joystick.RawJoystick.DeviceKey;
-                JoystickRecords[i].SystemId = joystick.RawJoystick.TicksSinceStart;
+                JoystickRecords[i].Version = joystick.RawJoystick.VersionNumber;
+                JoystickRecords[i].SystemId = joystick.RawJoystick.LocationId;
                 JoystickRecords[i].ProductFlags = joystick.RawJoystick.PrimaryUsage;
                 RemoveDuplicates(joystick.rewiredId, i);
                 return;
@@ -1606,8 +1606,8 @@ internal class JoystickInputManager : PlatformInputManager {
             record.SerialNumber = joystick.RawJoystick.SerialNumber;
             record.VendorId = joystick.RawJoystick.VendorId;
             record.ProductId = joystick.RawJoystick.ProductId;
-            record.Version = joystick.RawJoystick.DeviceKey;
-            record.SystemId = joystick.RawJoystick.TicksSinceStart;
+            record.Version = joystick.RawJoystick.VersionNumber;
+            record.SystemId = joystick.RawJoystick.LocationId;
             record.ProductFlags = joystick.RawJoystick.PrimaryUsage;
             records.Add(record);
             RemoveDuplicates(joystick.rewiredId, JoystickRecords.Count - 1);
@@ -1676,7 +1676,7 @@ internal class JoystickInputManager : PlatformInputManager {
                 {
                     if (VendorId != joystick.RawJoystick.VendorId) return false;
                     if (ProductId != joystick.RawJoystick.ProductId) return false;
-                    if (Version != joystick.RawJoystick.DeviceKey) return false;
+                    if (Version != joystick.RawJoystick.VersionNumber) return false;
                     if (SerialNumber != joystick.RawJoystick.SerialNumber) return false;
                     if (ProductName != joystick.RawJoystick.ProductName) return false;
                     if (Manufacturer != joystick.RawJoystick.Manufacturer) return false;
@@ -1686,7 +1686,7 @@ internal class JoystickInputManager : PlatformInputManager {
                 {
                     if (VendorId != joystick.RawJoystick.VendorId) return false;
                     if (ProductId != joystick.RawJoystick.ProductId) return false;
-                    if (Version != joystick.RawJoystick.DeviceKey) return false;
+                    if (Version != joystick.RawJoystick.VersionNumber) return false;
                     if (ProductName != joystick.RawJoystick.ProductName) return false;
                     if (Manufacturer != joystick.RawJoystick.Manufacturer) return false;
                     return true;

@@ -180,15 +180,15 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
         try {
             // A return of 0 from these native calls means success. When force feedback is
             // unsupported, nothing was created and nothing needs releasing.
-            if(NativeEffectApi.FFIsForceFeedback(this.Device.Revision) == 0) { // FF is supported with this device
-                if(NativeEffectApi.FFCreateDevice(this.Device.Revision, ref serviceDeviceRef) == 0) {
+            if(NativeEffectApi.FFIsForceFeedback(this.Device.Service) == 0) { // FF is supported with this device
+                if(NativeEffectApi.FFCreateDevice(this.Device.Service, ref serviceDeviceRef) == 0) {
                     if(serviceDeviceRef == IntPtr.Zero) throw new Exception("ffDeviceRef was null!");
 
                     if(NativeEffectApi.FFDeviceGetForceFeedbackCapabilities(serviceDeviceRef, out ffCapabilities) == 0) {
                         // Only devices conforming to one of these two IOKit classes get a
                         // vibration device. Any other force-feedback device ends with
                         // forceFeedback null, and its native reference is released below.
-                        if(IOKitObject.IOObjectConformsTo(this.Device.Revision, "Xbox360ControllerClass") || IOKitObject.IOObjectConformsTo(this.Device.Revision, "Wireless360Controller")) {
+                        if(IOKitObject.IOObjectConformsTo(this.Device.Service, "Xbox360ControllerClass") || IOKitObject.IOObjectConformsTo(this.Device.Service, "Wireless360Controller")) {
 
                             if(ffCapabilities.dwAxesCount == 0u) { // XBox compatible device must report its motors
                                 Rewired.Logger.LogWarning("Detected a force-feedback capable XBox-compatible gamepad with an invalid motor count. Vibration will be disabled. Make you have installed the latest version of 360Controller driver.");
