@@ -19,7 +19,7 @@ internal abstract class ForceFeedbackDeviceBase : IDisposable, IEffect
     {
         get { return AuxHandle != IntPtr.Zero; }
     }
-    public int Index
+    public int MotorCount
     {
         get { return (int)Capabilities.dwAxesCount; }
     }

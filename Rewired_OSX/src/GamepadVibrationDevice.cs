@@ -44,15 +44,15 @@ internal class GamepadVibrationDevice : ForceFeedbackDeviceBase, IForceFeedbackD
         }
     }
     /// <summary>
-    /// Nothing happens when Index is 0. b is stored only when Index exceeds 1, and both values are
+    /// Nothing happens when MotorCount is 0. b is stored only when MotorCount exceeds 1, and both values are
     /// clamped to 0..1 for the next Commit.
     /// </summary>
     public void SetMotorLevels(float a, float b) {
         if (HasDeviceHandle) {
-            if (Index == 0) {
+            if (MotorCount == 0) {
                 return;
             }
-            if (Index > 1) {
+            if (MotorCount > 1) {
                 ValueBuffer[1] = MathTools.Clamp01(b);
             }
             ValueBuffer[0] = MathTools.Clamp01(a);
@@ -84,8 +84,8 @@ internal class GamepadVibrationDevice : ForceFeedbackDeviceBase, IForceFeedbackD
     }
     public void SetVibration(int index, float strength, bool clearOtherMotors) {
         if (HasDeviceHandle && index >= 0) {
-            // Indices at or past Index are ignored without error.
-            if (index >= Index) {
+            // Indices at or past MotorCount are ignored without error.
+            if (index >= MotorCount) {
                 return;
             }
             if (clearOtherMotors) {
@@ -97,7 +97,7 @@ internal class GamepadVibrationDevice : ForceFeedbackDeviceBase, IForceFeedbackD
     }
     public void StopVibration() {
         if (HasDeviceHandle) {
-            if (Index != 0) {
+            if (MotorCount != 0) {
                 Array.Clear(ValueBuffer, 0, ValueBuffer.Length);
                 Commit();
             }
@@ -109,7 +109,7 @@ internal class GamepadVibrationDevice : ForceFeedbackDeviceBase, IForceFeedbackD
     /// </summary>
     public void ClearMotorsAndCommit() {
         if (HasDeviceHandle) {
-            if (Index != 0) {
+            if (MotorCount != 0) {
                 Array.Clear(ValueBuffer, 0, ValueBuffer.Length);
                 lock (syncLock) {
                     base.Commit();
@@ -124,7 +124,7 @@ internal class GamepadVibrationDevice : ForceFeedbackDeviceBase, IForceFeedbackD
     /// </summary>
     private void SendMotorLevels(bool useQueue = true) {
         if (HasDeviceHandle) {
-            if (Index != 0) {
+            if (MotorCount != 0) {
                 if (!useQueue) {
                     lock (syncLock) {
                         SendInitializeCommand();
@@ -137,8 +137,8 @@ internal class GamepadVibrationDevice : ForceFeedbackDeviceBase, IForceFeedbackD
                         SendCommand(DeviceCommand.SetMotors);
                     }
                 } else {
-                    float a = Index > 0 ? ValueBuffer[0] : 0f;
-                    float b = Index > 1 ? ValueBuffer[1] : 0f;
+                    float a = MotorCount > 0 ? ValueBuffer[0] : 0f;
+                    float b = MotorCount > 1 ? ValueBuffer[1] : 0f;
                     MotorFrame frame = new MotorFrame((byte)MathTools.Clamp((int)(a * 255f), 0, 255), (byte)MathTools.Clamp((int)(b * 255f), 0, 255));
                     motorFrameQueue.Enqueue(frame);
                 }
@@ -160,7 +160,7 @@ internal class GamepadVibrationDevice : ForceFeedbackDeviceBase, IForceFeedbackD
         if (HasDeviceHandle) {
             bool flag = false;
             for (int i = 0; i < ValueBuffer.Length; i++) {
-                if (Index == 0) { break; }
+                if (MotorCount == 0) { break; }
                 // Only a level above zero keeps the resend going.
                 if (ValueBuffer[i] >= 0f && !MathTools.Approximately(ValueBuffer[i], 0f)) {
                     flag = true;

@@ -1,6 +1,6 @@
 internal abstract class HidJoystick : System.IDisposable, IHidDevice, JoystickSource
 {
-    protected readonly int UniqueId;
+    protected readonly int uniqueId;
     protected readonly HidDevice Device;
 
     private bool isDisposed;
@@ -40,7 +40,7 @@ internal abstract class HidJoystick : System.IDisposable, IHidDevice, JoystickSo
             throw;
         }
         // Only reached once the device check passed, so a failed construction never takes an id.
-        UniqueId = GetNextUniqueId();
+        uniqueId = GetNextUniqueId();
     }
 
     public virtual bool IsAvailable
@@ -71,7 +71,7 @@ internal abstract class HidJoystick : System.IDisposable, IHidDevice, JoystickSo
         return true;
     }
 
-    public int ElementCount { get { return this.UniqueId; } }
+    public int UniqueId { get { return this.uniqueId; } }
     public string Name { get { return Rewired.Utils.InputTools.FormatHardwareIdentifierString(string.Format("{0}{1}{2}{3}{4}", Rewired.ReInput.currentPlatform.ToString(), this.Source, this.SerialNumber, this.VendorId, this.ProductId)); } }
     public uint Service { get { return this.Device.Service; } }
     public Rewired.HID.DeviceConnectionType ConnectionType { get { return this.Device.ConnectionType; } }

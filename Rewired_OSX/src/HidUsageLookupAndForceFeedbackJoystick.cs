@@ -129,7 +129,7 @@ internal class ForceFeedbackJoystick : ForceFeedbackDeviceBase, IForceFeedbackDe
 	{
 	}
 
-    private int axisCount { get { return this.Index; } }
+    private int axisCount { get { return this.MotorCount; } }
     private bool isSupported { get { return this.HasDeviceHandle; } }
     private float[] motorLevels { get { return this.ValueBuffer; } }
     private bool vibrationDirty { get { return this.IsDirty; } set { this.IsDirty = value; } }

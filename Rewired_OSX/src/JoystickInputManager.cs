@@ -566,7 +566,7 @@ internal class JoystickInputManager : PlatformInputManager {
             HardwareHatCount = joystick.HatCount;
             _inputManagerId = -1;
             _rewiredId = -1;
-            _systemId = joystick.ElementCount;
+            _systemId = joystick.UniqueId;
             HardwareIndex = hardwareIndex;
             LoadHardwareMap();
             HardwareGuid = _hardwareMap.hardwareMapIdentifier.guid;

@@ -500,7 +500,7 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
         get {
             // Without force feedback this reports 0.
             if(this.forceFeedback == null) return 0;
-            return this.forceFeedback.Index;
+            return this.forceFeedback.MotorCount;
         }
     }
     public override bool SupportsVibration {

@@ -240,13 +240,13 @@ internal interface IForceFeedbackDevice
 }
 internal interface IEffect : IDisposable
 {
-    int Index { get; }
+    int MotorCount { get; }
 
     void Update();
 }
 
 internal interface JoystickSource : IHidDevice {
-    int ElementCount { get; }
+    int UniqueId { get; }
     Rewired.InputSource Source { get; }
     int ButtonCount { get; }
     ElementPolarity Polarity { get; }
