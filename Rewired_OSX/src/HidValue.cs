@@ -1,50 +1,50 @@
 internal struct HidValue {
 
-    nint _element;
-    uint _valueLength;
+    nint _valueRef;
+    uint _cookie;
 
     #region Public Methods
 
     /// <summary>
-    /// Re-attaching resets the length but does not release a previous value; Release must be called
+    /// Re-attaching resets the cookie but does not release a previous value; Release must be called
     /// first.
     /// </summary>
-    public void Attach(nint element) {
-        _element = element;
-        _valueLength = 0;
+    public void Attach(nint valueRef) {
+        _valueRef = valueRef;
+        _cookie = 0;
 
-        if(_element == System.IntPtr.Zero) return;
+        if(_valueRef == System.IntPtr.Zero) return;
 
-        // The length is read through the value's element, so both pointers must be non-zero.
+        // The cookie is read through the value's element, so both pointers must be non-zero.
         nint reference = ElementRef;
         if(reference != System.IntPtr.Zero) {
             try {
-                _valueLength = (uint) IOHidNative.GetValueLength(reference);
+                _cookie = (uint) IOHidNative.GetCookieValue(reference);
             } catch {}
         }
     }
 
     public void Release() {
-        if(_element != System.IntPtr.Zero) {
+        if(_valueRef != System.IntPtr.Zero) {
             try {
-                CoreFoundation.CFRelease(_element);
+                CoreFoundation.CFRelease(_valueRef);
             } catch {}
             // The pointer is cleared even if CFRelease throws, so Release can run twice without
             // releasing twice.
-            _element = System.IntPtr.Zero;
+            _valueRef = System.IntPtr.Zero;
         }
     }
     #endregion
     
     #region Public Properties
 
-    public uint ValueLength { get { return _valueLength; } }
+    public uint Cookie { get { return _cookie; } }
     public int IntegerValue {
         get {
             int value;
             try {
                 // Native failures read as 0, which cannot be told apart from a real zero reading.
-                value = (int)IOHidNative.IOHIDValueGetIntegerValue(_element);
+                value = (int)IOHidNative.IOHIDValueGetIntegerValue(_valueRef);
             } catch {
                 value = 0;
             }
@@ -55,7 +55,7 @@ internal struct HidValue {
     public nint ElementRef {
         get {
             try {
-                return IOHidNative.IOHIDValueGetElement(_element);
+                return IOHidNative.IOHIDValueGetElement(_valueRef);
             } catch {
                 return System.IntPtr.Zero;
             }

@@ -570,7 +570,7 @@ internal static class IOHidNative
     /// Takes an element (HidValue passes its value's element) and returns that element's cookie,
     /// by which queued values are routed to their elements.
     /// </summary>
-    public static uint GetValueLength(IntPtr element) { return CreateElementCookie(element).Value; }
+    public static uint GetCookieValue(IntPtr element) { return CreateElementCookie(element).Value; }
 
     public static void RegisterQueueWithDevice(IntPtr device, IntPtr queue) { SetNumericProperty(device, queue); }
 

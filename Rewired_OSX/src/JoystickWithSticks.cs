@@ -525,7 +525,7 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
         HidValue iter = default(HidValue);
 
         while(report.TryReadNextValue(ref iter)) {
-            uint cookie = iter.ValueLength;
+            uint cookie = iter.Cookie;
             int value = iter.IntegerValue;
 
             int logicalDeviceNumber;
