@@ -127,23 +127,23 @@ internal sealed partial class HidJoystickManager : IDisposable, IElementChangedL
 
     // Primary
 
-    public void ElementValueChanged_XAxis(JoystickSource device, int value, int oldValue) {
+    public void ElementValueChanged_XAxis(JoystickSource device, int stickIndex, int value) {
         // The second argument marks the element kind: 0 is X, 1 is Y, 2 is another axis, 3 is a
         // POV and 4 is a button.
-        if (_axisValueUniversalDelegate_Legacy != null) _axisValueUniversalDelegate_Legacy(device, 0, value, 0, oldValue);
+        if (_axisValueUniversalDelegate_Legacy != null) _axisValueUniversalDelegate_Legacy(device, 0, stickIndex, 0, value);
     }
-    public void ElementValueChanged_YAxis(JoystickSource device, int value, int oldValue) {
-        if (_axisValueUniversalDelegate_Legacy != null) _axisValueUniversalDelegate_Legacy(device, 1, value, 0, oldValue);
+    public void ElementValueChanged_YAxis(JoystickSource device, int stickIndex, int value) {
+        if (_axisValueUniversalDelegate_Legacy != null) _axisValueUniversalDelegate_Legacy(device, 1, stickIndex, 0, value);
     }
-    public void ElementValueChanged_OtherAxis(JoystickSource device, int value, int element, int oldValue) {
-        if (_axisValueUniversalDelegate_Legacy != null) _axisValueUniversalDelegate_Legacy(device, 2, value, element, oldValue);
+    public void ElementValueChanged_OtherAxis(JoystickSource device, int stickIndex, int element, int value) {
+        if (_axisValueUniversalDelegate_Legacy != null) _axisValueUniversalDelegate_Legacy(device, 2, stickIndex, element, value);
     }
-    public void ElementValueChanged_Pov(JoystickSource device, int value, int element, int oldValue) {
-        if (_axisValueUniversalDelegate_Legacy != null) _axisValueUniversalDelegate_Legacy(device, 3, value, element, oldValue);
+    public void ElementValueChanged_Pov(JoystickSource device, int stickIndex, int element, int value) {
+        if (_axisValueUniversalDelegate_Legacy != null) _axisValueUniversalDelegate_Legacy(device, 3, stickIndex, element, value);
     }
     public void ElementValueChanged_Button(JoystickSource device, int button, int value) {
         // For buttons the button index goes in the element slot and its value goes in the last
-        // slot, with 0 as the value argument.
+        // slot, with 0 as the stick index.
         if (_axisValueUniversalDelegate_Legacy != null) _axisValueUniversalDelegate_Legacy(device, 4, 0, button, value);
     }
 

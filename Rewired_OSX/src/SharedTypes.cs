@@ -222,11 +222,11 @@ internal struct NativeEffect
 // interfaces
 
 internal interface IElementChangedListener {
-    void ElementValueChanged_XAxis(JoystickSource p0, int p1, int p2);
-    void ElementValueChanged_YAxis(JoystickSource p0, int p1, int p2);
-    void ElementValueChanged_OtherAxis(JoystickSource p0, int p1, int p2, int p3);
-    void ElementValueChanged_Pov(JoystickSource p0, int p1, int p2, int p3);
-    void ElementValueChanged_Button(JoystickSource p0, int p1, int p2);
+    void ElementValueChanged_XAxis(JoystickSource joystick, int stickIndex, int value);
+    void ElementValueChanged_YAxis(JoystickSource joystick, int stickIndex, int value);
+    void ElementValueChanged_OtherAxis(JoystickSource joystick, int stickIndex, int elementIndex, int value);
+    void ElementValueChanged_Pov(JoystickSource joystick, int stickIndex, int elementIndex, int value);
+    void ElementValueChanged_Button(JoystickSource joystick, int buttonIndex, int value);
 }
 
 internal interface IDeviceHandle {
@@ -235,7 +235,7 @@ internal interface IDeviceHandle {
 
 internal interface IForceFeedbackDevice
 {
-    void SetVibration(int p0, float p1, bool p2);
+    void SetVibration(int motorIndex, float motorLevel, bool stopOtherMotors);
     void StopVibration();
 }
 internal interface IEffect : IDisposable
@@ -255,9 +255,9 @@ internal interface JoystickSource : IHidDevice {
     bool SupportsVibration { get; }
     int VibrationMotorCount { get; }
     string Name { get; }
-    void SetVibration(int p0, float p1, bool p2);
+    void SetVibration(int motorIndex, float motorLevel, bool stopOtherMotors);
     void StopVibration();
-    void SetElementChangedDelegate(IElementChangedListener p0);
+    void SetElementChangedDelegate(IElementChangedListener listener);
     void UpdateValueOfAllElements();
 }
 internal static class CoreFoundationNative
@@ -266,14 +266,14 @@ internal static class CoreFoundationNative
     /// CFRelease on a zero pointer is fatal in CoreFoundation, so callers must rule that out first.
     /// </summary>
     [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation", EntryPoint = "CFRelease")]
-    internal static extern void Release(IntPtr p0);
+    internal static extern void Release(IntPtr cf);
 
     /// <summary>
     /// Each Retain must be balanced by exactly one Release, or the object leaks or is freed while
     /// still in use.
     /// </summary>
     [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation", EntryPoint = "CFRetain")]
-    internal static extern IntPtr Retain(IntPtr p0);
+    internal static extern IntPtr Retain(IntPtr cf);
 }
 // native libs
 internal static class NativeEffectApi
