@@ -23,7 +23,7 @@ internal sealed class HidDeviceMonitor : IDisposable {
     private const uint kHIDUsage_GD_Joystick = 4u;
     private const uint kHIDUsage_GD_GamePad = 5u;
     private const uint kHIDUsage_GD_MultiAxisController = 8u;
-    private const int kCFNumberSInt32Type = 9;
+    private const int kCFNumberIntType = 9;
 
     private static bool isUpdateAsync;
     private bool initialized; // initialized/deinitialized flag
@@ -217,23 +217,23 @@ internal sealed class HidDeviceMonitor : IDisposable {
         GCHandle upg = GCHandle.Alloc(inUsagePage, GCHandleType.Pinned);
         GCHandle ug = GCHandle.Alloc(inUsage, GCHandleType.Pinned);
 
-        // The page value (upg) goes into ugPtr and the usage value (ug) goes into upPtr. The
+        // The page value (upg) goes into upgPtr and the usage value (ug) goes into ugPtr. The
         // CFNumberCreate calls below use them in that pairing.
-        nint ugPtr = upg.AddrOfPinnedObject();
-        nint upPtr = ug.AddrOfPinnedObject();
+        nint upgPtr = upg.AddrOfPinnedObject();
+        nint ugPtr = ug.AddrOfPinnedObject();
 
         if(dict != IntPtr.Zero) {
             // A zero usage page adds neither key, which leaves an empty dictionary. The usage key
             // is only added when the usage page was stored.
             if(inUsagePage > 0) {
-                nint num = CoreFoundation.CFNumberCreate(CoreFoundation.kCFAllocatorDefault, kCFNumberSInt32Type, ugPtr);
+                nint num = CoreFoundation.CFNumberCreate(CoreFoundation.kCFAllocatorDefault, kCFNumberIntType, upgPtr);
 
                 if(num != IntPtr.Zero) {
                     CoreFoundation.CFDictionarySetValue(dict, (nint)HidDictionaryKey.UsagePageKey, num);
                     CoreFoundation.CFRelease(num);
 
                     if(inUsage > 0) {
-                        nint numUsage = CoreFoundation.CFNumberCreate(CoreFoundation.kCFAllocatorDefault, kCFNumberSInt32Type, upPtr);
+                        nint numUsage = CoreFoundation.CFNumberCreate(CoreFoundation.kCFAllocatorDefault, kCFNumberIntType, ugPtr);
 
                         if(numUsage != IntPtr.Zero) {
                             CoreFoundation.CFDictionarySetValue(dict, (nint)HidDictionaryKey.UsageKey, numUsage);
@@ -255,11 +255,11 @@ internal sealed class HidDeviceMonitor : IDisposable {
         upg.Free();
         ug.Free();
 
+        GC.KeepAlive(upgPtr);
         GC.KeepAlive(ugPtr);
-        GC.KeepAlive(upPtr);
 
+        upgPtr = IntPtr.Zero;
         ugPtr = IntPtr.Zero;
-        upPtr = IntPtr.Zero;
 
         // The caller owns the returned dictionary and must release it. It may be IntPtr.Zero.
         return dict;
