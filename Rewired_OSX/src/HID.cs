@@ -61,15 +61,15 @@ internal sealed class HidUsage {
 internal sealed class HidElementCollection {
     /// <summary>
     /// Only the first X and the first Y on usage page 1 get these slots; later ones are treated as
-    /// buttons.
+    /// other axes.
     /// </summary>
     private HidElement elementX = null;
     private HidElement elementY = null;
-    private List<HidElement> elementList = new List<HidElement>();
+    private List<HidElement> otherAxisElements = new List<HidElement>();
     /// <summary>
     /// Filled only with hat switches that have no fixed range.
     /// </summary>
-    private List<HidElement> least1OtherElementList = new List<HidElement>(); // hat switch elements
+    private List<HidElement> povElements = new List<HidElement>(); // hat switch elements
 
     /// <summary>
     /// The finalizer only drops references, and after Clear, every member that reads the lists
@@ -82,8 +82,8 @@ internal sealed class HidElementCollection {
     public void Clear() {
         elementX = null;
         elementY = null;
-        elementList = null;
-        least1OtherElementList = null;
+        otherAxisElements = null;
+        povElements = null;
     }
 
     // Insert a new element into the collection.
@@ -97,7 +97,7 @@ internal sealed class HidElementCollection {
         ushort usageId = usage.UsageId;
 
         // Every fixed-range element on an accepted page ends up used, either as X, as Y or in the
-        // button list.
+        // other-axis list.
         if(element.IsFixedRange) {
             if(usagePage == 1) {
                 switch(usageId) {
@@ -117,29 +117,29 @@ internal sealed class HidElementCollection {
                 }
             }
             if(!isUsed) {
-                elementList.Add(element);
+                otherAxisElements.Add(element);
                 isUsed = true;
             }
         } else if(HidUsageMapper.IsHatSwitch(usagePage, usageId)) {
-            least1OtherElementList.Add(element);
+            povElements.Add(element);
             isUsed = true;
         }
         return isUsed;
     }
 
     /// <summary>
-    /// The order is always X, Y, buttons, then POVs.
+    /// The order is always X, Y, other axes, then POVs.
     /// </summary>
     public List<HidElement> GetAllElements() {
         var output = new List<HidElement>();
 
         if(elementX != null) output.Add(elementX);
         if(elementY != null) output.Add(elementY);
-        for(int i = 0; i < elementList.Count; i++) {
-            output.Add(elementList[i]);
+        for(int i = 0; i < otherAxisElements.Count; i++) {
+            output.Add(otherAxisElements[i]);
         }
-        for(int i = 0; i < least1OtherElementList.Count; i++) {
-            output.Add(least1OtherElementList[i]);
+        for(int i = 0; i < povElements.Count; i++) {
+            output.Add(povElements[i]);
         }
         return output;
     }
@@ -158,14 +158,14 @@ internal sealed class HidElementCollection {
         }
     }
 
-    public int ButtonCount {
+    public int OtherAxisCount {
         get {
-            return elementList.Count;
+            return otherAxisElements.Count;
         }
     }
 
-    public HidElement GetButton(int index) {
-        return elementList[index];
+    public HidElement GetOtherAxis(int index) {
+        return otherAxisElements[index];
     }
 
     /// <summary>
@@ -173,7 +173,7 @@ internal sealed class HidElementCollection {
     /// </summary>
     public int TotalElementCount {
         get {
-            int output = elementList.Count;
+            int output = otherAxisElements.Count;
 
             output += elementX != null ? 1 : 0;
             output += elementY != null ? 1 : 0;
@@ -183,12 +183,12 @@ internal sealed class HidElementCollection {
 
     public int PovCount {
         get {
-            return least1OtherElementList.Count;
+            return povElements.Count;
         }
     }
 
     public HidElement GetPov(int index) {
-        return least1OtherElementList[index];
+        return povElements[index];
     }
 
     // Checks if this instance has any axis, buttons or other elements.
@@ -196,8 +196,8 @@ internal sealed class HidElementCollection {
         get {
             if(elementX != null) return true;
             if(elementY != null) return true;
-            if(elementList.Count > 0) return true;
-            if(least1OtherElementList.Count > 0) return true;
+            if(otherAxisElements.Count > 0) return true;
+            if(povElements.Count > 0) return true;
             return false;
         }
     }
@@ -215,16 +215,16 @@ internal sealed class HidElementCollection {
                 "        usagePage = " + elementY.Usage.UsagePage + " (0x" + elementY.Usage.UsagePage.ToString("x") + ")\n" +
                 "        usage = " + elementY.Usage.UsageId + " (0x" + elementY.Usage.UsageId.ToString("x") + ")\n";
         }
-        for(int i = 0; i < elementList.Count; i++) {
-            var element = elementList[i];
+        for(int i = 0; i < otherAxisElements.Count; i++) {
+            var element = otherAxisElements[i];
             if(element == null) continue;
-            // The "Other Axis" entries are the same list that ButtonCount and GetButton expose.
+            // The "Other Axis" entries are the same list that OtherAxisCount and GetOtherAxis expose.
             output = output + "    Other Axis " + i + ":\n" +
                 "        usagePage = " + element.Usage.UsagePage + " (0x" + element.Usage.UsagePage.ToString("x") + ")\n" +
                 "        usage = " + element.Usage.UsageId + " (0x" + element.Usage.UsageId.ToString("x") + ")\n";
         }
-        for(int i = 0; i < least1OtherElementList.Count; i++) {
-            var element = least1OtherElementList[i];
+        for(int i = 0; i < povElements.Count; i++) {
+            var element = povElements[i];
             if(element == null) continue;
             output = output + "    POV " + i + ":\n" +
                 "        usagePage = " + element.Usage.UsagePage + " (0x" + element.Usage.UsagePage.ToString("x") + ")\n" +

@@ -1418,7 +1418,7 @@ internal class JoystickInputManager : PlatformInputManager {
             public Stick(HidElementCollection stick) {
                 HasXAxis = stick.XAxis != null;
                 HasYAxis = stick.YAxis != null;
-                HatCount = stick.ButtonCount;
+                HatCount = stick.OtherAxisCount;
                 AxisCount = stick.PovCount;
                 HatValues = (HatCount > 0) ? new TimedValue[HatCount] : null;
                 AxisValues = (AxisCount > 0) ? new TimedAxisValue[AxisCount] : null;

@@ -314,8 +314,8 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
 
         for(int i = 0; i < this.sticks.Count; i++) {
             HidElementCollection logicalDevice = this.sticks[i];
-            for(int j = 0; j < logicalDevice.ButtonCount; j++) {
-                HidElement e = logicalDevice.GetButton(j);
+            for(int j = 0; j < logicalDevice.OtherAxisCount; j++) {
+                HidElement e = logicalDevice.GetOtherAxis(j);
                 if(e != null && e.Cookie == cookie) {
                     logicalDeviceNumber = i;
                     buttonNumber = j;
@@ -436,8 +436,8 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
                 this.elementChangedHandler.ElementValueChanged_YAxis(this, j, this.NormalizeValue(yAxis, this.Device.GetElementValue(yAxis), false));
             }
 
-            for(int k = 0; k < logicalDevice.ButtonCount; k++) { // Other axes
-                HidElement otherAxis = logicalDevice.GetButton(k);
+            for(int k = 0; k < logicalDevice.OtherAxisCount; k++) { // Other axes
+                HidElement otherAxis = logicalDevice.GetOtherAxis(k);
                 this.elementChangedHandler.ElementValueChanged_OtherAxis(this, j, k, this.NormalizeValue(otherAxis, this.Device.GetElementValue(otherAxis), false));
             }
 

@@ -501,7 +501,7 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool {
 
             /// <summary>
             /// Only OtherAxisValues and OtherAxisIndices take their sizes from the stick's
-            /// ButtonCount and PovCount. Either array stays null when its count is 0, and the loops
+            /// OtherAxisCount and PovCount. Either array stays null when its count is 0, and the loops
             /// in Update are bounded by the same counts.
             /// </summary>
             public Stick(HidElementCollection stick)
@@ -509,7 +509,7 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool {
                 HasXAxis = !(stick.XAxis == null);
                 HasYAxis = !(stick.YAxis == null);
 
-                XButtonCount = stick.ButtonCount;
+                XButtonCount = stick.OtherAxisCount;
                 YButtonCount = stick.PovCount;
 
                 if (XButtonCount > 0)
