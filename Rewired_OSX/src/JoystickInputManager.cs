@@ -648,11 +648,11 @@ internal class JoystickInputManager : PlatformInputManager {
                     if (!stick.HasYAxis) throw new System.Exception("Stick " + stickIndex + " has no Y-Axis but a value was assigned to it!");
                     stick.YAxisValue = new TimedValue(value, timestamp);
                     break;
+                case StickElement.OtherAxis:
+                    stick.SetOtherAxisValue(elementIndex, value, timestamp);
+                    break;
                 case StickElement.Hat:
                     stick.SetHatValue(elementIndex, value, timestamp);
-                    break;
-                case StickElement.Axis:
-                    stick.SetAxisValue(elementIndex, value, timestamp);
                     break;
                 case StickElement.Button:
                     SetButtonValue(elementIndex, value, timestamp);
@@ -901,8 +901,8 @@ internal class JoystickInputManager : PlatformInputManager {
                     Stick hatStick = GetStick(axis.sourceStick);
                     if (hatStick == null) return 0.0f;
                     // Only the first four hats of a stick are read.
-                    if (hatIndex >= hatStick.AxisCount || hatIndex >= 4) return 0.0f;
-                    int hatValue = hatStick.AxisValues[hatIndex].Value;
+                    if (hatIndex >= hatStick.HatCount || hatIndex >= 4) return 0.0f;
+                    int hatValue = hatStick.HatValues[hatIndex].Value;
                     if (hatValue < 0) return 0.0f;
 
                     float axisValue;
@@ -935,9 +935,9 @@ internal class JoystickInputManager : PlatformInputManager {
                 case Rewired.Platforms.OSXAxis.X: return NormalizeAxis(stick.XAxisValue.Value);
                 case Rewired.Platforms.OSXAxis.Y: return NormalizeAxis(stick.YAxisValue.Value);
                 case Rewired.Platforms.OSXAxis.Other:
-                    if (otherAxisIndex < 0 || otherAxisIndex >= stick.HatCount) return 0.0f;
+                    if (otherAxisIndex < 0 || otherAxisIndex >= stick.OtherAxisCount) return 0.0f;
                     // Only the first 14 "Other" axes of a stick are read.
-                    if (otherAxisIndex < 14) return NormalizeAxis(stick.HatValues[otherAxisIndex].Value);
+                    if (otherAxisIndex < 14) return NormalizeAxis(stick.OtherAxisValues[otherAxisIndex].Value);
                     return 0.0f;
                 default: return 0.0f;
             }
@@ -987,8 +987,8 @@ internal class JoystickInputManager : PlatformInputManager {
                 Stick hatStick = GetStick(button.sourceStick);
                 if (hatStick == null) return 0.0f;
                 int hatIndex = button.sourceHat;
-                if (hatIndex < 0 || hatIndex >= hatStick.AxisCount || hatIndex >= 4) return 0.0f;
-                int hatValue = hatStick.AxisValues[hatIndex].Value;
+                if (hatIndex < 0 || hatIndex >= hatStick.HatCount || hatIndex >= 4) return 0.0f;
+                int hatValue = hatStick.HatValues[hatIndex].Value;
                 switch (button.sourceHatDirection) {
                     case Rewired.Data.Mapping.HatDirection.Up: return GetHatDirectionValue(hatValue, 0, button.sourceHatType);
                     case Rewired.Data.Mapping.HatDirection.UpRight: return GetHatDirectionValue(hatValue, 1, button.sourceHatType);
@@ -1133,8 +1133,8 @@ internal class JoystickInputManager : PlatformInputManager {
                     case Rewired.Platforms.OSXAxis.Y: stick.YAxisValue = new TimedValue(zero, timestamp); break;
                     case Rewired.Platforms.OSXAxis.Other:
                         if (w.sourceOtherAxis < 0) break;
-                        if (w.sourceOtherAxis >= stick.HatCount) break;
-                        stick.HatValues[w.sourceOtherAxis] = new TimedValue(zero, timestamp);
+                        if (w.sourceOtherAxis >= stick.OtherAxisCount) break;
+                        stick.OtherAxisValues[w.sourceOtherAxis] = new TimedValue(zero, timestamp);
                         break;
                     default: break;
                 }
@@ -1405,28 +1405,34 @@ internal class JoystickInputManager : PlatformInputManager {
 
         public class Stick {
             public readonly bool HasXAxis, HasYAxis;
-            public readonly int HatCount, AxisCount;
+            public readonly int OtherAxisCount, HatCount;
             public TimedValue XAxisValue, YAxisValue;
-            public readonly TimedValue[] HatValues;
-            public readonly TimedAxisValue[] AxisValues;
+            public readonly TimedValue[] OtherAxisValues;
+            public readonly TimedHatValue[] HatValues;
 
             /// <summary>
-            /// The readers in this class use HatValues as the backing store for "Other" axes and
-            /// AxisValues as the backing store for hats. Both arrays are null when their count is
+            /// The readers in this class use OtherAxisValues as the backing store for "Other" axes and
+            /// HatValues as the backing store for hats. Both arrays are null when their count is
             /// 0.
             /// </summary>
             public Stick(HidElementCollection stick) {
                 HasXAxis = stick.XAxis != null;
                 HasYAxis = stick.YAxis != null;
-                HatCount = stick.OtherAxisCount;
-                AxisCount = stick.PovCount;
-                HatValues = (HatCount > 0) ? new TimedValue[HatCount] : null;
-                AxisValues = (AxisCount > 0) ? new TimedAxisValue[AxisCount] : null;
-                if (AxisValues != null) {
+                OtherAxisCount = stick.OtherAxisCount;
+                HatCount = stick.PovCount;
+                OtherAxisValues = (OtherAxisCount > 0) ? new TimedValue[OtherAxisCount] : null;
+                HatValues = (HatCount > 0) ? new TimedHatValue[HatCount] : null;
+                if (HatValues != null) {
                     // Hat slots start at -1, which every hat reader treats as "at rest" and turns
                     // into 0. A zeroed struct would instead read as direction 0.
-                    for (int i = 0; i < AxisValues.Length; i++) AxisValues[i].Value = -1;
+                    for (int i = 0; i < HatValues.Length; i++) HatValues[i].Value = -1;
                 }
+            }
+
+            public void SetOtherAxisValue(int index, int value, double timestamp) {
+                if (index < 0 || index >= OtherAxisCount) throw new System.ArgumentOutOfRangeException("index");
+                OtherAxisValues[index].Value = value;
+                OtherAxisValues[index].Timestamp = timestamp;
             }
 
             public void SetHatValue(int index, int value, double timestamp) {
@@ -1435,21 +1441,15 @@ internal class JoystickInputManager : PlatformInputManager {
                 HatValues[index].Timestamp = timestamp;
             }
 
-            public void SetAxisValue(int index, int value, double timestamp) {
-                if (index < 0 || index >= AxisCount) throw new System.ArgumentOutOfRangeException("index");
-                AxisValues[index].Value = value;
-                AxisValues[index].Timestamp = timestamp;
-            }
-
             public void CopyFrom(Stick other) {
                 if (other == null) return;
                 XAxisValue = other.XAxisValue;
                 YAxisValue = other.YAxisValue;
+                if (OtherAxisValues != null && other.OtherAxisValues != null) {
+                    for (int i = 0; i < Rewired.Utils.MathTools.Min(OtherAxisValues.Length, other.OtherAxisValues.Length); i++) OtherAxisValues[i] = other.OtherAxisValues[i];
+                }
                 if (HatValues != null && other.HatValues != null) {
                     for (int i = 0; i < Rewired.Utils.MathTools.Min(HatValues.Length, other.HatValues.Length); i++) HatValues[i] = other.HatValues[i];
-                }
-                if (AxisValues != null && other.AxisValues != null) {
-                    for (int i = 0; i < Rewired.Utils.MathTools.Min(AxisValues.Length, other.AxisValues.Length); i++) AxisValues[i] = other.AxisValues[i];
                 }
             }
         }
@@ -1543,11 +1543,11 @@ internal class JoystickInputManager : PlatformInputManager {
             }
         }
 
-        public struct TimedAxisValue {
+        public struct TimedHatValue {
             public int Value;
             public double Timestamp;
 
-            public TimedAxisValue(int value, double timestamp) {
+            public TimedHatValue(int value, double timestamp) {
                 Value = value;
                 Timestamp = timestamp;
             }
@@ -1751,8 +1751,8 @@ internal class JoystickInputManager : PlatformInputManager {
     private enum StickElement {
         XAxis = 0x0,
         YAxis = 0x1,
-        Hat = 0x2,
-        Axis = 0x3,
+        OtherAxis = 0x2,
+        Hat = 0x3,
         Button = 0x4
     }
 }
