@@ -139,15 +139,15 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool {
                 _PackagePropInfo(prefix + "X:", joyStick.XValue);
                 _PackagePropInfo(prefix + "Y:", joyStick.YValue);
 
-                for (int k = 0; k < joyStick.XButtonCount; k++)
+                for (int k = 0; k < joyStick.OtherAxisCount; k++)
                 {
                     _PackagePropInfo(prefix + "Other " + k, joyStick.OtherAxisValues[k]);
                 }
 
                 prefix = stickName + " Hat ";
-                for (int k = 0; k < joyStick.YButtonCount; k++)
+                for (int k = 0; k < joyStick.HatCount; k++)
                 {
-                    _PackagePropInfo(prefix + k, joyStick.OtherAxisIndices[k]);
+                    _PackagePropInfo(prefix + k, joyStick.HatValues[k]);
                 }
             }
 
@@ -437,18 +437,16 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool {
         /// </summary>
         public void SetElementValue(ElementKind kind, int stickIndex, int index, int value)
         {
-            if (kind == ElementKind.Hat) { SetButtonValue(index, value); return; }
+            if (kind == ElementKind.Button) { SetButtonValue(index, value); return; }
             if (stickIndex < 0 || stickIndex >= StickCount) throw new System.ArgumentOutOfRangeException("stickIndex");
 
             Stick stick = Sticks[stickIndex];
 
-            // The enum names do not match what each case writes. Unknown (0) sets the stick X
-            // value, YAxis (1) sets Y, XAxis (2) fills OtherAxisValues, Button (3) fills
-            // OtherAxisIndices and Hat (4) goes to the button states. The raw int from the
-            // callback is cast straight to these values, so their order must stay as it is.
+            // The raw int from the callback is cast straight to these values, so their order must
+            // stay as it is.
             switch (kind)
             {
-                case ElementKind.Unknown:
+                case ElementKind.XAxis:
                     if (!stick.HasXAxis) throw new System.Exception("Stick " + stickIndex + " has no X-Axis but a value was assigned to it!");
                     stick.XValue = value;
                     break;
@@ -456,13 +454,13 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool {
                     if (!stick.HasYAxis) throw new System.Exception("Stick " + stickIndex + " has no Y-Axis but a value was assigned to it!");
                     stick.YValue = value;
                     break;
-                case ElementKind.XAxis:
+                case ElementKind.OtherAxis:
                     stick.SetOtherAxisValue(index, value);
                     break;
-                case ElementKind.Button:
-                    stick.SetOtherAxisIndex(index, value);
-                    break;
                 case ElementKind.Hat:
+                    stick.SetHatValue(index, value);
+                    break;
+                case ElementKind.Button:
                     SetButtonValue(index, value);
                     break;
             }
@@ -490,17 +488,17 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool {
             public readonly bool HasXAxis;
             public readonly bool HasYAxis;
 
-            public readonly int XButtonCount;
-            public readonly int YButtonCount;
+            public readonly int OtherAxisCount;
+            public readonly int HatCount;
 
             public int XValue;
             public int YValue;
 
             public readonly int[] OtherAxisValues;
-            public readonly int[] OtherAxisIndices;
+            public readonly int[] HatValues;
 
             /// <summary>
-            /// Only OtherAxisValues and OtherAxisIndices take their sizes from the stick's
+            /// Only OtherAxisValues and HatValues take their sizes from the stick's
             /// OtherAxisCount and PovCount. Either array stays null when its count is 0, and the loops
             /// in Update are bounded by the same counts.
             /// </summary>
@@ -509,37 +507,37 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool {
                 HasXAxis = !(stick.XAxis == null);
                 HasYAxis = !(stick.YAxis == null);
 
-                XButtonCount = stick.OtherAxisCount;
-                YButtonCount = stick.PovCount;
+                OtherAxisCount = stick.OtherAxisCount;
+                HatCount = stick.PovCount;
 
-                if (XButtonCount > 0)
+                if (OtherAxisCount > 0)
                 {
-                    OtherAxisValues = new int[XButtonCount];
+                    OtherAxisValues = new int[OtherAxisCount];
                 }
 
-                if (YButtonCount > 0)
+                if (HatCount > 0)
                 {
-                    OtherAxisIndices = new int[YButtonCount];
+                    HatValues = new int[HatCount];
 
                     // Hat slots start at -1 so that a hat with no reported value shows as -1
                     // rather than 0.
-                    for (int i = 0; i < YButtonCount; i++)
+                    for (int i = 0; i < HatCount; i++)
                     {
-                        OtherAxisIndices[i] = -1;
+                        HatValues[i] = -1;
                     }
                 }
             }
 
             public void SetOtherAxisValue(int index, int value)
             {
-                if (index < 0 || index >= XButtonCount) throw new System.ArgumentOutOfRangeException("index");
+                if (index < 0 || index >= OtherAxisCount) throw new System.ArgumentOutOfRangeException("index");
                 OtherAxisValues[index] = value;
             }
 
-            public void SetOtherAxisIndex(int index, int value)
+            public void SetHatValue(int index, int value)
             {
-                if (index < 0 || index >= YButtonCount) throw new System.ArgumentOutOfRangeException("index");
-                OtherAxisIndices[index] = value;
+                if (index < 0 || index >= HatCount) throw new System.ArgumentOutOfRangeException("index");
+                HatValues[index] = value;
             }
         }
 
@@ -613,10 +611,10 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool {
 
     enum ElementKind
     {
-        Unknown = 0,
+        XAxis = 0,
         YAxis = 1,
-        XAxis = 2,
-        Button = 3,
-        Hat = 4
+        OtherAxis = 2,
+        Hat = 3,
+        Button = 4
     }
 }
