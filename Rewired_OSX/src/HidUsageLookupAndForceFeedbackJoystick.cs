@@ -230,7 +230,7 @@ internal class ForceFeedbackJoystick : ForceFeedbackDeviceBase, IForceFeedbackDe
         {
             // The create call writes the new handle into effectRef; a non-zero result or a zero
             // handle is turned into an exception so both failures share the catch path below.
-            if (NativeEffectApi.FFDeviceCreateEffect(this.ffDeviceRef, IoKitConstants.PluginInterfaceIdA, ref effectData, ref this.effectRef) != 0 || this.effectRef == IntPtr.Zero)
+            if (NativeEffectApi.FFDeviceCreateEffect(this.ffDeviceRef, ForceFeedbackConstants.kFFEffectType_ConstantForce_ID, ref effectData, ref this.effectRef) != 0 || this.effectRef == IntPtr.Zero)
             {
                 throw new Exception();
             }
