@@ -154,7 +154,7 @@ internal static class CfTypeIds
     public static int ArrayTypeId() { return CoreFoundation.CFArrayGetTypeID(); }
 }
 
-internal static class Win32Support
+internal static class CFUUID
 {
     [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation", CallingConvention = CallingConvention.Cdecl)]
     public static extern IntPtr CFUUIDGetConstantUUIDWithBytes(IntPtr alloc, byte byte0, byte byte1, byte byte2, byte byte3, byte byte4, byte byte5, byte byte6, byte byte7, byte byte8, byte byte9, byte byte10, byte byte11, byte byte12, byte byte13, byte byte14, byte byte15);

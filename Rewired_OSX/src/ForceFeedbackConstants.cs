@@ -84,22 +84,22 @@ internal static class ForceFeedbackConstants {
     /// Each property calls into native code on every read instead of caching, so callers that
     /// compare identifiers should read once and hold the pointer.
     /// </summary>
-    public static IntPtr kFFEffectType_ConstantForce_ID { get { return Win32Support.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 229, 89, 196, 96, 197, 205, 17, 214, 138, 28, 0, 3, 147, 83, 189, 0); } }
+    public static IntPtr kFFEffectType_ConstantForce_ID { get { return CFUUID.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 229, 89, 196, 96, 197, 205, 17, 214, 138, 28, 0, 3, 147, 83, 189, 0); } }
     /// <summary>
     /// These twelve identifiers share every byte except the fourth, which runs 96 through 107 from
     /// ConstantForce to CustomForce; editing any other byte changes all of them together.
     /// </summary>
-    public static IntPtr kFFEffectType_RampForce_ID { get { return Win32Support.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 229, 89, 196, 97, 197, 205, 17, 214, 138, 28, 0, 3, 147, 83, 189, 0); } }
-    public static IntPtr kFFEffectType_Square_ID { get { return Win32Support.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 229, 89, 196, 98, 197, 205, 17, 214, 138, 28, 0, 3, 147, 83, 189, 0); } }
-    public static IntPtr kFFEffectType_Sine_ID { get { return Win32Support.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 229, 89, 196, 99, 197, 205, 17, 214, 138, 28, 0, 3, 147, 83, 189, 0); } }
-    public static IntPtr kFFEffectType_Triangle_ID { get { return Win32Support.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 229, 89, 196, 100, 197, 205, 17, 214, 138, 28, 0, 3, 147, 83, 189, 0); } }
-    public static IntPtr kFFEffectType_SawtoothUp_ID { get { return Win32Support.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 229, 89, 196, 101, 197, 205, 17, 214, 138, 28, 0, 3, 147, 83, 189, 0); } }
-    public static IntPtr kFFEffectType_SawtoothDown_ID { get { return Win32Support.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 229, 89, 196, 102, 197, 205, 17, 214, 138, 28, 0, 3, 147, 83, 189, 0); } }
-    public static IntPtr kFFEffectType_Spring_ID { get { return Win32Support.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 229, 89, 196, 103, 197, 205, 17, 214, 138, 28, 0, 3, 147, 83, 189, 0); } }
-    public static IntPtr kFFEffectType_Damper_ID { get { return Win32Support.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 229, 89, 196, 104, 197, 205, 17, 214, 138, 28, 0, 3, 147, 83, 189, 0); } }
-    public static IntPtr kFFEffectType_Inertia_ID { get { return Win32Support.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 229, 89, 196, 105, 197, 205, 17, 214, 138, 28, 0, 3, 147, 83, 189, 0); } }
-    public static IntPtr kFFEffectType_Friction_ID { get { return Win32Support.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 229, 89, 196, 106, 197, 205, 17, 214, 138, 28, 0, 3, 147, 83, 189, 0); } }
-    public static IntPtr kFFEffectType_CustomForce_ID { get { return Win32Support.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 229, 89, 196, 107, 197, 205, 17, 214, 138, 28, 0, 3, 147, 83, 189, 0); } }
+    public static IntPtr kFFEffectType_RampForce_ID { get { return CFUUID.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 229, 89, 196, 97, 197, 205, 17, 214, 138, 28, 0, 3, 147, 83, 189, 0); } }
+    public static IntPtr kFFEffectType_Square_ID { get { return CFUUID.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 229, 89, 196, 98, 197, 205, 17, 214, 138, 28, 0, 3, 147, 83, 189, 0); } }
+    public static IntPtr kFFEffectType_Sine_ID { get { return CFUUID.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 229, 89, 196, 99, 197, 205, 17, 214, 138, 28, 0, 3, 147, 83, 189, 0); } }
+    public static IntPtr kFFEffectType_Triangle_ID { get { return CFUUID.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 229, 89, 196, 100, 197, 205, 17, 214, 138, 28, 0, 3, 147, 83, 189, 0); } }
+    public static IntPtr kFFEffectType_SawtoothUp_ID { get { return CFUUID.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 229, 89, 196, 101, 197, 205, 17, 214, 138, 28, 0, 3, 147, 83, 189, 0); } }
+    public static IntPtr kFFEffectType_SawtoothDown_ID { get { return CFUUID.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 229, 89, 196, 102, 197, 205, 17, 214, 138, 28, 0, 3, 147, 83, 189, 0); } }
+    public static IntPtr kFFEffectType_Spring_ID { get { return CFUUID.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 229, 89, 196, 103, 197, 205, 17, 214, 138, 28, 0, 3, 147, 83, 189, 0); } }
+    public static IntPtr kFFEffectType_Damper_ID { get { return CFUUID.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 229, 89, 196, 104, 197, 205, 17, 214, 138, 28, 0, 3, 147, 83, 189, 0); } }
+    public static IntPtr kFFEffectType_Inertia_ID { get { return CFUUID.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 229, 89, 196, 105, 197, 205, 17, 214, 138, 28, 0, 3, 147, 83, 189, 0); } }
+    public static IntPtr kFFEffectType_Friction_ID { get { return CFUUID.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 229, 89, 196, 106, 197, 205, 17, 214, 138, 28, 0, 3, 147, 83, 189, 0); } }
+    public static IntPtr kFFEffectType_CustomForce_ID { get { return CFUUID.CFUUIDGetConstantUUIDWithBytes(IntPtr.Zero, 229, 89, 196, 107, 197, 205, 17, 214, 138, 28, 0, 3, 147, 83, 189, 0); } }
 
     /// <summary>
     /// For x = 3 this gives 24 + 12 = 36, a byte offset of four-byte entries after a 24-byte
