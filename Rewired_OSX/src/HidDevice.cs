@@ -146,9 +146,9 @@ internal sealed class HidDevice : IDisposable, IHidDevice {
     /// A missing or non-positive maximum falls back to 512 bytes, which matches
     /// DefaultInputReportSize. The same rule applies to the output and feature sizes below.
     /// </summary>
-    public int InputReportSize { get { int size = (int)CollectionTools.GetDictionaryValueSafe<long>(properties, "MaxInputReportSize"); if(( size <= 0 )) size = 512; return size; } }
-    public int OutputReportSize { get { int size = (int)CollectionTools.GetDictionaryValueSafe<long>(properties, "MaxOutputReportSize"); if(( size <= 0 )) size = 512; return size; } }
-    public int FeatureReportSize { get { int size = (int)CollectionTools.GetDictionaryValueSafe<long>(properties, "MaxFeatureReportSize"); if(( size <= 0 )) size = 512; return size; } }
+    public int InputReportSize { get { int size = (int)CollectionTools.GetDictionaryValueSafe<long>(properties, "MaxInputReportSize"); if(( size <= 0 )) size = DefaultInputReportSize; return size; } }
+    public int OutputReportSize { get { int size = (int)CollectionTools.GetDictionaryValueSafe<long>(properties, "MaxOutputReportSize"); if(( size <= 0 )) size = DefaultOutputReportSize; return size; } }
+    public int FeatureReportSize { get { int size = (int)CollectionTools.GetDictionaryValueSafe<long>(properties, "MaxFeatureReportSize"); if(( size <= 0 )) size = DefaultFeatureReportSize; return size; } }
 
     public List<HidElement> Elements { get { return elements; } }
     public HidElement GetElement(UInt32 cookie) { return CollectionTools.GetDictionaryValueSafe(elementsByCookie, cookie); }

@@ -218,7 +218,7 @@ internal class ForceFeedbackJoystick : ForceFeedbackDeviceBase, IForceFeedbackDe
         effectData.size = (uint)Marshal.SizeOf(effectData);
         // The all-ones value requests an effect that runs until it is stopped, rather than one
         // with a fixed duration.
-        effectData.duration = 4294967295u;
+        effectData.duration = ForceFeedbackConstants.FF_INFINITE;
         // The single constant force takes its magnitude from motor 0 only, scaled to 0..10000: a
         // level of 0.35 gives 3500.
         constantForceData.magnitude = MathTools.Clamp((int)(this.motorLevels[0] * 10000f), 0, 10000);
