@@ -18,8 +18,7 @@ internal sealed class HidUsageLookup
         {
             if (HidUsageLookup.instance == null)
             {
-                UsagePage[] lookupTables = HidUsageLookup.CreateLookupTables();
-                HidUsageLookup.instance = new HidUsageLookup(lookupTables);
+                HidUsageLookup.instance = new HidUsageLookup(HidUsageLookup.CreateLookupTables());
             }
             return HidUsageLookup.instance;
         }
@@ -58,11 +57,10 @@ internal sealed class HidUsageLookup
     private static UsagePage[] CreateLookupTables()
     {
         UsagePage[] array = new UsagePage[1];
-        UsagePage usagePage = new UsagePage();
-        usagePage.UsagePageId = 1u;
-        usagePage.UsagePageName = "Generic Desktop";
-        array[0] = usagePage;
-        UsagePage genericDesktopPage = usagePage;
+        UsagePage genericDesktopPage = new UsagePage();
+        genericDesktopPage.UsagePageId = 1u;
+        genericDesktopPage.UsagePageName = "Generic Desktop";
+        array[0] = genericDesktopPage;
         Dictionary<uint, string> dictionary = new Dictionary<uint, string>();
         dictionary.Add(0u, "Undefined");
         dictionary.Add(1u, "Pointer");

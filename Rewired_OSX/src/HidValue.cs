@@ -19,7 +19,7 @@ internal struct HidValue {
         nint reference = ElementRef;
         if(reference != System.IntPtr.Zero) {
             try {
-                _cookie = (uint) IOHidNative.GetCookieValue(reference);
+                _cookie = IOHidNative.GetCookieValue(reference);
             } catch {}
         }
     }
