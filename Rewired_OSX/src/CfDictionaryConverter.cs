@@ -17,7 +17,7 @@ internal static class CfDictionaryConverter
         IntPtr propertiesPtr,
         string key,
         CfString propertyRef,
-        bool throwExceptions = false)
+        bool addDefaultIfMissing = false)
     {
         if (dictionary == null || key == null || key == String.Empty)
             throw new ArgumentNullException();
@@ -27,10 +27,9 @@ internal static class CfDictionaryConverter
         // default when the value is missing.
         if (CoreFoundation.CFDictionaryContainsKey(propertiesPtr, (IntPtr)propertyRef) == false)
         {
-            // Despite its name, throwExceptions never throws here. When it is true, a missing key
-            // adds 0u as a placeholder entry. When it is false, the key is left out of the
-            // dictionary.
-            if (throwExceptions)
+            // When addDefaultIfMissing is true, a missing key adds 0u as a placeholder entry. When it
+            // is false, the key is left out of the dictionary.
+            if (addDefaultIfMissing)
                 dictionary.Add(
                     key,
                     0u
@@ -48,7 +47,7 @@ internal static class CfDictionaryConverter
         IntPtr propertiesPtr,
         string key,
         CfString propertyRef,
-        bool throwExceptions = false)
+        bool addDefaultIfMissing = false)
     {
         if (
             dictionary == null ||
@@ -60,7 +59,7 @@ internal static class CfDictionaryConverter
             throw new ArgumentNullException();
         if (CoreFoundation.CFDictionaryContainsKey(propertiesPtr, (IntPtr)propertyRef) == false)
         {
-            if (throwExceptions)
+            if (addDefaultIfMissing)
                 dictionary.Add(
                     key,
                     0L
@@ -76,13 +75,13 @@ internal static class CfDictionaryConverter
         IntPtr propertiesPtr,
         string key,
         CfString propertyRef,
-        bool throwExceptions = false)
+        bool addDefaultIfMissing = false)
     {
         if (dictionary == null || key == null || key == String.Empty || propertiesPtr == IntPtr.Zero || propertyRef == null || (IntPtr)propertyRef == IntPtr.Zero)
             throw new ArgumentNullException();
         if (CoreFoundation.CFDictionaryContainsKey(propertiesPtr, (IntPtr)propertyRef) == false)
         {
-            if (throwExceptions)
+            if (addDefaultIfMissing)
                 dictionary.Add(
                     key,
                     false
@@ -98,7 +97,7 @@ internal static class CfDictionaryConverter
         IntPtr propertiesPtr,
         string key,
         CfString propertyRef,
-        bool throwExceptions = false)
+        bool addDefaultIfMissing = false)
     {
         if (dictionary == null || key == null)
             throw new ArgumentNullException();
@@ -106,7 +105,7 @@ internal static class CfDictionaryConverter
             throw new ArgumentNullException();
         if (CoreFoundation.CFDictionaryContainsKey(propertiesPtr, (IntPtr)propertyRef) == false)
         {
-            if (throwExceptions)
+            if (addDefaultIfMissing)
                 dictionary.Add(
                     key,
                     IntPtr.Zero
@@ -122,7 +121,7 @@ internal static class CfDictionaryConverter
         IntPtr propertiesPtr,
         string key,
         CfString propertyRef,
-        bool throwExceptions = false)
+        bool addDefaultIfMissing = false)
     {
         if (dictionary == null || key == null ||
             propertiesPtr == IntPtr.Zero || key == String.Empty ||
@@ -130,7 +129,7 @@ internal static class CfDictionaryConverter
             throw new ArgumentNullException();
         if (CoreFoundation.CFDictionaryContainsKey(propertiesPtr, (IntPtr)propertyRef) == false)
         {
-            if (throwExceptions)
+            if (addDefaultIfMissing)
                 dictionary.Add(
                     key,
                     string.Empty
