@@ -25,10 +25,10 @@ internal struct NativeHandle
         }
     }
 
-    public NativeHandle(IntPtr handle, string csString)
+    public NativeHandle(IntPtr handle, string label)
     {
         _handle = handle;
-        _label = csString;
+        _label = label;
     }
 
     public static implicit operator IntPtr(NativeHandle obj)

@@ -1,10 +1,10 @@
 class TrackedResource {
     private string _name;
-    private bool _processed;
+    private bool _isActive;
 
     public TrackedResource(string name) {
         _name = name;
-        this._processed = false;
+        this._isActive = false;
     }
 
     /// <summary>
@@ -26,7 +26,7 @@ class TrackedResource {
 
     public bool IsActive {
         get {
-            return _processed;
+            return _isActive;
         }
     }
 
@@ -34,6 +34,6 @@ class TrackedResource {
     /// Activity is a plain flag with no locking; concurrent setters race.
     /// </summary>
     public void SetActive(bool value) {
-        _processed = value;
+        _isActive = value;
     }
 }
