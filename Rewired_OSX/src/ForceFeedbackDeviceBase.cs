@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 internal abstract class ForceFeedbackDeviceBase : IDisposable, IEffect
 {
     protected IntPtr DeviceHandle;
-    protected DeviceCapabilities Capabilities;
+    protected FFCAPABILITIES Capabilities;
     protected IntPtr AuxHandle;
     protected float[] ValueBuffer;
     protected bool IsDirty;
@@ -21,15 +21,15 @@ internal abstract class ForceFeedbackDeviceBase : IDisposable, IEffect
     }
     public int MotorCount
     {
-        get { return (int)Capabilities.dwAxesCount; }
+        get { return (int)Capabilities.numFfAxes; }
     }
 
-    public ForceFeedbackDeviceBase(IntPtr deviceRef, DeviceCapabilities capabilities)
+    public ForceFeedbackDeviceBase(IntPtr deviceRef, FFCAPABILITIES capabilities)
     {
         DeviceHandle = deviceRef;
         Capabilities = capabilities;
         // One value per axis; zero axes gives an empty buffer.
-        ValueBuffer = new float[(int)capabilities.dwAxesCount];
+        ValueBuffer = new float[(int)capabilities.numFfAxes];
     }
     public virtual void Update()
     {

@@ -24,7 +24,7 @@ internal class GamepadVibrationDevice : ForceFeedbackDeviceBase, IForceFeedbackD
     private NativeBuffer inBuffer;
     private ThreadedMessageQueue<MotorFrame> motorFrameQueue;
     private bool disposed;
-    public unsafe GamepadVibrationDevice(IntPtr deviceRef, DeviceCapabilities capabilities) : base(deviceRef, capabilities){
+    public unsafe GamepadVibrationDevice(IntPtr deviceRef, FFCAPABILITIES capabilities) : base(deviceRef, capabilities){
         try {
             syncLock = new object();
             inBuffer = new NativeBuffer(2);

@@ -123,7 +123,7 @@ internal class UsagePage
 }
 internal class ForceFeedbackJoystick : ForceFeedbackDeviceBase, IForceFeedbackDevice
 {
-    public ForceFeedbackJoystick(IntPtr deviceRef, DeviceCapabilities capabilities) : base(deviceRef, capabilities)
+    public ForceFeedbackJoystick(IntPtr deviceRef, FFCAPABILITIES capabilities) : base(deviceRef, capabilities)
 	{
 	}
 

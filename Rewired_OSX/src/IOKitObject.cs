@@ -40,11 +40,11 @@ internal static class IOKitObject
 /// reads the number of force-feedback axes (motors).
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Size = 72)]
-internal struct DeviceCapabilities
+internal struct FFCAPABILITIES
 {
     public uint ffSpecVer;
     public uint supportedEffects;
     public uint emulatedEffects;
     public uint subType;
-    public uint dwAxesCount;
+    public uint numFfAxes;
 }

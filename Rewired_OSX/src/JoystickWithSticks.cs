@@ -173,7 +173,7 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
     // FORCE FEEDBACK
 
     private void InitializeForceFeedback() {
-        DeviceCapabilities ffCapabilities = default(DeviceCapabilities);
+        FFCAPABILITIES ffCapabilities = default(FFCAPABILITIES);
         IntPtr serviceDeviceRef = IntPtr.Zero;
 
         bool failed = false;
@@ -190,7 +190,7 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
                         // forceFeedback null, and its native reference is released below.
                         if(IOKitObject.IOObjectConformsTo(this.Device.Service, "Xbox360ControllerClass") || IOKitObject.IOObjectConformsTo(this.Device.Service, "Wireless360Controller")) {
 
-                            if(ffCapabilities.dwAxesCount == 0u) { // XBox compatible device must report its motors
+                            if(ffCapabilities.numFfAxes == 0u) { // XBox compatible device must report its motors
                                 Rewired.Logger.LogWarning("Detected a force-feedback capable XBox-compatible gamepad with an invalid motor count. Vibration will be disabled. Make you have installed the latest version of 360Controller driver.");
                             } else {
                                 // serviceDeviceRef is handed to the vibration device and is not

@@ -342,7 +342,7 @@ internal static class NativeEffectApi
     /// </summary>
     [CustomObfuscation(rename = false)]
     [DllImport("/System/Library/Frameworks/ForceFeedback.framework/ForceFeedback", CallingConvention = CallingConvention.Cdecl, EntryPoint = "FFDeviceGetForceFeedbackCapabilities")]
-    public static extern ResultCode FFDeviceGetForceFeedbackCapabilities(IntPtr deviceReference, out DeviceCapabilities pFFCapabilities);
+    public static extern ResultCode FFDeviceGetForceFeedbackCapabilities(IntPtr deviceReference, out FFCAPABILITIES pFFCapabilities);
 
     [CustomObfuscation(rename = false)]
     [DllImport("/System/Library/Frameworks/ForceFeedback.framework/ForceFeedback", CallingConvention = CallingConvention.Cdecl, EntryPoint = "FFEffectDownload")]
