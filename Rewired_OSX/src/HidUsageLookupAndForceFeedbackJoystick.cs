@@ -211,8 +211,8 @@ internal class ForceFeedbackJoystick : ForceFeedbackDeviceBase, IForceFeedbackDe
         // Any effect from an earlier commit is unloaded and released first, so at most one native
         // effect exists per device.
         this.ReleaseEffect();
-        NativeEffect effectData = default(NativeEffect);
-        ConstantForceParams constantForceData = default(ConstantForceParams);
+        FFEFFECT effectData = default(FFEFFECT);
+        FFCONSTANTFORCE constantForceData = default(FFCONSTANTFORCE);
         effectData.size = (uint)Marshal.SizeOf(effectData);
         // The all-ones value requests an effect that runs until it is stopped, rather than one
         // with a fixed duration.

@@ -161,7 +161,7 @@ internal struct IntPoint {
 	public int Y;
 }
 
-internal struct ConstantForceParams {
+internal struct FFCONSTANTFORCE {
 	public int Value;
 	public int magnitude { get { return Value; } set { Value = value; } }
 }
@@ -193,7 +193,7 @@ internal struct DeviceCounts {
 /// C# structs default to sequential layout. The IntPtr fields make the struct size differ between
 /// 32-bit and 64-bit processes.
 /// </summary>
-internal struct NativeEffect
+internal struct FFEFFECT
 {
     public uint Size;
     public uint Flags;
@@ -210,9 +210,9 @@ internal struct NativeEffect
     public IntPtr AxesPointer;
     public IntPtr DirectionsPointer;
     public IntPtr EnvelopePointer;
-    public uint StartDelay;
+    public uint TypeSpecificParamsSize;
     public IntPtr ParametersPointer;
-    public uint Reserved;
+    public uint StartDelay;
 
     public uint size { get { return Size; } set { Size = value; } }
     public uint duration { get { return Duration; } set { Duration = value; } }
@@ -306,7 +306,7 @@ internal static class NativeEffectApi
     /// </summary>
     [CustomObfuscation(rename = false)]
     [DllImport("/System/Library/Frameworks/ForceFeedback.framework/ForceFeedback", CallingConvention = CallingConvention.Cdecl, EntryPoint = "FFDeviceCreateEffect")]
-    public static extern ResultCode FFDeviceCreateEffect(IntPtr deviceReference, IntPtr uuidRef, ref NativeEffect pEffectDefinition, [In, Out] ref IntPtr pEffectReference);
+    public static extern ResultCode FFDeviceCreateEffect(IntPtr deviceReference, IntPtr uuidRef, ref FFEFFECT pEffectDefinition, [In, Out] ref IntPtr pEffectReference);
 
     [CustomObfuscation(rename = false)]
     [DllImport("/System/Library/Frameworks/ForceFeedback.framework/ForceFeedback", CallingConvention = CallingConvention.Cdecl, EntryPoint = "FFDeviceReleaseEffect")]
