@@ -7,7 +7,7 @@ using Rewired.HID;
 internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool {
 
 	Rewired.Internal.GUIText _text;
-	HidDeviceMonitor _lastPollingInfo;
+	HidDeviceMonitor _deviceMonitor;
 	string _infoText;
 	int _currJoyIndex;
 	bool _refreshRequested;
@@ -16,9 +16,9 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool {
 	public void Initialize(Rewired.Internal.GUIText guiText) {
 		_text = guiText;
 
-		// The monitor reports element values through _PackagePollingInfo and connects and
+		// The monitor reports element values through _OnElementChanged and connects and
 		// disconnects through the two handlers. It is disposed in OnDestroy.
-		_lastPollingInfo = new HidDeviceMonitor(true, true, _PackagePollingInfo, OnDeviceConnected, OnDeviceDisconnected);
+		_deviceMonitor = new HidDeviceMonitor(true, true, _OnElementChanged, OnDeviceConnected, OnDeviceDisconnected);
 	}
 
     public void Start(){}
@@ -289,16 +289,16 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool {
 	
 	public void OnDestroy() 
 	{
-        if (_lastPollingInfo != null)
+        if (_deviceMonitor != null)
 		{
-			_lastPollingInfo.Dispose();
-			_lastPollingInfo = null;
+			_deviceMonitor.Dispose();
+			_deviceMonitor = null;
 		}
 	}
 
     void _RefreshJoystickList()
     {
-        _RefreshJoystickList(_AquireUnpackagedDevices());
+        _RefreshJoystickList(_GetCurrentDevices());
     }
 
     /// <summary>
@@ -319,12 +319,12 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool {
         }
     }
 
-    List<HidJoystick> _AquireUnpackagedDevices()
+    List<HidJoystick> _GetCurrentDevices()
     {
         // The device count is refreshed before the devices are read, so the list matches the
         // current set. The result is copied into a new list.
-        _lastPollingInfo.RefreshDeviceCount();
-        return new List<HidJoystick>(_lastPollingInfo.GetDevices());
+        _deviceMonitor.RefreshDeviceCount();
+        return new List<HidJoystick>(_deviceMonitor.GetDevices());
     }
 
     public void HandleDeviceAdded()
@@ -341,7 +341,7 @@ internal sealed class OsxJoystickElementIdentifier : IElementIdentifierTool {
     /// Callback from the HidDeviceMonitor. The value goes to every entry whose Device is the same
     /// object as the source, compared by reference. A null source is ignored.
     /// </summary>
-    void _PackagePollingInfo(JoystickSource source, int elementKind, int stickIndex, int index, int value)
+    void _OnElementChanged(JoystickSource source, int elementKind, int stickIndex, int index, int value)
     {
         if (source == null) return;
         
