@@ -44,25 +44,25 @@ internal class GamepadVibrationDevice : ForceFeedbackDeviceBase, IForceFeedbackD
         }
     }
     /// <summary>
-    /// Nothing happens when MotorCount is 0. b is stored only when MotorCount exceeds 1, and both values are
+    /// Nothing happens when MotorCount is 0. rightLevel is stored only when MotorCount exceeds 1, and both values are
     /// clamped to 0..1 for the next Commit.
     /// </summary>
-    public void SetMotorLevels(float a, float b) {
+    public void SetMotorLevels(float leftLevel, float rightLevel) {
         if (HasDeviceHandle) {
             if (MotorCount == 0) {
                 return;
             }
             if (MotorCount > 1) {
-                ValueBuffer[1] = MathTools.Clamp01(b);
+                ValueBuffer[1] = MathTools.Clamp01(rightLevel);
             }
-            ValueBuffer[0] = MathTools.Clamp01(a);
+            ValueBuffer[0] = MathTools.Clamp01(leftLevel);
             IsDirty = true;
         }
     }
-    public void SendLedCommand(byte a) {
+    public void SendLedCommand(byte ledValue) {
         if (HasDeviceHandle) {
             lock (syncLock) {
-                inBuffer.Write(a, 0);
+                inBuffer.Write(ledValue, 0);
                 SendCommand(DeviceCommand.SetLed);
             }
         }
@@ -137,9 +137,9 @@ internal class GamepadVibrationDevice : ForceFeedbackDeviceBase, IForceFeedbackD
                         SendCommand(DeviceCommand.SetMotors);
                     }
                 } else {
-                    float a = MotorCount > 0 ? ValueBuffer[0] : 0f;
-                    float b = MotorCount > 1 ? ValueBuffer[1] : 0f;
-                    MotorFrame frame = new MotorFrame((byte)MathTools.Clamp((int)(a * 255f), 0, 255), (byte)MathTools.Clamp((int)(b * 255f), 0, 255));
+                    float leftLevel = MotorCount > 0 ? ValueBuffer[0] : 0f;
+                    float rightLevel = MotorCount > 1 ? ValueBuffer[1] : 0f;
+                    MotorFrame frame = new MotorFrame((byte)MathTools.Clamp((int)(leftLevel * 255f), 0, 255), (byte)MathTools.Clamp((int)(rightLevel * 255f), 0, 255));
                     motorFrameQueue.Enqueue(frame);
                 }
                 // Every send pushes the next keep-alive 1.5 s out, so RefreshVibration resends
@@ -158,16 +158,16 @@ internal class GamepadVibrationDevice : ForceFeedbackDeviceBase, IForceFeedbackD
     }
     private void RefreshVibration() {
         if (HasDeviceHandle) {
-            bool flag = false;
+            bool anyMotorOn = false;
             for (int i = 0; i < ValueBuffer.Length; i++) {
                 if (MotorCount == 0) { break; }
                 // Only a level above zero keeps the resend going.
                 if (ValueBuffer[i] >= 0f && !MathTools.Approximately(ValueBuffer[i], 0f)) {
-                    flag = true;
+                    anyMotorOn = true;
                     break;
                 }
             }
-            if (!flag) {
+            if (!anyMotorOn) {
                 return;
             }
             if (ReInput.unscaledTime < nextKeepAliveTime) {
@@ -180,8 +180,8 @@ internal class GamepadVibrationDevice : ForceFeedbackDeviceBase, IForceFeedbackD
     /// Number of inBuffer bytes the device reads for each command. Shutdown sends none, and an
     /// unknown command throws.
     /// </summary>
-    private uint GetInBufferSize(DeviceCommand a) {
-        switch (a) {
+    private uint GetInBufferSize(DeviceCommand command) {
+        switch (command) {
             case DeviceCommand.Initialize:
                 return 1u;
             case DeviceCommand.SetMotors:
@@ -191,33 +191,33 @@ internal class GamepadVibrationDevice : ForceFeedbackDeviceBase, IForceFeedbackD
             case DeviceCommand.Shutdown:
                 return 0u;
             default:
-                throw new ArgumentOutOfRangeException("a");
+                throw new ArgumentOutOfRangeException("command");
         }
     }
     /// <summary>
     /// Runs for each queued frame under the shared lock, so it cannot interleave with direct sends
     /// or with Dispose freeing the buffers.
     /// </summary>
-    private void OnMotorFrame(MotorFrame a) {
+    private void OnMotorFrame(MotorFrame frame) {
         lock (syncLock) {
-            double b = ReInput.realTime;
-            if (b >= nextReinitializeTime) {
+            double now = ReInput.realTime;
+            if (now >= nextReinitializeTime) {
                 SendInitializeCommand();
-                nextReinitializeTime = b + 5d;
+                nextReinitializeTime = now + 5d;
             }
-            inBuffer[0] = a.LeftLevel;
-            inBuffer[1] = a.RightLevel;
+            inBuffer[0] = frame.LeftLevel;
+            inBuffer[1] = frame.RightLevel;
             SendCommand(DeviceCommand.SetMotors);
         }
     }
-    private unsafe void SendCommand(DeviceCommand a) {
+    private unsafe void SendCommand(DeviceCommand command) {
         if (!HasDeviceHandle) {
             return;
         }
         lock (syncLock) {
             FFEFFESCAPE* report = (FFEFFESCAPE*)(void*)(IntPtr)reportBuffer.Pointer;
-            (*report).CbInBuffer = GetInBufferSize(a);
-            (*report).DwCommand = (uint)a;
+            (*report).CbInBuffer = GetInBufferSize(command);
+            (*report).DwCommand = (uint)command;
             try {
                 // Exceptions from the native call are swallowed, so a failed command is dropped
                 // without notice.
@@ -232,11 +232,11 @@ internal class GamepadVibrationDevice : ForceFeedbackDeviceBase, IForceFeedbackD
     ~GamepadVibrationDevice() {
         Dispose(false);
     }
-    protected override void Dispose(bool a) {
+    protected override void Dispose(bool disposing) {
         if (disposed) {
             return;
         }
-        if (a) {
+        if (disposing) {
             // Order matters: stop the queue, send zero levels directly, then free both buffers
             // under the lock that every send also takes.
             ThreadedMessageQueue<MotorFrame> queue = motorFrameQueue;
@@ -256,7 +256,7 @@ internal class GamepadVibrationDevice : ForceFeedbackDeviceBase, IForceFeedbackD
             }
         }
         disposed = true;
-        base.Dispose(a);
+        base.Dispose(disposing);
     }
     private enum DeviceCommand : uint {
         Initialize = 0u,
