@@ -27,7 +27,7 @@ internal class GamepadVibrationDevice : ForceFeedbackDeviceBase, IForceFeedbackD
     public unsafe GamepadVibrationDevice(IntPtr deviceRef, FFCAPABILITIES capabilities) : base(deviceRef, capabilities){
         try {
             syncLock = new object();
-            inBuffer = new NativeBuffer(2);
+            inBuffer = new NativeBuffer(MotorBufferSize);
             reportBuffer = new NativeBuffer(Marshal.SizeOf(typeof(FFEFFESCAPE)));
             // The report keeps a pointer to inBuffer, set only here, so inBuffer must stay
             // allocated for as long as any command can be sent.
@@ -37,8 +37,8 @@ internal class GamepadVibrationDevice : ForceFeedbackDeviceBase, IForceFeedbackD
             SendInitializeCommand();
             // Reinitialisation is timed on realTime and keep-alive on unscaledTime, so the two
             // schedules run independently.
-            nextReinitializeTime = ReInput.realTime + 5f;
-            motorFrameQueue = new ThreadedMessageQueue<MotorFrame>(1, 60, 0, false, OnMotorFrame);
+            nextReinitializeTime = ReInput.realTime + ReinitializeInterval;
+            motorFrameQueue = new ThreadedMessageQueue<MotorFrame>(QueueCapacity, QueueUpdateRate, QueueIdleTime, QueueOptionEnabled, OnMotorFrame);
         } catch (Exception) {
             throw;
         }
@@ -144,7 +144,7 @@ internal class GamepadVibrationDevice : ForceFeedbackDeviceBase, IForceFeedbackD
                 }
                 // Every send pushes the next keep-alive 1.5 s out, so RefreshVibration resends
                 // only after that long without a commit.
-                nextKeepAliveTime = ReInput.unscaledTime + 1.5f;
+                nextKeepAliveTime = ReInput.unscaledTime + KeepAliveInterval;
             }
         }
     }
@@ -183,13 +183,13 @@ internal class GamepadVibrationDevice : ForceFeedbackDeviceBase, IForceFeedbackD
     private uint GetInBufferSize(DeviceCommand command) {
         switch (command) {
             case DeviceCommand.Initialize:
-                return 1u;
+                return InitializeInBufferSize;
             case DeviceCommand.SetMotors:
-                return 2u;
+                return SetMotorsInBufferSize;
             case DeviceCommand.SetLed:
-                return 1u;
+                return SetLedInBufferSize;
             case DeviceCommand.Shutdown:
-                return 0u;
+                return ShutdownInBufferSize;
             default:
                 throw new ArgumentOutOfRangeException("command");
         }
@@ -203,7 +203,7 @@ internal class GamepadVibrationDevice : ForceFeedbackDeviceBase, IForceFeedbackD
             double now = ReInput.realTime;
             if (now >= nextReinitializeTime) {
                 SendInitializeCommand();
-                nextReinitializeTime = now + 5d;
+                nextReinitializeTime = now + ReinitializeInterval;
             }
             inBuffer[0] = frame.LeftLevel;
             inBuffer[1] = frame.RightLevel;
