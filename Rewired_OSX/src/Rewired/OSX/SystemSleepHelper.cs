@@ -63,7 +63,7 @@ namespace Rewired.OSX {
             if (disposed) return;
             // Only records the time; the assertion is created or released on the next Update, so
             // Update must be called regularly.
-            lastInputTime = ((StopwatchBase)Stopwatch.Global).elapsedSeconds;
+            lastInputTime = Stopwatch.Global.elapsedSeconds;
         }
 
         public void Update() {
@@ -76,7 +76,7 @@ namespace Rewired.OSX {
         }
 
         private void UpdateSystemActivityLegacy() {
-            double now = ((StopwatchBase)Stopwatch.Global).elapsedSeconds;
+            double now = Stopwatch.Global.elapsedSeconds;
             // Pings only when input arrived after the last ping, and at most once per 30 seconds;
             // for example input at 5s and 40s gives pings at 5s and 40s.
             if (lastInputTime <= lastActivityTime) return;
@@ -89,7 +89,7 @@ namespace Rewired.OSX {
             if (assertionHeld) {
                 // The assertion is held until 30 seconds after the last input, regardless of when
                 // it was created.
-                if (((StopwatchBase)Stopwatch.Global).elapsedSeconds - lastInputTime >= inputTimeout) {
+                if (Stopwatch.Global.elapsedSeconds - lastInputTime >= inputTimeout) {
                     ReleaseAssertion();
                 }
                 return;
@@ -118,7 +118,7 @@ namespace Rewired.OSX {
             // later updates.
             if (result == returnSuccess) {
                 assertionHeld = false;
-                lastActivityTime = ((StopwatchBase)Stopwatch.Global).elapsedSeconds;
+                lastActivityTime = Stopwatch.Global.elapsedSeconds;
                 assertionId = 0u;
             }
         }
