@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice, JoystickSource {
 
     private List<HidElementCollection> sticks;
-    private List<HidElement> elements;
+    private List<HidElement> buttons;
     private List<List<HidElement>> logicalDevices;
     private IElementChangedListener elementChangedHandler;
     private IEffect forceFeedback;
@@ -18,7 +18,7 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
         try {
 
             // Read input elements of the device
-            this.elements = new List<HidElement>();
+            this.buttons = new List<HidElement>();
             this.sticks = new List<HidElementCollection>();
             this.logicalDevices = new List<List<HidElement>>();
             // The three lists must exist before splitting, because SplitLogicalDevices and
@@ -35,7 +35,7 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
             ParseElements(this.logicalDevices[this.Device.LogicalDeviceIndex]);
             // Button indices sent to the handler are positions in this sorted list, so the sort
             // must happen before any value is reported.
-            this.elements.Sort(HidElement.CompareByUsage);
+            this.buttons.Sort(HidElement.CompareByUsage);
             // Report elements are registered before the value handler is attached. They hold the
             // stick elements first, then the buttons.
             this.Device.SetReportElements(GetReportElements());
@@ -67,11 +67,11 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
     }
 
     /// <summary>
-    /// Gets the list of HID elements located on this device.
+    /// Gets the list of HID button elements located on this device.
     /// </summary>
-    public List<HidElement> Elements {
+    public List<HidElement> Buttons {
         get {
-            return this.elements;
+            return this.buttons;
         }
     }
 
@@ -158,7 +158,7 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
             // Elements that the stick rejects and that are not button usages are discarded.
             // Buttons from every nesting level go into the one flat list.
             if(HidUsageMapper.IsButtonUsage((ushort)elementUsagePage, (ushort)elementUsage)) {
-                this.elements.Add(element);
+                this.buttons.Add(element);
             }
         }
 
@@ -352,7 +352,7 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
         for(int i = 0; i < sticks.Count; i++) { // Merge all logical device element lists
             elements.AddRange(this.sticks[i].GetAllElements());
         }
-        elements.AddRange(this.elements); // Include the physical device's elements
+        elements.AddRange(this.buttons); // Include the physical device's elements
         return elements;
     }
 
@@ -364,12 +364,12 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
             str += sticks[i].BuildDescription();
         }
         str += "Button Count = " + this.ButtonCount + "\n";
-        for(int i = 0; i < this.Elements.Count; i++) {
-            str += "Button " + i + "\n    usagePage = " + this.Elements[i].Usage.Page +
-            " (0x" + this.Elements[i].Usage.Page.ToString("x") +
-            ")\n    usage = " + this.Elements[i].Usage.Id +
-                " (0x" + this.Elements[i].Usage.Id.ToString("x") +
-                ")\n    cookie = " + this.Elements[i].Cookie +
+        for(int i = 0; i < this.Buttons.Count; i++) {
+            str += "Button " + i + "\n    usagePage = " + this.Buttons[i].Usage.Page +
+            " (0x" + this.Buttons[i].Usage.Page.ToString("x") +
+            ")\n    usage = " + this.Buttons[i].Usage.Id +
+                " (0x" + this.Buttons[i].Usage.Id.ToString("x") +
+                ")\n    cookie = " + this.Buttons[i].Cookie +
             "\n";
         }
         return str;
@@ -388,9 +388,9 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
                     return true;
                 }
             }
-            if(this.elements == null) return false;
-            for(int i = 0; i < this.elements.Count; i++) {
-                if(this.elements[i] == null) continue;
+            if(this.buttons == null) return false;
+            for(int i = 0; i < this.buttons.Count; i++) {
+                if(this.buttons[i] == null) continue;
                 return true;
             }
             return false;
@@ -417,8 +417,8 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
     public override void UpdateValueOfAllElements() {
 
         // Parse button elements from physical device. These may not belong to a logical device.
-        for(int j = 0; j < this.elements.Count; j++) {
-            HidElement button = this.elements[j];
+        for(int j = 0; j < this.buttons.Count; j++) {
+            HidElement button = this.buttons[j];
             int value = this.Device.GetElementValue(button);
             // Normalized as in OnValueReceived: 0..65536 when pressure-sensitive, else 0 or 1.
             this.elementChangedHandler.ElementValueChanged_Button(this, j, button.IsPressureSensitive ? this.NormalizeValue(button, value, true) : (value > 0 ? 1 : 0));
@@ -449,8 +449,8 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
     }
 
     public override bool IsButtonPressureSensitive(int index) {
-        // ButtonCount is the length of Elements, so this bound keeps the index inside that list.
-        if(index >= 0 && index < this.ButtonCount) return this.Elements[index].IsPressureSensitive;
+        // ButtonCount is the length of Buttons, so this bound keeps the index inside that list.
+        if(index >= 0 && index < this.ButtonCount) return this.Buttons[index].IsPressureSensitive;
         return false;
     }
 
@@ -473,7 +473,7 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
     }
     public override int ButtonCount {
         get {
-            return this.elements.Count;
+            return this.buttons.Count;
         }
     }
     public override int AxisCount {
@@ -550,8 +550,8 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
                 bool valueSet = false;
                 HidElement button = null;
                 int buttonNumber;
-                for(buttonNumber = 0; buttonNumber < this.elements.Count; buttonNumber++) {
-                    button = this.elements[buttonNumber];
+                for(buttonNumber = 0; buttonNumber < this.buttons.Count; buttonNumber++) {
+                    button = this.buttons[buttonNumber];
                     if(cookie != button.Cookie) continue;
                     valueSet = true;
                     break;
@@ -592,7 +592,7 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
             // usable.
             logicalDevices = null;
             sticks = null;
-            this.elements = null;
+            this.buttons = null;
             if(this.forceFeedback != null) this.forceFeedback.Dispose();
         }
         this.isDisposed = true;
