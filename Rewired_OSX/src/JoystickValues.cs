@@ -177,9 +177,9 @@ internal sealed class JoystickValues : HidJoystick, IDisposable, IHidDevice, Joy
         }
     }
 
-    public override bool Matches(HidJoystick possibleMatch, bool comparePollingInfo)
+    public override bool Matches(HidJoystick possibleMatch, bool compareLocation)
     {
-        if (!base.Matches(possibleMatch, comparePollingInfo)) return false;
+        if (!base.Matches(possibleMatch, compareLocation)) return false;
         // Beyond the base checks, a match must also be a JoystickValues.
         JoystickValues casted = possibleMatch as JoystickValues;
         if (casted == null) return false;

@@ -397,8 +397,8 @@ internal sealed class JoystickWithSticks : HidJoystick, IDisposable, IHidDevice,
         }
     }
 
-    public override bool Matches(HidJoystick other, bool matchDeviceLists) {
-        if(!base.Matches(other, matchDeviceLists)) return false;
+    public override bool Matches(HidJoystick other, bool compareLocation) {
+        if(!base.Matches(other, compareLocation)) return false;
         JoystickWithSticks j = other as JoystickWithSticks;
         if(j == null) return false;
         // Two instances match only if the base check passes and both have the same number of
