@@ -113,35 +113,35 @@ internal sealed class HidDeviceMonitor : IDisposable {
         // Create device matching dictionary for joysticks
         nint deviceMatching = CoreFoundation.CFArrayCreateMutable(CoreFoundation.kCFAllocatorDefault, (CFIndex)0, CoreFoundation.kCFTypeArrayCallBacks);
         if(deviceMatching != IntPtr.Zero) {
-            nint dict0 = CreateMatchingDictionary(kHIDPage_GenericDesktop, kHIDUsage_GD_Joystick);
-            if(dict0 != IntPtr.Zero) {
-                CoreFoundation.CFArrayAppendValue(deviceMatching, dict0);
+            nint joystickDict = CreateMatchingDictionary(kHIDPage_GenericDesktop, kHIDUsage_GD_Joystick);
+            if(joystickDict != IntPtr.Zero) {
+                CoreFoundation.CFArrayAppendValue(deviceMatching, joystickDict);
                 // The local reference is released once the dictionary has been appended to the
                 // array.
-                CoreFoundation.CFRelease(dict0);
+                CoreFoundation.CFRelease(joystickDict);
             } else {
                 Logger.LogError("Failed to create joystick dictionary.");
             }
 
             // Create device matching dictionary for gamepads
-            nint dict1 = CreateMatchingDictionary(kHIDPage_GenericDesktop, kHIDUsage_GD_GamePad);
-            if(dict1 != IntPtr.Zero) {
-                CoreFoundation.CFArrayAppendValue(deviceMatching, dict1);
-                CoreFoundation.CFRelease(dict1);
+            nint gamepadDict = CreateMatchingDictionary(kHIDPage_GenericDesktop, kHIDUsage_GD_GamePad);
+            if(gamepadDict != IntPtr.Zero) {
+                CoreFoundation.CFArrayAppendValue(deviceMatching, gamepadDict);
+                CoreFoundation.CFRelease(gamepadDict);
             } else {
                 Logger.LogError("Failed to create gamepad dictionary.");
             }
 
             // Create device matching dictionary for multi-axis controllers
-            nint dict2 = CreateMatchingDictionary(kHIDPage_GenericDesktop, kHIDUsage_GD_MultiAxisController);
-            if(dict2 != IntPtr.Zero) {
-                CoreFoundation.CFArrayAppendValue(deviceMatching, dict2);
-                CoreFoundation.CFRelease(dict2);
+            nint multiAxisDict = CreateMatchingDictionary(kHIDPage_GenericDesktop, kHIDUsage_GD_MultiAxisController);
+            if(multiAxisDict != IntPtr.Zero) {
+                CoreFoundation.CFArrayAppendValue(deviceMatching, multiAxisDict);
+                CoreFoundation.CFRelease(multiAxisDict);
             } else {
                 Logger.LogError("Failed to create multi-axis controller dictionary.");
             }
 
-            GC.KeepAlive(dict2);
+            GC.KeepAlive(multiAxisDict);
         } else {
             Logger.LogError("Failed to create array.");
         }

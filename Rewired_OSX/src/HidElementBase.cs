@@ -166,10 +166,10 @@ internal class HidAxisElement : HidElementBase {
     private void SetupSignExtension()
     {
         if (BitSize > 0 && BitSize < 32) {
-            var int32 = 1 << BitSize;
-            var v3 = (int32 >> 1);
-            _signedMax = v3 - 1;
-            _signExtendOffset = int32 * -1;
+            var range = 1 << BitSize;
+            var halfRange = (range >> 1);
+            _signedMax = halfRange - 1;
+            _signExtendOffset = range * -1;
             _hasSignExtension = true;
         }
     }
