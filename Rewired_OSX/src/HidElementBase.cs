@@ -107,8 +107,7 @@ internal class HidAxisElement : HidElementBase {
                 }
             }
         } else {
-            int num = (logicalMax - logicalMin) / 2;
-            this.Center = num;
+            this.Center = (logicalMax - logicalMin) / 2;
         }
 
         this.CenterValue = 0;
